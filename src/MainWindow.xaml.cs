@@ -1,0 +1,781 @@
+using AmazonAuth;
+using AWSUtilities;
+using Fluent;
+using IxbeZo.CadLib;
+using IxbeZo.Constants;
+using IxbeZo.Custom;
+using IxbeZo.Data;
+using IxbeZo.Data.Cloud;
+using IxbeZo.Data.DBType;
+using IxbeZo.Data.Storage;
+using IxbeZo.Http;
+using IxbeZo.mypanel;
+using IxbeZo.Utils;
+using IxbeZo.ViewModels;
+using IxbeZo.Views;
+using IxbeZo.Views.Dialog;
+using IxbeZo.Views.Info;
+using Microsoft.VisualBasic;
+using NLog;
+using Svg;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Timers;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Xceed.Wpf.AvalonDock.Layout;
+using Xceed.Wpf.AvalonDock.Layout.Serialization;
+
+namespace IxbeZo
+{
+    public partial class MainWindow : RibbonWindow
+    {
+        private void setupBihinEditing()
+        {
+            // A null result with no item already being edited means there is nothing to edit. A
+            // null result while EdittingBihin is set re-enters the existing edit, keeping the
+            // original BeforeEditBihinRect so later scaling stays relative to the pre-edit bound.
+            var bihin = cadView.setupBihinFigure();
+            if (bihin == null && ViewModel.EdittingBihin == null) return;
+
+            if (bihin != null)
+            {
+                ViewModel.EdittingBihin = bihin;
+                ViewModel.BeforeEditBihinRect = bihin.figure.getBound();
+            }
+            SenUserControl senUserControl = SenUserControl.Instance;
+            // Unsubscribe before subscribing so repeated entries into edit mode attach the static
+            // selectChanged handler only once.
+            SenUserControl.selectChanged -= senInputHanler;
+            SenUserControl.selectChanged += senInputHanler;
+            LeftLayoutAnchorable.Content = senUserControl;
+            LeftLayoutAnchorable.Title = senUserControl.Title;
+            // Capture the current figure, grid, module and view rectangle before the edit switches
+            // them, so the end callback can put them back.
+            var lastfig = cadView.Cad.LastFigure;
+            var g = cadView.Grid;
+            var m = cadView.Module;
+            var docView = cadView.docViewRect;
+            // The tab selected now is captured so that the same tab is locked and then unlocked.
+            // This throws if the layout has no LayoutDocumentPane.
+            var selectedTab = MainDockingManager.Layout.Descendents().OfType<LayoutDocumentPane>().FirstOrDefault().SelectedContent;
+            // The first action runs when the edit starts and switches the UI into the fine-grained
+            // item editor. The second runs when it ends and restores everything captured above, in
+            // the reverse order of concern.
+            var callback = new CadView.BihinControlOp(ViewModel.EdittingBihin, new Action(() =>
+            {
+                // The tab cannot be closed while an item is being edited. Only the end callback
+                // sets this back to true.
+                selectedTab.CanClose = false;
+                cadView.Cad.LastFigure = cadView.Cad.getFigure("備品");
+                cadView.FloorSettingButton.Visibility = Visibility.Hidden;
+                cadView.FloorScrollViewer.Visibility = Visibility.Hidden;
+                ModuleButton.Visibility = Visibility.Hidden;
+                CommandChanged(null);
+                cadView.setScrollSteps(10, 100);
+                // While editing, a fixed module of 1000 and grid choices of 5 to 100 apply. The
+                // plan's own module is restored from m afterwards.
+                cadView.Module = 1000;
+                var gridlist = new List<string> { "5", "10", "50", "100" };
+                MakeGridButtonsPanel(gridlist, 100);
+                cadView.AutoGrid = false;
+                cadView.showFit();
+                BihinEdit.Header = "線入力";
+                var list = SettingsStorage.Instance.UserBihinList.Find(x => x.Path == ViewModel.EdittingBihin.relativePath);
+                BihinSave.Visibility = Visibility.Visible;
+                EditRibbonGroupBox_ChangeBihinSize.Visibility = Visibility.Hidden;
+                EditRibbonGroupBox_ChangeBihinPlace.Visibility = Visibility.Hidden;
+                EditRibbonGroupBox_ChangeBihinPosType.Visibility = Visibility.Hidden;
+            }), new Action(() =>
+            {
+                // 備品編集時の図形のサイズを更新。
+                var rect = ViewModel.EdittingBihin.figure.getBound();
+                // Scale the stored size by how much the drawn figure's bound changed during
+                // editing. For example, a 600-high item whose bound went from 200 to 300 becomes
+                // 900. A zero-height BeforeEditBihinRect (a reset Rect, as set in the end
+                // callback) gives infinity or NaN here.
+                var h = ViewModel.EdittingBihin.Height * (rect.Height / ViewModel.BeforeEditBihinRect.Height);
+                var w = ViewModel.EdittingBihin.Width * (rect.Width / ViewModel.BeforeEditBihinRect.Width);
+
+                // 編集前の備品の拡大率にあわせて、編集中のデータも拡大率を変更、
+                ViewModel.EdittingBihin.SetRect(w, h);
+                if (cadView.Cad != null)
+                {
+                    cadView.Cad.SelectItems = new List<CadElement>();
+                    cadView.Cad.LastFigure = lastfig;
+                }
+                // AutoGrid is switched off before Grid and Module are restored, so that the saved
+                // values are not overwritten by automatic grid selection.
+                cadView.AutoGrid = false;
+                cadView.Grid = g;
+                cadView.Module = m;
+                cadView.docViewRect = docView;
+                cadView.showFit();
+                cadView.FloorSettingButton.Visibility = Visibility.Visible;
+                cadView.FloorScrollViewer.Visibility = Visibility.Visible;
+                ModuleButton.Visibility = Visibility.Visible;
+                MakeGridButtonsPanel(null, 1);
+                BihinSave.Visibility = Visibility.Hidden;
+                BihinEdit.Header = "備品編集";
+                EditRibbonGroupBox_BihinEdit.Visibility = Visibility.Hidden;
+                // Clear the editing state last, after the size update above has read
+                // BeforeEditBihinRect. The next entry then starts from no edit.
+                ViewModel.EdittingBihin = null;
+                ViewModel.BeforeEditBihinRect = new Rect();
+                selectedTab.CanClose = true;
+                cadView.changeStateCallback?.Invoke();
+            }));
+            senUserControl.SelectMode = false;
+            senUserControl.SetInputEnabled(true);
+            // Call the handler once by hand so the current input type takes effect immediately,
+            // without waiting for a selection change.
+            senInputHanler(senUserControl, senUserControl.ViewModel.InputType);
+            CheckedToggleButton(true, FilterButtonSen);
+            cadView.newGroupOp(callback);
+        }
+
+        private void BihinSave_Click(object sender, RoutedEventArgs e)
+        {
+            // 編集前の備品の拡大率にあわせて、編集中のデータも拡大率を変更、
+            var bihin = ViewModel.EdittingBihin.clone() as CadBihin;
+            var rect = bihin.figure.getBound();
+            var h = bihin.Height * (rect.Height / ViewModel.BeforeEditBihinRect.Height);
+            var w = bihin.Width * (rect.Width / ViewModel.BeforeEditBihinRect.Width);
+            // Abs keeps the size positive if the figure was mirrored and its bound came back with
+            // a negative extent.
+            bihin.SetRect(new Rect(new Size(Math.Abs(w), Math.Abs(h))));
+
+            var dialog = new SaveBihin(bihin, CadView.Cad.Figure) { Owner = this };
+            // ShowDialog returns a nullable bool. Only an explicit OK updates the edited item's
+            // path and name.
+            if (dialog.ShowDialog().Value)
+            {
+                var viewmodel = dialog.ViewModel;
+                ViewModel.EdittingBihin.relativePath = viewmodel.BihinList.Path;
+                ViewModel.EdittingBihin.name = viewmodel.BihinList.Bihin_name;
+            }
+        }
+
+        private void TButtonEditGuideLine_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+
+            ToggleButton toggleButton = sender as Fluent.ToggleButton;
+            if (toggleButton.IsChecked.Value)
+            {
+                CadView.guidLineOp(GuidLineController.ViewModel);
+                LeftLayoutAnchorable.Content = null;
+                LeftLayoutAnchorable.Title = "";
+            }
+            else
+            {
+                cadView.inputInit();
+            }
+        }
+
+        private void ChangeCurType(bool isPointCur)
+        {
+            foreach (var v in cadViews)
+            {
+                v.crossCursor(!isPointCur);
+            }
+        }
+
+        private void KabeSizesCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The ComboBox type check filters out SelectionChanged events bubbling up from other
+            // selectors, for example during initial binding before the setting exists.
+            if (!(sender is Fluent.ComboBox) || CadView == null ||
+                AppStorage.Instance.CadSetting == null) return;
+            AppStorage.Instance.CadSetting.KabeSize = ViewModel.KabeSize;
+            ReloadUserControl();
+            CadView.redraw();
+        }
+        private void TBsepalate_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            // Only digit characters pass. Paste is blocked separately in
+            // TBsepalat_PreviewExecuted, because PreviewTextInput does not see pasted text.
+            Regex regex = new Regex("[0-9]");
+            e.Handled = !regex.IsMatch(e.Text);
+        }
+
+        private void TBsepalat_PreviewExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (e.Command == ApplicationCommands.Paste)
+            {
+                e.Handled = true;
+            }
+        }
+
+        private void MostTopButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            CadView.OrderTopFromMain();
+        }
+
+        private void MostBottomButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (CadView == null) return;
+            CadView.OrderBottomFromMain();
+        }
+
+        private void FloorCopySplitButton_DropDownOpened(object sender, EventArgs e)
+        {
+            var curFigIndex = cadView.Cad.Figure.floorSeq;
+            foreach(Fluent.MenuItem f in ((DropDownButton)sender).Items)
+            {
+                // Disable the entry for the current floor so a floor cannot be copied onto itself.
+                // Each Tag must be an int floor sequence, or the cast throws.
+                f.IsEnabled = ((int)f.Tag == curFigIndex) ? false : true;
+            }
+        }
+
+        private void changeModulFromCadview(int gridNum)
+        {
+            SetGridNumber(gridNum);
+        }
+
+        private void changeDispGridFromCadview()
+        {
+            // This toggles grid display by clicking the opposite radio button, so its click
+            // handler runs the same path as a user click.
+            if (ViewModel.IsGridShow)
+            {
+                RBGridDispOff.PerformClick();
+                RBGridDispOff.IsChecked = true;
+            }
+            else
+            {
+                RBGridDispOn.PerformClick();
+                RBGridDispOn.IsChecked = true;
+            }
+        }
+        private void changedPlan(PlanType type)
+        {
+            AppStorage.Instance.Plan.SetPlanView(this);
+            ReloadRibbonUI();
+            CadView?.redraw();
+
+            // Every plan except Trial starts a cloud session. A failure is shown but does not stop
+            // the rest of the plan UI setup.
+            if(type != PlanType.Trial)
+            {
+                try
+                {
+                    CloudService cloud = new CloudService(StatusChangedClouseService);
+                    AppStorage.Instance.Cloud = cloud;
+                    cloud.StartCloud();
+                }
+                catch (Exception err)
+                {
+                    MessageBox.Show(err.ToString());
+                }
+            }
+            else
+            {
+                // On Trial no cloud service exists, and handlers such as
+                // RadioButton_Click_CloudUpData must not run against the null Cloud.
+                AppStorage.Instance.Cloud = null;
+                ViewModel.SwitchCloud = false;
+            }
+
+            if (!(AppStorage.Instance.Plan.CheckPlan(IxbeZo.Data.Plan.CheckType.fontTransparency, ViewModel)))
+            {
+                this.ImageTranparentSlider.IsEnabled = false;
+                // Remove before adding so the upsell handler is attached at most once, however
+                // often the plan changes.
+                this._SketchViewGroupBox.MouseDown -= _SketchViewGroupBox_MouseDown;
+                this._SketchViewGroupBox.MouseDown += _SketchViewGroupBox_MouseDown;
+                this._SketchViewGroupBox.ToolTip = "ビジネスプラン専用";
+            }
+            else
+            {
+                this.ImageTranparentSlider.IsEnabled = true;
+                this._SketchViewGroupBox.MouseDown -= _SketchViewGroupBox_MouseDown;
+                this._SketchViewGroupBox.ToolTip = null;
+            }
+        }
+
+        private void _SketchViewGroupBox_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            AppStorage.Instance.Plan.ShowMessage();
+        }
+
+        private void WallColorCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (cadView == null) return;
+            if(ViewModel.KabeColor == Colors.White)
+            { 
+                // White walls are drawn through a filter bit rather than a colour. Any other
+                // colour clears the bit and is stored as a colour string.
+                cadView.Filter = cadView.Filter | FilterType.KabeWhite.MaskBit();
+                AppStorage.Instance.CadSetting.KabeColor = Colors.White.ToString();
+            }
+            else
+            {
+                cadView.Filter = cadView.Filter & ~FilterType.KabeWhite.MaskBit();
+                AppStorage.Instance.CadSetting.KabeColor = ViewModel.KabeColor.ToString();
+            }
+            cadView?.redraw();
+        }
+
+        private void DispatcherTimer_Tick(object sender, EventArgs e)
+        {
+            if (CadView == null || dispatcherTimer == null) return;
+            if (App.ieloveMode) return;
+            // Autosave is skipped in ieloveMode. Each open titled document is saved to the temp
+            // folder under a random .mdzx name.
+            var savefolder = Path.Combine(CommonUtils.GetDataDirectoryPath(), CommonConst.TEMP_FOLDER);
+
+            if (!Directory.Exists(savefolder))
+            {
+                Directory.CreateDirectory(savefolder);
+            }
+
+            StringCollection autoSave = Properties.Settings.Default.AutoSave;
+            if(autoSave == null)
+            {
+                autoSave = new StringCollection();
+            }
+            // The mapping from title to file name is kept in settings, so each document keeps
+            // overwriting the same temp file across ticks and restarts. Two documents with the
+            // same title share one file.
+            var dictAutoSave = autoSave.ToDictionary();
+
+            foreach (LayoutDocument adoc in MainDockingManager.Layout.Descendents().OfType<LayoutDocument>())
+            {
+                if(!(string.IsNullOrEmpty(adoc.Title)))
+                { 
+                    string filename = System.IO.Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".mdzx";
+                    string URL = Path.Combine(savefolder, filename);
+                    IxbeZo.CadLib.CadView cadView = (IxbeZo.CadLib.CadView)adoc.Content;
+                    if (cadView != null)
+                    {
+                        // 保存している名前であればそれを使う。
+                        if (dictAutoSave.ContainsKey(adoc.Title)) cadView.Save(Path.Combine(savefolder, dictAutoSave[adoc.Title]), true);
+                        else
+                        {
+                            cadView.Save(URL,true);
+                            dictAutoSave.Add(adoc.Title, filename);
+                        }
+                    }
+                }
+            }
+
+            // 変更したものを登録
+            Properties.Settings.Default.AutoSave = dictAutoSave.ToStringCollection();
+            // Settings are saved on every tick, even when no new titles were added.
+            Properties.Settings.Default.Save();
+
+            cadView?.redraw();
+        }
+
+
+        /// <summary>
+        /// Imports a furniture pack. .fig files go into the additional-items folder, and .csv rows
+        /// naming an extracted fig are registered in the DB. Returns true only when at least one
+        /// item was registered.
+        /// </summary>
+        public static bool importBihinZip(string ipath)
+        {
+            var addList = new List<string>();
+            var DBAddList = new List<string>();
+            var zipChildFigList = new List<string>();
+            var zipFigAddErrorList = new List<string>();
+
+            using (var archive = ZipFile.OpenRead(ipath))
+            {
+                var csvs = archive.Entries.Where(entry => entry.FullName.EndsWith(".csv", StringComparison.OrdinalIgnoreCase));
+                var figs = archive.Entries.Where(entry => entry.FullName.EndsWith(".fig", StringComparison.OrdinalIgnoreCase));
+
+                var savefolder = Path.Combine(CommonUtils.GetDataDirectoryPath(), CommonConst.FOLDER_NAME_ADDITIONAL_BIHIN);
+                if (!Directory.Exists(savefolder)) Directory.CreateDirectory(savefolder);
+                string saveFolderFull = Path.GetFullPath(savefolder);
+                if (!saveFolderFull.EndsWith(Path.DirectorySeparatorChar.ToString())) saveFolderFull += Path.DirectorySeparatorChar;
+
+                foreach (var fig in figs)
+                {
+                    try
+                    {
+                        // The resolved path must stay inside the destination folder. Entry names
+                        // containing ".." or rooted paths are rejected and reported with the
+                        // failed copies.
+                        string filepath = Path.GetFullPath(Path.Combine(savefolder, fig.FullName));
+                        if (!filepath.StartsWith(saveFolderFull, StringComparison.OrdinalIgnoreCase))
+                        {
+                            throw new IOException("Entry is outside the destination folder: " + fig.FullName);
+                        }
+                        // ExtractToFile without overwrite throws when the file already exists.
+                        // That is why duplicates are listed among the failed copies.
+                        fig.ExtractToFile(filepath);
+                    }
+                    catch (Exception e)
+                    {
+                        zipFigAddErrorList.Add(fig.FullName);
+                        logger.Warn("Err: copy fig: " + e);
+                        continue;
+                    }
+
+                    zipChildFigList.Add(fig.FullName);
+                }
+                // Without at least one extracted fig, no CSV row could match, so the import stops
+                // here.
+                if(zipChildFigList.Count == 0)
+                {
+                    MessageBox.Show("画像ファイル (.fig) をコピーに失敗したが、画像ファイルが存在しません。", "備品追加", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false; // fig無しでコピーに失敗していたら抜ける
+                }
+
+                foreach (var csv in csvs)
+                {
+                    try
+                    {
+                        // Pack CSVs are read as Shift_JIS with no header row. Each column is
+                        // addressed by its index.
+                        using (var reader = new StreamReader(csv.Open(), Encoding.GetEncoding("Shift_JIS")))
+                        using (var csvReader = new CsvHelper.CsvReader(reader))
+                        {
+                            // Configure reading
+                            csvReader.Configuration.HasHeaderRecord = false;
+
+                            // Read the CSV records
+                            while (csvReader.Read())
+                            {
+                                // Access a specific field by index
+                                string fn = csvReader.GetField<string>(1);
+                                // Rows whose fig file was not extracted in this import are skipped
+                                // silently.
+                                if (zipChildFigList.Exists(item => item == fn))
+                                {
+                                    var list = new BihinList();
+
+                                    list.Visibility = 1;
+                                    list.Bihin_name = csvReader.GetField<string>(0);
+                                    list.Path = CommonConst.FOLDER_NAME_ADDITIONAL_BIHIN + @"\" + fn;
+                                    list.Group_id = csvReader.GetField<int>(2);
+
+                                        // Column 3 selects at most one of the three category
+                                        // flags. Any value other than 1, 2 or 3 leaves all flags
+                                        // at 0.
+                                        var useBuhin = csvReader.GetField<int>(3); // 1: Gaikou, 2: Houi, 3: Kaidan
+                                        list.Init_anchor = csvReader.GetField<int>(4);
+                                        list.Class_id = csvReader.GetField<int>(5);
+                                        // Sizes may be fractional in the CSV and are truncated
+                                        // toward zero. For example, 45.9 becomes 45.
+                                        list.Width = (int)csvReader.GetField<double>(6);
+                                        list.Height = (int)csvReader.GetField<double>(7);
+                                        list.Gaikou = (byte)((useBuhin == 1) ? 1 : 0);
+                                        list.Houi = (byte)((useBuhin == 2) ? 1 : 0);
+                                        list.Kaidan = (byte)((useBuhin == 3) ? 1 : 0);
+
+                                    // Insert into the database
+                                    if (DBAccess.InsertBihinList(DBAccess.GetUserConnectionString(), list))
+                                    {
+                                        addList.Add(fn);
+                                    }
+                                    else
+                                    {
+                                        DBAddList.Add(fn);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        MessageBox.Show("備品リストの書込みに失敗しました。", "備品追加", MessageBoxButton.OK, MessageBoxImage.Error);
+                        logger.Warn("Err: read bihin csv: " + e);
+                        return false;
+                    }
+                }
+
+                var message = "";
+                if (addList.Count != 0)
+                {
+                    message += "以下の備品を追加しました。";
+                    addList.ForEach(item => message += Environment.NewLine + item);
+                }
+                if(zipFigAddErrorList.Count != 0)
+                {
+                    message += Environment.NewLine + "以下の備品のファイルコピーに失敗しました。(重複を含む)";
+                    zipFigAddErrorList.ForEach(item => message += Environment.NewLine + item);
+                }
+                if (DBAddList.Count != 0)
+                {
+                    message += Environment.NewLine + "以下の備品のDBへの登録に失敗しました。(重複を含む)";
+                    DBAddList.ForEach(item => message += Environment.NewLine + item);
+                }
+
+                // Figs that were extracted but not registered are deleted so the folder holds only
+                // listed items. A delete failure is only noted in the message.
+                var unlisted = zipChildFigList.FindAll(file => !(addList.Exists(list => list == file)));
+
+                try
+                {
+                    unlisted.ForEach(item => {
+                        item = Path.Combine(savefolder , item);
+                        File.Delete(item);
+                     });
+                }
+                catch (Exception e)
+                {
+                    message += Environment.NewLine + "DB未登録ファイルの削除に失敗";
+                    logger.Warn("Err: delete unlisted fig file: " + e);
+                }
+
+                MessageBox.Show(message, "備品追加", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            return (addList.Count != 0);
+        }
+
+        private void StatusChangedClouseService(string str)
+        {
+            CloudService  cloud = AppStorage.Instance.Cloud;
+            if (cloud != null)
+            {
+                ViewModel.SwitchCloud = cloud.SwitchCloud;
+                ViewModel.StatusCloudStorage = cloud.Storage;
+                ViewModel.IsAutoUpToCloud = cloud.IsAutoUpdate;
+                // Manual update mode is mirrored onto the radio button directly as well as through
+                // the view model.
+                if (!cloud.IsAutoUpdate) radioEveryCheck.IsChecked = true;
+                ViewModel.CloudStorageRatio = cloud.UseRate;
+                ViewModel.CloudUserName = cloud.UserName;
+            }
+        }
+
+        private async void CloudPageButton_Click(object sender, RoutedEventArgs e)
+        {
+            CloudService cloud = AppStorage.Instance.Cloud;
+            if (cloud != null && ViewModel.SwitchCloud)
+            {
+                // The management URL is fetched on each click. A null URL shows no message.
+                await cloud.GetManagementURL();
+                if (cloud.ManagementUrl != null && !CommonUtils.OpenUri(cloud.ManagementUrl))
+                {
+                    MessageBox.Show("URLが見つかりませんでした。", "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+            }
+            else if(AppStorage.Instance.Plan.Type == PlanType.Trial)
+            {
+                if (!CommonUtils.OpenUri(CommonConst.CLOUD_SERVICE_TRIAL_URL))
+                {
+                    MessageBox.Show("URLが見つかりませんでした。", "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+            }
+        }
+
+        private void ClickConnectToCloud(object sender, RoutedEventArgs e)
+        {
+            // Trial plans cannot switch cloud use on or off.
+            if (AppStorage.Instance.Plan.Type == PlanType.Trial) return; // ※変更はできません。
+            CloudService cloud = AppStorage.Instance.Cloud;
+            if (cloud != null)
+            {
+                // Toggle requests that arrive while the service is busy are ignored.
+                if (cloud.IsProcessing) return;
+                cloud.ChangeActivateCloud();
+            }
+            else
+            {
+                cloud = new CloudService(StatusChangedClouseService);
+                AppStorage.Instance.Cloud = cloud;
+                // A newly created service is switched on before it starts, unlike the plan-change
+                // path, which leaves SwitchCloud as CloudService sets it.
+                cloud.SwitchCloud = true;
+                cloud.StartCloud();
+            }
+        }
+
+        private void RadioButton_Click_CloudUpData(object sender, RoutedEventArgs e)
+        {
+            // This assumes a cloud service exists. Under Trial, Cloud is null and this throws.
+            AppStorage.Instance.Cloud.IsAutoUpdate = ViewModel.IsAutoUpToCloud;
+        }
+
+
+        private void CloudUserName_Button_Click(object sender, RoutedEventArgs e)
+        {
+            var service = AppStorage.Instance.Cloud;
+            if (service == null) return;
+            var d = new CloudUserNameDialog();
+            if (!(string.IsNullOrWhiteSpace(service.UserName))) d.ViewModel.CloudName = service.UserName;
+            if (d.ShowDialog().Value)
+            {
+                service.UserName = d.ViewModel.CloudName;
+            }
+        }
+
+        private void PremiumFolderButton_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog(CommonConst.PREMIUM_DATA_FOLDER_PATH);
+        }
+
+        private void Backstage_OpenImageOutput(object sender, RoutedEventArgs e)
+        {
+            Backstage.IsOpen = true;
+            BackstageTabControl.SelectedItem = BackTabImageOutput;
+        }
+
+        private async void IeloveUploadCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            if(CadView.Cad == null || CadView.Cad.Figure.items.Count ==0)
+            {
+                MessageBox.Show("図面が入力されていません。", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
+            string templateName = "";
+            // The clicked button's Tag decides the upload kind: "template" registers a new plan
+            // template, anything else uploads to the current listing or template.
+            var tag = (string)(e.OriginalSource as System.Windows.Controls.Button).Tag;
+            if("template" == tag)
+            {
+                templateName = Interaction.InputBox("テンプレート名を入力してください", "間取図名登録", "");
+                // An empty name or a cancelled InputBox, which returns an empty string, aborts the
+                // upload.
+                if (templateName.Length == 0) return;
+            }
+
+            // 統一するために画像出力と同じ処理で画像を作成する。
+            var setting = SettingsStorage.Instance.UserSettingImage;
+            // The shared image-output settings are reused so the upload matches normal image
+            // output, but with a fixed 640x640 size and file format 0. These values are written
+            // into the user's settings object.
+            setting.Size_value = ImageOutput.ViewModel.SizeValue;
+            setting.Size_width = 640;
+            setting.Size_height = 640;
+            setting.File_format = 0;
+            setting.Floor_pattern = (byte)(ImageOutput.ViewModel.IsCheckedFloorPattern ? 1 : 0);
+            setting.Floor_tatami = (byte)(ImageOutput.ViewModel.IsCheckedTatami ? 1 : 0);
+            setting.Floor_style = (int)ImageOutput.ViewModel.FloorStyle;
+            setting.Effect_style = isAffectable(ImageOutput.ViewModel.FileFormat) ? (int)ImageOutput.ViewModel.EffectType : (int)AffectType.None;
+            CadView.Cad.CadSetting.PrintFillStyle = setting.Floor_style;
+            CadView.Cad.CadSetting.PrintFloorPattern = (setting.Floor_pattern == 1);
+            CadView.Cad.CadSetting.PrintTatami = (setting.Floor_tatami == 1);
+            CadView.Cad.CadSetting.PrintEffect = setting.Effect_style;
+
+            // クラウドに送るファイルを作成。
+            var filename = System.IO.Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".mdzx";
+             // The temporary upload file is written to the user's Downloads folder and deleted
+             // after the request.
+             var pathName = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "Downloads", filename);
+            CadView.Save4ielove(pathName, setting);
+
+            var postUrl = CommonConst.UPLOAD_IELOVE_URL;
+
+            using (FileStream fs = new FileStream(pathName, FileMode.Open, FileAccess.Read))
+            {
+                var uploadFilecontent = new MultipartFormDataContent();
+                AddParam(uploadFilecontent, "accountId", App.ieloveArgs.AccountId);
+                AddParam(uploadFilecontent, "groupId", App.ieloveArgs.GroupId);
+                AddParam(uploadFilecontent, "bknType", App.ieloveArgs.BknType);
+
+                if ("template" == tag)
+                {
+                    // For templates, a second bknType part of "madori" is sent in addition to the
+                    // one from the launch arguments.
+                    AddParam(uploadFilecontent, "bknType", "madori");
+                    AddParam(uploadFilecontent, "name", templateName);
+                }
+                else if (App.ieloveArgs.BknType == "madori")
+                {
+                    AddParam(uploadFilecontent, "templateId", App.ieloveArgs.TemplateId);
+                }
+                else
+                {
+                    AddParam(uploadFilecontent, "bknId", App.ieloveArgs.BknId);
+                    AddParam(uploadFilecontent, "imageNum", App.ieloveArgs.ImageNum);
+                }
+                var fileContent = new StreamContent(fs);
+                fileContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
+                {
+                    Name = "fileData",
+                    FileName = "honya"
+                };
+                // The file part carries a fixed FileName and this content type, independent of the
+                // local random name.
+                fileContent.Headers.ContentType = new MediaTypeHeaderValue("binary/octet-stream");
+
+                uploadFilecontent.Add(fileContent);
+                uploadFilecontent.Headers.Add("x-api-key", App.ieloveArgs.Key);
+
+                ConnectCloud http = new ConnectCloud();
+                var result = await http.PostRequestAsync<ConnectCloud.IeloveResponse>(postUrl, uploadFilecontent);
+
+                // Result code "0000" means success. Any other code or a null response is logged
+                // and reported as a failure.
+                if (result != null && result.result == "0000")
+                {
+                    App.ieloveArgs.IsEnableTemplate = true;
+                    string msg;
+                    if("template" == tag)
+                    {
+                        msg = $"間取図を新規登録しました。 間取り図番号: {result.message}";
+                    }
+                    else
+                    {
+                        msg = "いえらぶCLOUDへ間取り画像をアップロードしました。";
+                    }
+                    MessageBox.Show(msg, Properties.Settings.Default.App_Title, MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                else
+                {
+                    logger.Warn($"upload result={result?.result}, detail={result?.detail}.");
+                    MessageBox.Show("間取り画像のアップロードに失敗しました。", Properties.Settings.Default.App_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+            }
+            // This runs after the using block so the stream is closed before the file is deleted.
+            // An exception before this line leaves the file behind.
+            File.Delete(pathName);
+        }
+
+        private void AddParam(MultipartFormDataContent content, string name, string value)
+        {
+            // Each form field is sent as its own named part. A null value reaches StringContent,
+            // which throws.
+            var part = new StringContent(value);
+            part.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
+            {
+                Name = name
+            };
+            content.Add(part);
+        }
+
+        private void Notify(string message)
+        {
+            // PopupNotifier is WinForms-based and takes System.Drawing colours, so the WPF colour
+            // is converted component by component.
+            System.Drawing.Color col = new System.Drawing.Color();
+            // when using colors direct from a Wpf element or window you need to convert it
+            System.Windows.Media.SolidColorBrush Brush = (System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFromString("#FFFFFAF0");
+
+            // now you have the Alpha, Red, Green and Blue components even if they are not all visible.
+            col = System.Drawing.Color.FromArgb(Brush.Color.A, Brush.Color.R, Brush.Color.G, Brush.Color.B);
+
+            Tulpep.NotificationWindow.PopupNotifier popup = new Tulpep.NotificationWindow.PopupNotifier();
+            // The popup stays for 8000 ms. A header height of 1 effectively hides the header bar.
+            popup.Delay = 8000;
+            popup.Size = new System.Drawing.Size(400, 110);
+            popup.ShowGrip = false;
+            popup.HeaderHeight = 1;
+            popup.TitleText = "間取りクラウド";
+            popup.ContentText = message;
+            popup.BodyColor = col;
+            popup.ContentFont = new System.Drawing.Font("メイリオ", 11, System.Drawing.FontStyle.Bold);
+            popup.Popup();
+        }
+    }
+}

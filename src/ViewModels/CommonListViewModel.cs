@@ -1,0 +1,7 @@
+namespace IxbeZo.ViewModels
+{
+    public class CommonListViewModel
+    {
+        public string Name { get; set; }
+    }
+}
