@@ -1,15 +1,6 @@
 using Fluent;
 using IxbeZo.CadLib;
-using IxbeZo.Controllers;
-using IxbeZo.Cores;
 using IxbeZo.Data.Storage;
-using IxbeZo.Databese;
-using IxbeZo.Models.Cloud;
-using IxbeZo.Resources;
-using IxbeZo.Resources.DiagramEngine;
-using IxbeZo.Resources.HybridCAD.Kousa;
-using IxbeZo.Resources.HybridCAD.Line;
-using IxbeZo.Resources.SketchExplanation;
 using IxbeZo.Utils;
 using IxbeZo.ViewModels;
 using IxbeZo.Views;

@@ -1,15 +1,11 @@
-using AmazonAuth;
-using AWSUtilities;
 using Fluent;
 using IxbeZo.CadLib;
 using IxbeZo.Constants;
 using IxbeZo.Custom;
 using IxbeZo.Data;
 using IxbeZo.Data.Cloud;
-using IxbeZo.Data.DBType;
 using IxbeZo.Data.Storage;
 using IxbeZo.Http;
-using IxbeZo.mypanel;
 using IxbeZo.Utils;
 using IxbeZo.ViewModels;
 using IxbeZo.Views;

@@ -1,4 +1,3 @@
-using IxbeZo.MadoriUtil;
 using IxbeZo.ViewModels;
 using IxbeZo.Views.Dialog;
 using System;

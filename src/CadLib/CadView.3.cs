@@ -10,10 +10,7 @@ using System.Windows.Controls.Primitives;
 using System.Runtime.Serialization.Formatters.Binary;
 using NLog;
 using IxbeZo.ViewModels;
-using IxbeZo.CommandModels;
-using IxbeZo.Translations;
 using IxbeZo.Utils;
-using IxbeZo.Dialogs;
 using Newtonsoft.Json;
 
 using static IxbeZo.CadLib.CadFigure;

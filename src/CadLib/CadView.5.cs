@@ -10,16 +10,11 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using Microsoft.VisualBasic;
-using IxbeZo.Containers;
-using IxbeZo.Data.CalendarCtrl;
-using IxbeZo.Data.Model;
 using IxbeZo.Data.Storage;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Resources;
-using static IxbeZo.CommunicationWindow;
-using static IxbeZo.Data.BD3DxfWinMenu;
 using Microsoft.Win32;
 
 #nullable enable

@@ -1,6 +1,5 @@
 using Fluent;
 using IxbeZo.Data;
-using IxbeZo.DAO;
 using IxbeZo.Properties;
 using NLog;
 using System;
@@ -8,15 +7,12 @@ using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Seasar.Dao;
 using Newtonsoft.Json;
 using System.Windows.Xps;
 using NLog.Layouts;
 using NLog.Targets;
 using System.Web.UI.WebControls;
-using NLog.Flags;
 using System.Net.Http;
-using AvsLib.Utils;
 
 namespace IxbeZo.CadLib {
 	/// <summary>

@@ -10,11 +10,7 @@ namespace IxbeZo.CadLib
     using IxbeZo.ViewModels;
     using System.Windows.Media;
     using IxbeZo.Views.Info;
-    using IxbeZo.CadLib.Cashflow;
-    using IxbeZo.Data.Entity;
     using IxbeZo.Data.Storage;
-    using IxbeZo.Dialog.Windows;
-    using IxbeZo.Helpers;
     using IxbeZo.Views;
     using IxbeZo.Custom;
 

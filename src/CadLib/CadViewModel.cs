@@ -1,6 +1,4 @@
 using IxbeZo.Utils;
-using IxbeZo.Views.CrossRenderLibrary;
-using IxbeZo.Views.Event;
 using IxbeZo.Views.Info;
 using System.Windows.Input;
 

@@ -1,9 +1,7 @@
 using AutoMapper;
 using Fluent;
-using IxbeZo.Dao;
 using IxbeZo.Data;
 using IxbeZo.Data.Storage;
-using IxbeZo.Languages;
 using IxbeZo.Utils;
 using IxbeZo.ViewModels;
 using IxbeZo.Views.Dialog.ColorPicker;

@@ -1,6 +1,5 @@
 using Fluent;
 using IxbeZo.Data;
-using IxbeZo.Data.DB;
 using IxbeZo.Data.Storage;
 using IxbeZo.Utils;
 using System;

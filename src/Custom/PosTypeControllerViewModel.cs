@@ -1,7 +1,6 @@
 using IxbeZo.CadLib;
 using IxbeZo.CadLib.CadElement;
 using IxbeZo.ViewModels;
-using IxbeZo.WPF;
 using Microsoft.Win32;
 
 namespace IxbeZo.Custom

@@ -1,11 +1,8 @@
 using IxbeZo.Data.Storage;
 using IxbeZo.Properties;
 using IxbeZo.ViewModels;
-using IxbeZo.Sequences;
 using IxbeZo.Views.Info;
 using IxbeZo.Views;
-using IxbeZo.Data.Models.Screens;
-using IxbeZo.Data.Models.Screens.CSet;
 
 namespace IxbeZo.Custom
 {

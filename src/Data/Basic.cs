@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Linq;
 using IxbeZo.ViewModels;
-using IxbeZo.Data.Entities;
 using IxbeZo.CadLib;
 using IxbeZo.Data.Storage;
 namespace IxbeZo.Data

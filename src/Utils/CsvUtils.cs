@@ -1,4 +1,5 @@
 using CsvHelper.Configuration;
+using CsvClassMap = CsvHelper.Configuration.ClassMap;
 
 namespace IxbeZo.Utils
 {

@@ -1,4 +1,3 @@
-using IxbeZo.Config;
 using IxbeZo.Data;
 using System.Collections.ObjectModel;
 

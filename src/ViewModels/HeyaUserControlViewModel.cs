@@ -1,6 +1,5 @@
 using IxbeZo.Data;
 using IxbeZo.Data.Storage;
-using IxbeZo.Services;
 using IxbeZo.Utils;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,9 +1,7 @@
 using IxbeZo.CadLib;
 using IxbeZo.Data;
 using IxbeZo.Data.Storage;
-using IxbeZo.Services;
 using IxbeZo.Utils;
-using IxbeZo.Utils.placeInput;
 using System.Collections.ObjectModel;
 using System.Windows;
 using IxbeZo.Constants;

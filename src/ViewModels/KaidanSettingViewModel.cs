@@ -1,5 +1,4 @@
 using IxbeZo.Data.Storage;
-using IxbeZo.Services;
 using System.Windows;
 
 namespace IxbeZo.ViewModels
