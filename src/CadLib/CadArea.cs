@@ -35,7 +35,7 @@ namespace IxbeZo.CadLib
       get { return _BaseLen; }
       set {
         // A change also raises Area, because Area is computed from both lengths.
-        if ( !_BaseLen.almostEqu( value ) ) {
+        if ( !CadCom.almostEqu( _BaseLen , value ) ) {
           _BaseLen = value;
           OnPropertyChanged( "BaseLen" );
           OnPropertyChanged( "Area" );
@@ -47,7 +47,7 @@ namespace IxbeZo.CadLib
     {
       get { return _HeightLen; }
       set {
-        if ( !_HeightLen.almostEqu( value ) ) {
+        if ( !CadCom.almostEqu( _HeightLen , value ) ) {
           _HeightLen = value;
           OnPropertyChanged( "HeightLen" );
           OnPropertyChanged( "Area" );
@@ -62,7 +62,7 @@ namespace IxbeZo.CadLib
         // Each length is rounded through the "F" format, usually to two decimals, before
         // multiplying. Base 4.126 and height 3 give 4.13 × 3.00 × 0.5 = 6.195 before norm.
         double area = ( double.Parse( _HeightLen.ToString( "F" ) ) * double.Parse( _BaseLen.ToString( "F" ) ) ) * ( 0.5 );
-        return area.norm();
+        return CadCom.norm( area );
       }
     }
 

@@ -148,7 +148,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
         {
             DialogEventArgs1 dailogEventArg = new DialogEventArgs1();
 
-            dailogEventArg.DialogResult = IxbeZo.Views.Info.DialogResult.OK;
+            dailogEventArg.DialogResult = IxbeZo.Views.Dialog.ColorPicker.DialogResult.OK;
             dailogEventArg.FirstGrdStop = VModel.FirstGrdStop;
             dailogEventArg.SecondGrdStop = VModel.SecondGrdStop;
             dailogEventArg.GrdStyle = VModel.GrdStyle;
@@ -159,7 +159,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             DialogEventArgs1 dailogEventArg = new DialogEventArgs1();
-            dailogEventArg.DialogResult = IxbeZo.Views.Info.DialogResult.Cancel;
+            dailogEventArg.DialogResult = IxbeZo.Views.Dialog.ColorPicker.DialogResult.Cancel;
             OnDialogResultEvent(dailogEventArg);
         }
 
