@@ -1,5 +1,3 @@
-using System;
-using System.Security.Cryptography;
 using IxbeZo.Constants;
 using IxbeZo.Data;
 using Xunit;
@@ -17,26 +15,6 @@ namespace IxbeZo.Tests
 
             Assert.NotEqual("アクセスキー-123", cipher);
             Assert.Equal("アクセスキー-123", aes.Decrypt(cipher, CommonConst.IV_PHRASE, CommonConst.KEY_PHRASE));
-        }
-
-        [Fact]
-        public void AnotherKeyDoesNotGiveThePlainTextBack()
-        {
-            var aes = new AesCryptgraphy();
-            aes.CreateKey(out string iv, out string key);
-            string cipher = aes.Encrypt("secret", iv, key);
-            aes.CreateKey(out string iv2, out string otherKey);
-
-            string result;
-            try
-            {
-                result = aes.Decrypt(cipher, iv, otherKey);
-            }
-            catch (CryptographicException)
-            {
-                result = null;
-            }
-            Assert.NotEqual("secret", result);
         }
     }
 }

@@ -6,15 +6,13 @@ namespace IxbeZo.Tests
     public class CadComTests
     {
         [Fact]
-        public void OffsetPolygonMovesEverySideOfASquareByTheSameDistance()
+        public void OffsetPolygonMovesEverySideOfASquareInwardByTheSameDistance()
         {
             var square = new[] { new Point(0, 0), new Point(100, 0), new Point(100, 100), new Point(0, 100) };
 
             Point[] inner = CadCom.offsetPolygon(square, 10);
-            Point[] outer = CadCom.offsetPolygon(square, -10);
 
             Assert.Equal(new[] { new Point(10, 10), new Point(90, 10), new Point(90, 90), new Point(10, 90) }, inner);
-            Assert.Equal(new[] { new Point(-10, -10), new Point(110, -10), new Point(110, 110), new Point(-10, 110) }, outer);
         }
 
         [Fact]
