@@ -19,7 +19,6 @@ using System.Windows.Media;
 using Brushes = System.Windows.Media.Brushes;
 using Control = System.Windows.Controls.Control;
 using MessageBox = System.Windows.MessageBox;
-using uiElements = IxbeZo.Models.Info.UIElements;
 
 namespace IxbeZo
 {
