@@ -99,7 +99,7 @@ namespace IxbeZo.CadLib
             double bottom1 = Math.Round(bottom / pitchSize) * pitchSize + pitchSize;
 
             //横線を求めて代入
-            if (type == Views.Info.HatchingStyleType.Hotizontal || type == Views.Info.HatchingStyleType.Cross) {
+            if (type == Views.Info.HatchingStyleType.Horizontal || type == Views.Info.HatchingStyleType.Cross) {
                 sp.X = left1; ep.X = right1;
                 for (double cy = top1; cy < bottom1; cy += pitchSize) {
                     sp.Y = cy; ep.Y = cy;

@@ -82,7 +82,7 @@ namespace IxbeZo.CadLib
                         switch(kabeDelete)
                         {
                         case KabeDeleteType.KanzenKaikou:
-                        case KabeDeleteType.DankanKaikou:
+                        case KabeDeleteType.KurinukiKaikou:
                             {
                                 //選択したら点線表示、通常は実線表示
                                 var pt = item.geo.getDraw(layer == CadFigure.Layer.Figure);
@@ -129,7 +129,7 @@ namespace IxbeZo.CadLib
                         //壁消しの種類ごとに描画
                         switch (kabeDelete) {
                         case KabeDeleteType.KanzenKaikou:
-                        case KabeDeleteType.DankanKaikou:
+                        case KabeDeleteType.KurinukiKaikou:
                             {
                                 //選択したら点線表示、通常は実線表示
                                 var pt = item.geo.getDraw(layer == CadFigure.Layer.Figure);

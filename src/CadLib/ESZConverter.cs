@@ -72,7 +72,7 @@ namespace IxbeZo.CadLib
         {
             return (w <= 0) ? 1 : w;
         }
-        private CadFigure bihinCad(ESZFile.ESCadBlock param)
+        protected CadFigure bihinCad(ESZFile.ESCadBlock param)
         {
             return bihinCad(param, null);
         }

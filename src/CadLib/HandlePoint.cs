@@ -215,7 +215,7 @@ namespace IxbeZo.CadLib
             {
                 CadArcSegment seg0 = (CadArcSegment)segs[0];
                 CadArcSegment seg1 = (CadArcSegment)segs[1];
-                List < Point > ps = CadCom.crossCircleAndCircle(seg0.cp, seg0.r, seg1.cp, seg1.r);
+                Point[] ps = CadCom.crossCircleAndCircle(seg0.cp, seg0.r, seg1.cp, seg1.r);
                 foreach(Point p in ps)
                 {
                     bool check0 = (seg0.isContainWithoutEdge(p));
@@ -241,7 +241,7 @@ namespace IxbeZo.CadLib
                     aseg = (CadArcSegment)segs[0];
                     lseg = (CadLineSegment)segs[1];
                 }
-                List<Point> ps = CadCom.crossLineAndCircle(lseg.sp, lseg.ep, aseg.cp, aseg.r);
+                Point[] ps = CadCom.crossLineAndCircle(lseg.sp, lseg.ep, aseg.cp, aseg.r);
                 foreach(Point p in ps)
                 {
                     bool check0 = (aseg.isContainWithoutEdge(p));
@@ -299,7 +299,7 @@ namespace IxbeZo.CadLib
                     {
                         CadArcSegment lseg0 = (CadArcSegment)seg0;
                         CadArcSegment lseg1 = (CadArcSegment)seg1;
-                        List<Point> ps = CadCom.crossCircleAndCircle(lseg0.cp, lseg0.r, lseg1.cp, lseg1.r);
+                        Point[] ps = CadCom.crossCircleAndCircle(lseg0.cp, lseg0.r, lseg1.cp, lseg1.r);
                         foreach (Point p in ps)
                         {
                             // Same inclusive/exclusive split as the line case, applied to arc
@@ -327,7 +327,7 @@ namespace IxbeZo.CadLib
                             aseg = (CadArcSegment)seg0;
                             lseg = (CadLineSegment)seg1;
                         }
-                        List<Point> ps = CadCom.crossLineAndCircle(lseg.sp, lseg.ep, aseg.cp, aseg.r);
+                        Point[] ps = CadCom.crossLineAndCircle(lseg.sp, lseg.ep, aseg.cp, aseg.r);
                         foreach (Point p in ps)
                         {
                             // The arc from the moved pair may be either aseg or lseg here, so

@@ -1,5 +1,5 @@
 using IxbeZo.CadLib;
-using IxbeZo.CadLib.CadElement;
+using static IxbeZo.CadLib.CadElement;
 using System;
 using System.Windows;
 using System.Windows.Controls;

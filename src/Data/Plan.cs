@@ -73,7 +73,7 @@ namespace IxbeZo.Data
                     return special;
 
                 case PlanType.Trial:
-                    return special;
+                    return trial;
 
                 default:
                     return trial;

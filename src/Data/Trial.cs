@@ -1,8 +1,10 @@
 using IxbeZo.CadLib;
 using IxbeZo.Constants;
+using IxbeZo.Utils;
 using IxbeZo.Views.Info;
 using System;
 using System.Globalization;
+using System.IO;
 using System.Windows;
 using System.Windows.Media;
 
@@ -89,6 +91,22 @@ namespace IxbeZo.Data {
 					cntTrialRun = value;
 				}
 			}
+		}
+
+		/// <summary>
+		/// 起動回数を数える。データフォルダのParam.dicに回数を保存し、その作成日を体験開始日(Plan.FistDate)とする。
+		/// トライアルの起動ごとに一度呼ぶ。
+		/// </summary>
+		public static void CountTrialRun() {
+			string path = Path.Combine(CommonUtils.GetDataDirectoryPath(), "Param.dic");
+			int cnt = 0;
+			if (File.Exists(path)) {
+				int.TryParse(File.ReadAllText(path), out cnt);
+			}
+			CntTrialRun = cnt;
+			CntTrialRun = CntTrialRun + 1;
+			File.WriteAllText(path, CntTrialRun.ToString());
+			Data.Plan.FistDate = File.GetCreationTime(path);
 		}
 
 		public static bool IsExpired {

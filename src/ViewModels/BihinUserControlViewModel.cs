@@ -1,5 +1,5 @@
 using IxbeZo.CadLib;
-using IxbeZo.CadLib.CadElement;
+using static IxbeZo.CadLib.CadElement;
 using IxbeZo.Data;
 using System.Collections.ObjectModel;
 using System.Windows;

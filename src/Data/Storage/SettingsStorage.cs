@@ -1,5 +1,8 @@
 using IxbeZo.CadLib;
 using System.Collections.Generic;
+using System.Data.Linq;
+using System.Data.SQLite;
+using System.Linq;
 
 namespace IxbeZo.Data.Storage {
 	/// <summary>
@@ -18,6 +21,7 @@ namespace IxbeZo.Data.Storage {
 		}
 
 		private static SettingsStorage instance = new SettingsStorage();
+		private CompileInfo compileInfo = new CompileInfo();
 		private Setting defaultSetting;
 		private Setting userSetting;
 		private SettingImage defaultSettingImage;
@@ -51,6 +55,72 @@ namespace IxbeZo.Data.Storage {
 
 		public static SettingsStorage Instance {
 			get { return instance; }
+		}
+
+		/// <summary>
+		/// 既定DBとユーザーDBから全ての設定を読み込む. 起動時に呼ぶ.
+		/// </summary>
+		public void Load() {
+			Load(DBAccess.GetDefaultConnectionString(), true);
+			Load(DBAccess.GetUserConnectionString(), false);
+		}
+
+		private void Load(string cs, bool isDefault) {
+			var setting = DBAccess.SelectSetting(cs);
+			var settingImage = Select<SettingImage>(cs).FirstOrDefault();
+			var roomType = Select<RoomType>(cs).FirstOrDefault();
+			var roomGroupList = DBAccess.SelectRoomGroupList(cs);
+			var roomList = DBAccess.SelectRoomList(cs);
+			var roomListName = DBAccess.SelectRoomListName(cs);
+			var bihinGroupList = DBAccess.SelectBihinGroupList(cs);
+			var bihinList = DBAccess.SelectBihinList(cs);
+			var tateguGroupList = Select<TateguGroupList>(cs);
+			var tateguList = Select<TateguList>(cs);
+			var floorList = Select<FloorList>(cs);
+			var colorPatternList = Select<ColorPatternList>(cs);
+			var colorPattern = Select<ColorPattern>(cs);
+			if (isDefault) {
+				DefaultSetting = setting;
+				DefaultSettingImage = settingImage;
+				DefaultRoomType = roomType;
+				DefaultRoomGroupList = roomGroupList;
+				DefaultRoomList = roomList;
+				DefaultRoomListName = roomListName;
+				DefaultBihinGroupList = bihinGroupList;
+				DefaultBihinList = bihinList;
+				DefaultTateguGroupList = tateguGroupList;
+				DefaultTateguList = tateguList;
+				DefaultFloorList = floorList;
+				DefaultColorPatternList = colorPatternList;
+				DefaultColorPattern = colorPattern;
+			} else {
+				UserSetting = setting;
+				UserSettingImage = settingImage;
+				UserRoomType = roomType;
+				UserRoomGroupList = roomGroupList;
+				UserRoomList = roomList;
+				UserRoomListName = roomListName;
+				UserBihinGroupList = bihinGroupList;
+				UserBihinList = bihinList;
+				UserTateguGroupList = tateguGroupList;
+				UserTateguList = tateguList;
+				UserFloorList = floorList;
+				UserColorPatternList = colorPatternList;
+				UserColorPattern = colorPattern;
+			}
+		}
+
+		private static List<T> Select<T>(string cs) where T : class {
+			using (var con = new SQLiteConnection(cs))
+			using (var dc = new DataContext(con)) {
+				return dc.GetTable<T>().ToList();
+			}
+		}
+
+		public CompileInfo CompileInfo {
+			get {
+				return compileInfo;
+			}
 		}
 
 		public Setting DefaultSetting {

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Linq;
+using IxbeZo.Data.Storage;
+using Xunit;
+
+namespace IxbeZo.Tests
+{
+    [Collection("DataDirectory")]
+    public class SettingsStorageTests : IDisposable
+    {
+        private readonly string dataDir = Path.Combine(Path.GetTempPath(), "IxbeZo.Tests." + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            Directory.Delete(dataDir, true);
+        }
+
+        [Fact]
+        public void LoadFillsTheDefaultAndUserSlotsFromTheShippedDatabases()
+        {
+            // Start-up points DataDirectory at the data folder; with no database there, DBAccess
+            // creates both from the shipped defaults.
+            Directory.CreateDirectory(dataDir);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDir);
+
+            var storage = SettingsStorage.Instance;
+            storage.Load();
+
+            Assert.Equal(1, storage.DefaultSetting.Available);
+            Assert.Equal(1, storage.UserSetting.Available);
+            Assert.NotNull(storage.UserSettingImage);
+            Assert.Contains(storage.DefaultRoomList, x => x.Seq == storage.UserSetting.Room_list_seq);
+            Assert.Contains(storage.UserRoomListName, x => x.List_seq == storage.UserSetting.Room_list_seq);
+            Assert.NotEmpty(storage.UserRoomGroupList);
+            Assert.NotEmpty(storage.UserTateguList);
+            Assert.Equal(13, storage.UserFloorList.Count(x => x.Available == 1));
+        }
+    }
+}
