@@ -254,7 +254,10 @@ namespace IxbeZo.Data
         #endregion
 
         #region 共通
-        private static List<T> Select<T>(string connectionString) where T : class
+        /// <summary>
+        /// テーブルの全行を取得
+        /// </summary>
+        internal static List<T> Select<T>(string connectionString) where T : class
         {
             using (var con = new SQLiteConnection(connectionString))
             using (var dc = new DataContext(con))

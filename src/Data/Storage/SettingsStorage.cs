@@ -1,7 +1,5 @@
 using IxbeZo.CadLib;
 using System.Collections.Generic;
-using System.Data.Linq;
-using System.Data.SQLite;
 using System.Linq;
 
 namespace IxbeZo.Data.Storage {
@@ -67,18 +65,18 @@ namespace IxbeZo.Data.Storage {
 
 		private void Load(string cs, bool isDefault) {
 			var setting = DBAccess.SelectSetting(cs);
-			var settingImage = Select<SettingImage>(cs).FirstOrDefault();
-			var roomType = Select<RoomType>(cs).FirstOrDefault();
+			var settingImage = DBAccess.Select<SettingImage>(cs).FirstOrDefault();
+			var roomType = DBAccess.Select<RoomType>(cs).FirstOrDefault();
 			var roomGroupList = DBAccess.SelectRoomGroupList(cs);
 			var roomList = DBAccess.SelectRoomList(cs);
 			var roomListName = DBAccess.SelectRoomListName(cs);
 			var bihinGroupList = DBAccess.SelectBihinGroupList(cs);
 			var bihinList = DBAccess.SelectBihinList(cs);
-			var tateguGroupList = Select<TateguGroupList>(cs);
-			var tateguList = Select<TateguList>(cs);
-			var floorList = Select<FloorList>(cs);
-			var colorPatternList = Select<ColorPatternList>(cs);
-			var colorPattern = Select<ColorPattern>(cs);
+			var tateguGroupList = DBAccess.Select<TateguGroupList>(cs);
+			var tateguList = DBAccess.Select<TateguList>(cs);
+			var floorList = DBAccess.Select<FloorList>(cs);
+			var colorPatternList = DBAccess.Select<ColorPatternList>(cs);
+			var colorPattern = DBAccess.Select<ColorPattern>(cs);
 			if (isDefault) {
 				DefaultSetting = setting;
 				DefaultSettingImage = settingImage;
@@ -107,13 +105,6 @@ namespace IxbeZo.Data.Storage {
 				UserFloorList = floorList;
 				UserColorPatternList = colorPatternList;
 				UserColorPattern = colorPattern;
-			}
-		}
-
-		private static List<T> Select<T>(string cs) where T : class {
-			using (var con = new SQLiteConnection(cs))
-			using (var dc = new DataContext(con)) {
-				return dc.GetTable<T>().ToList();
 			}
 		}
 
