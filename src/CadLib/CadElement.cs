@@ -44,6 +44,8 @@ namespace IxbeZo.CadLib
         [XmlAttribute] public bool visible = true;
         //選択中かどうか
         [XmlIgnore] public bool isSelected;
+        //要素の識別(コマンドが変更前後の形を覚えるのに使う)
+        [XmlIgnore] public Guid id = Guid.NewGuid();
 
         public CadElement()
         {

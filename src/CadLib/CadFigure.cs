@@ -53,8 +53,10 @@ namespace IxbeZo.CadLib
         //点移動で選択中の点
         [XmlIgnore] public List<PointsOfCadElement> ListOfPoints { get; set; } = new List<PointsOfCadElement>();
 
-        //実行済みのコマンド
-        private List<ICadCommand> commands = new List<ICadCommand>();
+        //実行済みのコマンド(元に戻す履歴)
+        internal Stack<ICadCommand> commands = new Stack<ICadCommand>();
+        //元に戻したコマンド(やり直す履歴)
+        internal Stack<ICadCommand> undoneCommands = new Stack<ICadCommand>();
 
         public CadFigure()
         {
@@ -133,10 +135,11 @@ namespace IxbeZo.CadLib
             SelectItems.Add(ce);
         }
 
-        //実行済みのコマンドを履歴に積む
+        //実行済みのコマンドを履歴に積む. 新しいコマンドでやり直す履歴は消える
         public void pushCommand(ICadCommand cmd)
         {
-            commands.Add(cmd);
+            commands.Push(cmd);
+            undoneCommands.Clear();
         }
 
         //全要素の範囲

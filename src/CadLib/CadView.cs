@@ -83,7 +83,7 @@ namespace IxbeZo.CadLib
         private OldZumen oz = new OldZumen();
 
 
-        private dataChangedCallback dataChanged;
+        private Action dataChanged;
         public SelectCallback selectCallBack;
         public FloorCheckCallback floorCheckCallBack;
         public FloorReloadCallback floorReloadCallBack;

@@ -17,7 +17,6 @@ using Microsoft.Web.WebView2.Wpf;
 using System.Collections.Specialized;
 using System.Net.Http;
 using System.Data;
-using CadLink = IxbeZo.ViewModels.ShikichiUserControlViewModel.CadLink;
 using System.Windows.Threading;
 using System.ComponentModel;
 using System.Windows.Documents;
@@ -325,6 +324,7 @@ namespace IxbeZo.CadLib
                     cl.area = newTriangleArea((areas.Count + 1).ToString(), cl.il[0], cl.il[1], cl.il[2]);
                     areas.Add(cl.area);
                 }
+                cl.PropertyChanged += ChangeLineValue;
                 links.Add(cl);
             }
             private void updatePointMarks()
@@ -479,6 +479,11 @@ namespace IxbeZo.CadLib
                 vm.Points.CollectionChanged += PointsChanged;
                 vm.Links.CollectionChanged -= linksChanged;
                 vm.Links.CollectionChanged += linksChanged;
+                foreach (CadLink link in vm.Links)
+                {
+                    link.PropertyChanged -= ChangeLineValue;
+                    link.PropertyChanged += ChangeLineValue;
+                }
             }
             private void CoordinateValueChanged()
             {

@@ -820,7 +820,7 @@ namespace IxbeZo.CadLib
                 var unitstr = unit.DisplayName();
 
                 double ar;
-                if ((RoomUnitType?)AppStorage.Instance.CadSetting.RoomUnit == RoomUnitType.cm2)
+                if ((HeyaUnitType?)AppStorage.Instance.CadSetting.RoomUnit == HeyaUnitType.SquareMeter)
                 {
                     // Drawing units are millimetres, so dividing by 1,000,000 gives square metres.
                     // A 3640 by 2730 room gives 9937200 / 1000000 = 9.94.

@@ -1,4 +1,5 @@
 using IxbeZo.Utils;
+using IxbeZo.ViewModels;
 using IxbeZo.Views.Info;
 using System.Windows.Input;
 

@@ -91,7 +91,7 @@ namespace IxbeZo.CadLib
                             textBox.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
                             Canvas.SetLeft(textBox, mp.X - lab.ActualWidth / 2);
                             Canvas.SetTop(textBox, mp.Y - lab.ActualHeight / 2);
-                            textBox.SetValue(Panel.ZIndexProperty, 1);
+                            textBox.SetValue(System.Windows.Controls.Panel.ZIndexProperty, 1);
                             textBox.Visibility = Visibility.Visible;
                             textBox.SelectAll();
 

@@ -5,7 +5,6 @@ using System.Windows.Markup;
 using System.Windows.Input;
 using IxbeZo.Views.Info;
 using System.Windows.Media.Effects;
-using Fluent;
 using Microsoft.Win32;
 
 namespace IxbeZo.CadLib

@@ -1,5 +1,6 @@
 using IxbeZo.Data.Storage;
 using IxbeZo.Utils;
+using IxbeZo.ViewModels;
 using IxbeZo.Views.Info;
 using System.Windows;
 

@@ -1,10 +1,11 @@
 using System;
 using System.Windows.Input;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 
 
-namespace IxbeZo.CadLib
+namespace IxbeZo.ViewModels
 {
     public class ViewModelBase : INotifyPropertyChanged
     {
@@ -52,7 +53,17 @@ namespace IxbeZo.CadLib
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected virtual void RaisePropertyChanged(string propertyName)
+        /// <summary>
+        /// 入力パネルの値が変わったとき、選択中の要素へ反映させる通知先.
+        /// </summary>
+        public Action<ViewModelBase> dataChanged;
+
+        /// <summary>
+        /// 入力が一つ終わったときの通知先.
+        /// </summary>
+        public Action<object> inputCompleted;
+
+        protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

@@ -53,6 +53,11 @@ namespace IxbeZo.Constants {
 		public static string UPLOAD_IELOVE_URL => Properties.Settings.Default.Upload_ielove_url;
 
 		/// <summary>
+		/// 鍵管理サービス(KMS)のURL(設定から読む).
+		/// </summary>
+		public static string KMS_SERVICE_URL => Properties.Settings.Default.Kms_service_url;
+
+		/// <summary>
 		/// 暗号化キー(AES-256, Base64).
 		/// </summary>
 		public const string KEY_PHRASE = "q3mX0tB8cK2vR6yN1pL9sF4hW7jD5gA0eZ3uC8iT6oM=";

@@ -179,15 +179,15 @@ namespace IxbeZo.Custom
 
       if (CheckBoxHeyaDisplayHeya.IsChecked.Value)
       {
-        richTextBox.InsertText(baseName, ViewModel, ViewModel.FontVm);
+        TextUtils.InsertText(richTextBox, baseName, ViewModel, ViewModel.FontVm);
       }
       if (CheckBoxHeyaDisplaySize.IsChecked.Value)
       {
-        richTextBox.AddText(dispArea, ViewModel, ViewModel.FontVm);
+        TextUtils.AddText(richTextBox, dispArea, ViewModel, ViewModel.FontVm);
       }
       if (CheckBoxHeyaDisplayUnit.IsChecked.Value)
       {
-        richTextBox.AddText(dispUnit, ViewModel, ViewModel.FontVm);
+        TextUtils.AddText(richTextBox, dispUnit, ViewModel, ViewModel.FontVm);
       }
       richTextBox.TextChanged += RichTextBox_TextChanged;
       CheckEnalbeCheckBoxes();

@@ -1,6 +1,5 @@
 using Fluent;
 using IxbeZo.ViewModels;
-using IxbeZo.ViewModels.Validation;
 using System.Windows;
 using System.Windows.Controls;
 

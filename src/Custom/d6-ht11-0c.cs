@@ -1,8 +1,6 @@
 using Fluent;
-using IxbeZo.Behaviors;
 using IxbeZo.Properties;
 using IxbeZo.ViewModels;
-using IxbeZo.ViewModels.Validation;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -89,7 +89,8 @@ CREATE TABLE room_type(
     id INTEGER PRIMARY KEY);
 
 CREATE TABLE tategu_group_list(
-    group_id INTEGER PRIMARY KEY);
+    group_id INTEGER PRIMARY KEY,
+    group_name TEXT);
 
 CREATE TABLE tategu_list(
     seq INTEGER PRIMARY KEY,
@@ -161,6 +162,10 @@ INSERT INTO room_list(seq, sub_seq, group_id, room_name, room_disp_name, size_di
 INSERT INTO room_list(seq, sub_seq, group_id, room_name, room_disp_name, size_disp, color, floor_color, floor_style, wall) VALUES(1, 12, 3, '収納', '収納', 1, 4294967295, 4294967295, 6, 1);
 INSERT INTO room_list(seq, sub_seq, group_id, room_name, room_disp_name, size_disp, color, floor_color, floor_style, wall) VALUES(1, 13, 3, 'バルコニー', 'バルコニー', 1, 4294967295, 4292664540, 6, 1);
 
+INSERT INTO tategu_group_list(group_id, group_name) VALUES(0, '引き違い');
+INSERT INTO tategu_group_list(group_id, group_name) VALUES(1, '開き戸');
+INSERT INTO tategu_group_list(group_id, group_name) VALUES(2, '折戸');
+INSERT INTO tategu_group_list(group_id, group_name) VALUES(3, 'その他');
 INSERT INTO tategu_list(seq, group_id, tategu_name) VALUES(1, 0, '引き違い一枚');
 INSERT INTO tategu_list(seq, group_id, tategu_name) VALUES(2, 0, '引き違い二枚');
 INSERT INTO tategu_list(seq, group_id, tategu_name) VALUES(3, 0, '引き違い三枚');

@@ -27,6 +27,14 @@ namespace IxbeZo.Data
         {
         }
 
+        /// <summary>
+        /// 同じ値を持つ別の部屋情報
+        /// </summary>
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
+
         [Column(IsPrimaryKey = true, Storage = "seq", Name = "seq")]
         public int Seq { get => seq; set => seq = value; }
 

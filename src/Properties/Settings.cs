@@ -61,6 +61,13 @@ namespace IxbeZo.Properties {
 		}
 
 		[UserScopedSetting]
+		[DefaultSettingValue("http://localhost:18080/")]
+		public string Kms_service_url {
+			get { return (string)this["Kms_service_url"]; }
+			set { this["Kms_service_url"] = value; }
+		}
+
+		[UserScopedSetting]
 		[DefaultSettingValue("100")]
 		public double Window_BackupSettingExportDialog_Left {
 			get { return (double)this["Window_BackupSettingExportDialog_Left"]; }

@@ -134,7 +134,7 @@ namespace IxbeZo.ViewModels
         {
             bool result = false;
 
-            if(inputType == KabeHasiraInputType.Kabe
+            if(inputType == KabeHasiraInputType.KabeLine
                 || inputType == KabeHasiraInputType.KabeRect
                 || inputType == KabeHasiraInputType.KabePoly
                 || inputType == KabeHasiraInputType.KabeArc){

@@ -2,7 +2,6 @@ using IxbeZo.CadLib;
 using IxbeZo.Utils;
 using IxbeZo.ViewModels;
 using IxbeZo.Views.Info;
-using IxbeZo.Views.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -348,9 +348,9 @@ namespace IxbeZo.Data.Cloud
         {
             try
             {
-                // The client is rebuilt on each connect. Region is fixed to Tokyo
-                // (ap-northeast-1), where the key must exist.
-                kmsc = new AmazonKeyManagementServiceClient(accessKey, secretKey, RegionEndpoint.APNortheast1);
+                // The client is rebuilt on each connect. It signs for Tokyo (ap-northeast-1), where
+                // the key must exist, and calls the KMS endpoint the settings name.
+                kmsc = new AmazonKeyManagementServiceClient(accessKey, secretKey, new AmazonKeyManagementServiceConfig { ServiceURL = CommonConst.KMS_SERVICE_URL, AuthenticationRegion = RegionEndpoint.APNortheast1.SystemName });
             }
             catch (Exception ex)
             {

@@ -447,5 +447,7 @@ namespace IxbeZo.Views.Dialog
 
             this.Close();
         }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }
