@@ -483,6 +483,7 @@ namespace IxbeZo.CadLib {
 				if (this.state == 0) {
 					this.finish(OpStatus.Cancel);
 				} else {
+					this.EreaSelecting = false;
 					base.rightButtonDown();
 				}
 			}

@@ -769,27 +769,13 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 図面上の円弧（始点、終点、弧高）をキャンバス上の線にする。弧高0は直線。
         /// </summary>
-        private static StreamGeometry arcDraw(CadView control, Point p0, Point p1, double h)
+        private static Geometry arcDraw(CadView control, Point p0, Point p1, double h)
         {
-            Point sp = control.tf.Transform(p0);
-            Point ep = control.tf.Transform(p1);
-            double mag = control.tf.Value.M11;
-            StreamGeometry sg = new StreamGeometry();
-            using (StreamGeometryContext ctx = sg.Open())
-            {
-                ctx.BeginFigure(sp, false, false);
-                double r;
-                if (CadCom.getArcParams(p0, p1, h, out r))
-                {
-                    ctx.ArcTo(ep, new Size(r * mag, r * mag), 0, Math.Abs(h) > r,
-                        h > 0 ? SweepDirection.Counterclockwise : SweepDirection.Clockwise, true, false);
-                }
-                else
-                {
-                    ctx.LineTo(ep, true, false);
-                }
-            }
-            return sg;
+            CadGeometry cg = new CadGeometry();
+            cg.Add(new GeomArc() { Point = p0, h = h });
+            cg.Add(new GeomPoint() { Point = p1 });
+            cg.transform(control.tf.Value);
+            return cg.getDraw(false);
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using IxbeZo.Views.Info;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -18,15 +19,7 @@ namespace IxbeZo.CadLib
         /// </summary>
         public void undo()
         {
-            CadFigure fig = cad?.Figure;
-            if (fig == null || fig.commands.Count == 0)
-            {
-                return;
-            }
-            ICadCommand cmd = fig.commands.Pop();
-            cmd.undo();
-            fig.undoneCommands.Push(cmd);
-            commandChanged(fig);
+            moveCommand(cad?.Figure?.commands, cad?.Figure?.undoneCommands, cmd => cmd.undo());
         }
 
         /// <summary>
@@ -34,20 +27,21 @@ namespace IxbeZo.CadLib
         /// </summary>
         public void redo()
         {
-            CadFigure fig = cad?.Figure;
-            if (fig == null || fig.undoneCommands.Count == 0)
+            moveCommand(cad?.Figure?.undoneCommands, cad?.Figure?.commands, cmd => cmd.redo());
+        }
+
+        // 履歴の最後のコマンドを元に戻すかやり直して、もう一方の履歴に移す。
+        // 戻した要素が選択に残らないよう選択を解除して、変更を知らせて描き直す
+        private void moveCommand(Stack<ICadCommand> from, Stack<ICadCommand> to, Action<ICadCommand> action)
+        {
+            if (from == null || from.Count == 0)
             {
                 return;
             }
-            ICadCommand cmd = fig.undoneCommands.Pop();
-            cmd.redo();
-            fig.commands.Push(cmd);
-            commandChanged(fig);
-        }
-
-        // 戻した要素が選択に残らないよう選択を解除して、変更を知らせて描き直す
-        private void commandChanged(CadFigure fig)
-        {
+            ICadCommand cmd = from.Pop();
+            action(cmd);
+            to.Push(cmd);
+            CadFigure fig = cad.Figure;
             fig.items.ForEach(x => x.isSelected = false);
             fig.deselect();
             dataChanged?.Invoke();
@@ -178,7 +172,7 @@ namespace IxbeZo.CadLib
         {
             // 対象の要素(nullのときは実行時の選択中の要素)
             protected List<CadElement> targets;
-            // 要素のidごとの実行前と実行後の複製
+            // 要素のidごとの実行前と実行後の内容(図面ファイルに書くXML)
             protected Dictionary<Guid, dynamic> oldList;
             protected Dictionary<Guid, dynamic> newList;
 
@@ -219,18 +213,18 @@ namespace IxbeZo.CadLib
             }
 
             /// <summary>
-            /// 要素の複製を、要素のidで覚える
+            /// 要素の内容(図面ファイルに書くXML)を、要素のidで覚える
             /// </summary>
             protected void saveGeometry(List<CadElement> list, Dictionary<Guid, dynamic> geometries)
             {
                 foreach (CadElement ce in list)
                 {
-                    geometries[ce.id] = ce.clone();
+                    geometries[ce.id] = toXml(ce);
                 }
             }
 
             /// <summary>
-            /// まだ覚えていない要素だけ複製を覚える
+            /// まだ覚えていない要素だけ内容を覚える
             /// </summary>
             /// <returns>新しく覚えた要素</returns>
             protected List<CadElement> moreSaveGeometry(List<CadElement> list, Dictionary<Guid, dynamic> geometries)
@@ -251,7 +245,7 @@ namespace IxbeZo.CadLib
                 }
                 foreach (KeyValuePair<Guid, object> pair in newList)
                 {
-                    if (!oldList.TryGetValue(pair.Key, out dynamic old) || toXml(old as CadElement) != toXml(pair.Value as CadElement))
+                    if (!oldList.TryGetValue(pair.Key, out dynamic old) || old as string != pair.Value as string)
                     {
                         return true;
                     }
@@ -272,26 +266,34 @@ namespace IxbeZo.CadLib
                 }
             }
 
-            // 対象の要素に、覚えた複製の内容を写す
+            // 対象の要素に、覚えた内容から作った要素を写す
             private void restoreGeometry(Dictionary<Guid, dynamic> geometries)
             {
                 foreach (CadElement ce in targets)
                 {
                     if (geometries.TryGetValue(ce.id, out dynamic saved))
                     {
-                        copyFrom(ce, saved as CadElement);
+                        copyFrom(ce, (CadElement)serializer.Deserialize(new StringReader(saved as string)));
                     }
                 }
             }
 
             /// <summary>
-            /// 複製の複製を作り、その派生クラスのフィールドを要素に写す。
-            /// 覚えた複製は次の元に戻す・やり直すのためにそのまま残す。
+            /// 覚えた内容から作った要素の、派生クラスのフィールドを要素に写す。
+            /// グループの中の要素は、同じ並びなら中の要素そのものに写す(他のコマンドが覚えている要素のまま)。
             /// 共通の情報(id、選択、表示)と、要素に登録された通知先(デリゲート)は写さない
             /// </summary>
-            private static void copyFrom(CadElement ce, CadElement saved)
+            private static void copyFrom(CadElement ce, CadElement src)
             {
-                CadElement src = saved.clone();
+                List<CadElement> items = (ce as CadGroup)?.Items;
+                if (items != null && items.Select(x => x.GetType()).SequenceEqual(((CadGroup)src).Items.Select(x => x.GetType())))
+                {
+                    for (int i = 0; i < items.Count; i++)
+                    {
+                        copyFrom(items[i], ((CadGroup)src).Items[i]);
+                    }
+                    ((CadGroup)src).Items = items;
+                }
                 for (Type t = src.GetType(); t != typeof(CadElement); t = t.BaseType)
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

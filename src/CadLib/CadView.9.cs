@@ -414,19 +414,7 @@ namespace IxbeZo.CadLib
         /// </summary>
         public void OrderTopFromMain()
         {
-            CadFigure fig = cad.Figure;
-            if (fig.SelectItems.Count == 0)
-            {
-                return;
-            }
-            new CadOrderCommand("最前面へ移動", fig, () =>
-            {
-                List<CadElement> list = fig.items.Where(x => fig.SelectItems.Contains(x)).ToList();
-                list.ForEach(x => fig.items.Remove(x));
-                fig.items.AddRange(list);
-            }).invoke();
-            dataChanged?.Invoke();
-            redraw();
+            orderSelected("最前面へ移動", true);
         }
 
         /// <summary>
@@ -434,16 +422,22 @@ namespace IxbeZo.CadLib
         /// </summary>
         public void OrderBottomFromMain()
         {
+            orderSelected("最背面へ移動", false);
+        }
+
+        // 選択中の要素を描く順の最後（top）または最初に移す
+        private void orderSelected(string message, bool top)
+        {
             CadFigure fig = cad.Figure;
             if (fig.SelectItems.Count == 0)
             {
                 return;
             }
-            new CadOrderCommand("最背面へ移動", fig, () =>
+            new CadOrderCommand(message, fig, () =>
             {
                 List<CadElement> list = fig.items.Where(x => fig.SelectItems.Contains(x)).ToList();
                 list.ForEach(x => fig.items.Remove(x));
-                fig.items.InsertRange(0, list);
+                fig.items.InsertRange(top ? fig.items.Count : 0, list);
             }).invoke();
             dataChanged?.Invoke();
             redraw();
@@ -507,6 +501,8 @@ namespace IxbeZo.CadLib
         /// </summary>
         private void subOp(Func<BaseOp> create)
         {
+            // 分割スナップの印は中断する操作の表示と一緒に覚えない（戻した時に残ってしまう）
+            (curSnap as SnapDivide)?.term();
             BackupOp backup = new BackupOp() { opObj = CurOp, elements = canvas.Children.Cast<UIElement>().ToList() };
             BaseOp op = create();
             BackOp.Push(backup);
@@ -680,11 +676,54 @@ namespace IxbeZo.CadLib
         }
         #endregion
 
+        /// <summary>
+        /// 頂点を持つ要素の形（部屋は床の形）
+        /// </summary>
+        private static CadGeometry geometryOf(CadElement ce)
+        {
+            return (ce is ICadGeometry g) ? g.getCadGeometry() : (ce as CadRoom)?.getCadGeometry();
+        }
+
+        #region 範囲選択のラバーバンドを持つ操作
+        private abstract class AreaSelectOp : BaseOp
+        {
+            private Polygon rubberRect = new Polygon()
+            {
+                Stroke = Brushes.Blue,
+                StrokeThickness = 1,
+                StrokeDashArray = new DoubleCollection() { 2, 2 },
+                IsHitTestVisible = false,
+                Visibility = Visibility.Hidden
+            };
+
+            protected AreaSelectOp(CadView control) : base(control)
+            {
+            }
+
+            public override void changeView(CadView control)
+            {
+                base.changeView(control);
+                control.canvas.Children.Add(rubberRect);
+            }
+
+            protected void showRect(Rect r)
+            {
+                rubberRect.Points = new PointCollection() { conv(r.TopLeft), conv(r.TopRight), conv(r.BottomRight), conv(r.BottomLeft) };
+                rubberRect.Visibility = Visibility.Visible;
+            }
+
+            protected void hideRect()
+            {
+                rubberRect.Visibility = Visibility.Hidden;
+            }
+        }
+        #endregion
+
         #region 選択操作
         /// <summary>
         /// 選択：クリック・範囲で選ぶ。選んだ要素をドラッグで移動（Ctrlで複写）、頂点のハンドルで点を動かす
         /// </summary>
-        private class SelectOp : BaseOp
+        private class SelectOp : AreaSelectOp
         {
             public override string Name => "選択";
 
@@ -698,15 +737,6 @@ namespace IxbeZo.CadLib
             private Point start;
             private bool addMode;
 
-            private Polygon rubberRect = new Polygon()
-            {
-                Stroke = Brushes.Blue,
-                StrokeThickness = 1,
-                StrokeDashArray = new DoubleCollection() { 2, 2 },
-                IsHitTestVisible = false,
-                Visibility = Visibility.Hidden
-            };
-
             private List<HandlePoint> handles = new List<HandlePoint>();
             private HandlePoint curHandle;
 
@@ -718,7 +748,6 @@ namespace IxbeZo.CadLib
             public override void changeView(CadView control)
             {
                 base.changeView(control);
-                control.canvas.Children.Add(rubberRect);
                 control.canvas.KeyDown -= keyDown;
                 control.canvas.KeyDown += keyDown;
                 setHandles();
@@ -730,7 +759,7 @@ namespace IxbeZo.CadLib
             /// </summary>
             private void keyDown(object sender, KeyEventArgs e)
             {
-                if (control.cad.Figure.SelectItems.Count == 0)
+                if (control.CurOp != this || control.cad.Figure.SelectItems.Count == 0)
                 {
                     return;
                 }
@@ -740,11 +769,6 @@ namespace IxbeZo.CadLib
                     setHandles();
                     e.Handled = true;
                 }
-            }
-
-            private static CadGeometry geometryOf(CadElement ce)
-            {
-                return (ce is ICadGeometry g) ? g.getCadGeometry() : (ce as CadRoom)?.getCadGeometry();
             }
 
             /// <summary>
@@ -844,12 +868,6 @@ namespace IxbeZo.CadLib
                 }
             }
 
-            private void showRect(Rect r)
-            {
-                rubberRect.Points = new PointCollection() { conv(r.TopLeft), conv(r.TopRight), conv(r.BottomRight), conv(r.BottomLeft) };
-                rubberRect.Visibility = Visibility.Visible;
-            }
-
             public override void leftButtonUp()
             {
                 base.leftButtonUp();
@@ -904,7 +922,7 @@ namespace IxbeZo.CadLib
                 }
                 state = STATE_NONE;
                 curHandle = null;
-                rubberRect.Visibility = Visibility.Hidden;
+                hideRect();
                 setHandles();
                 control.redraw();
             }
@@ -940,21 +958,13 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 点移動：要素の頂点をクリック・範囲で選び、ドラッグで動かす
         /// </summary>
-        private class PointMoveOp : BaseOp
+        private class PointMoveOp : AreaSelectOp
         {
             public override string Name => "点移動";
 
             private int state;          // 0:なし 1:範囲選択中 2:移動中
             private Point start;
 
-            private Polygon rubberRect = new Polygon()
-            {
-                Stroke = Brushes.Blue,
-                StrokeThickness = 1,
-                StrokeDashArray = new DoubleCollection() { 2, 2 },
-                IsHitTestVisible = false,
-                Visibility = Visibility.Hidden
-            };
             private List<HandlePoint> marks = new List<HandlePoint>();
 
             public PointMoveOp(CadView control) : base(control)
@@ -965,14 +975,8 @@ namespace IxbeZo.CadLib
             public override void changeView(CadView control)
             {
                 base.changeView(control);
-                control.canvas.Children.Add(rubberRect);
                 updateMarks();
                 Guide("左クリック・ドラッグ：点の選択（Ctrl：追加）、選択した点をドラッグ：移動、右クリック：選択解除");
-            }
-
-            private static CadGeometry geometryOf(CadElement ce)
-            {
-                return (ce is ICadGeometry g) ? g.getCadGeometry() : (ce as CadRoom)?.getCadGeometry();
             }
 
             // 選んだ点を図面の点移動の選択に加える
@@ -1072,9 +1076,7 @@ namespace IxbeZo.CadLib
                 base.leftDrag();
                 if (state == 1)
                 {
-                    Rect r = new Rect(start, orgmouse);
-                    rubberRect.Points = new PointCollection() { conv(r.TopLeft), conv(r.TopRight), conv(r.BottomRight), conv(r.BottomLeft) };
-                    rubberRect.Visibility = Visibility.Visible;
+                    showRect(new Rect(start, orgmouse));
                 }
                 else if (state == 2)
                 {
@@ -1115,7 +1117,7 @@ namespace IxbeZo.CadLib
                     }
                 }
                 state = 0;
-                rubberRect.Visibility = Visibility.Hidden;
+                hideRect();
                 updateMarks();
                 control.redraw();
             }
@@ -1238,7 +1240,7 @@ namespace IxbeZo.CadLib
                 double w = control.cad.Figure.Kabew2;
                 foreach (CadElement ce in control.cad.Figure.WallItems)
                 {
-                    CadGeometry cg = (ce is ICadGeometry g) ? g.getCadGeometry() : (ce as CadRoom)?.getCadGeometry();
+                    CadGeometry cg = geometryOf(ce);
                     if (cg == null)
                     {
                         continue;

@@ -6,6 +6,7 @@ using IxbeZo.Utils;
 using System.Windows;
 using System.Windows.Media;
 using IxbeZo.Views.Info;
+using System.Collections.Generic;
 
 namespace IxbeZo.ViewModels
 {
@@ -95,6 +96,11 @@ namespace IxbeZo.ViewModels
                 RaisePropertyChanged("ComboThickness");
             }
         }
+
+        /// <summary>
+        /// 壁厚の選択肢
+        /// </summary>
+        public IEnumerable<double> ThicknessList => CommonConst.Wall_Thickness.Values;
 
         /// <summary>
         /// The public name CadDraws is exposed over the cadLine backing field.
