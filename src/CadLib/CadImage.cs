@@ -36,7 +36,8 @@ namespace IxbeZo.CadLib
 
         public override CadElement clone()
         {
-            CadImage c = new CadImage();
+            // 派生の型(CadSvg)もそのまま複製する
+            CadImage c = (CadImage)Activator.CreateInstance(GetType());
             copyTo(c);
             c.location = location;
             c.Width = Width;
