@@ -657,7 +657,7 @@ namespace IxbeZo
             setting.Floor_pattern = (byte)(ImageOutput.ViewModel.IsCheckedFloorPattern ? 1 : 0);
             setting.Floor_tatami = (byte)(ImageOutput.ViewModel.IsCheckedTatami ? 1 : 0);
             setting.Floor_style = (int)ImageOutput.ViewModel.FloorStyle;
-            setting.Effect_style = isAffectable(ImageOutput.ViewModel.FileFormat) ? (int)ImageOutput.ViewModel.EffectType : (int)AffectType.None;
+            setting.Effect_style = isAffectable(ImageOutput.ViewModel.FileFormat) ? (int)ImageOutput.ViewModel.EffectType : (int)ImageEffectType.Non;
             CadView.Cad.CadSetting.PrintFillStyle = setting.Floor_style;
             CadView.Cad.CadSetting.PrintFloorPattern = (setting.Floor_pattern == 1);
             CadView.Cad.CadSetting.PrintTatami = (setting.Floor_tatami == 1);
@@ -773,5 +773,607 @@ namespace IxbeZo
             popup.ContentFont = new System.Drawing.Font("メイリオ", 11, System.Drawing.FontStyle.Bold);
             popup.Popup();
         }
+
+        #region ウィンドウの構築と文書
+        /// <summary>
+        /// ログ
+        /// </summary>
+        public static Logger logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// コピーした要素（貼り付けの元）
+        /// </summary>
+        public static CadFigure CadCopyData;
+
+        /// <summary>
+        /// モジュールの分割数の選択肢（グリッドのボタン。Spaceキーで順に切り替わる）
+        /// </summary>
+        private static readonly string[] DefaultGridNumberList = { "1", "2", "3", "4", "6", "8" };
+
+        /// <summary>
+        /// 自動保存のタイマー
+        /// </summary>
+        private DispatcherTimer dispatcherTimer;
+
+        /// <summary>
+        /// 入力タブで最後に選んでいた入力の種類
+        /// </summary>
+        private HeyaGroupType lastHeyaGroupType = HeyaGroupType.Heya;
+
+        /// <summary>
+        /// 利用者が選んだ位置指定の方法（点で指定するか）
+        /// </summary>
+        private bool LastUserSelectCurIsPoint;
+
+        /// <summary>
+        /// 表示中の図面
+        /// </summary>
+        public CadView CadView
+        {
+            get { return DocumentPane?.SelectedContent?.Content as CadView; }
+        }
+
+        private CadView cadView
+        {
+            get { return CadView; }
+        }
+
+        /// <summary>
+        /// 開いている全ての図面
+        /// </summary>
+        private IEnumerable<CadView> cadViews
+        {
+            get { return DocumentPane.Children.Select(x => x.Content).OfType<CadView>(); }
+        }
+
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+            ViewModel.fontCon = StringFontController;
+            InputBihinSizeController.ViewModel.bihinSizeChanged = vm => cadView?.changeBihinSize((int)vm.WidthOfBihin, (int)vm.HeightOfBihin);
+
+            NewDocument("図面" + AppStorage.FileIndex++);
+
+            // プランが変わったら画面とクラウドを合わせる
+            AppStorage.Instance.changedPlan += changedPlan;
+            if (AppStorage.Instance.Plan != null) changedPlan(AppStorage.Instance.Plan.Type);
+
+            // 5分ごとに自動保存
+            dispatcherTimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromMinutes(5) };
+            dispatcherTimer.Tick += DispatcherTimer_Tick;
+            dispatcherTimer.Start();
+        }
+
+        /// <summary>
+        /// 新しい図面のタブを作って選択する
+        /// </summary>
+        /// <param name="title">タブの名前</param>
+        /// <returns>作った図面</returns>
+        private CadView NewDocument(string title)
+        {
+            var view = new CadView(ViewModel);
+            view.changeModuleDelegate = changeModulFromCadview;
+            view.changeDistGridDelegate = changeDispGridFromCadview;
+            view.changeStateCallback = cadViewStateChanged;
+            view.selectCallBack = cadViewSelected;
+            view.floorReloadCallBack = () => floorReload(view);
+            view.dragFileDelegate = dragFile;
+
+            var doc = new LayoutDocument { Title = title, Content = view };
+            DocumentPane.Children.Add(doc);
+            DocumentPane.SelectedContentIndex = DocumentPane.Children.IndexOf(doc);
+
+            view.ResetExFilter();
+            MakeGridButtonsPanel(null, view.Cad.CadSetting.GridNumber);
+            AppStorage.Instance.Plan?.SetPlanValue(view);
+            return view;
+        }
+
+        /// <summary>
+        /// ドロップされたファイルを新しいタブで開く（旧形式の図面も同じOpenで開く）
+        /// </summary>
+        private void dragFile(string filePath)
+        {
+            var view = NewDocument(Path.GetFileNameWithoutExtension(filePath));
+            try
+            {
+                view.Open(filePath);
+                view.ResetExFilter();
+                MakeGridButtonsPanel(null, view.Cad.CadSetting.GridNumber);
+            }
+            catch (Exception e)
+            {
+                // 開けなかったタブは閉じる
+                DocumentPane.Children.Remove(DocumentPane.Children.First(x => x.Content == view));
+                DocumentPane.SelectedContentIndex = DocumentPane.Children.Count - 1;
+                logger.Warn("Err: open file: " + e);
+                MessageBox.Show("ファイルを開けませんでした。", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// 図面の操作や選択が変わった時、編集タブの表示を合わせる
+        /// </summary>
+        private void cadViewStateChanged()
+        {
+            var view = cadView;
+            if (view?.Cad == null) return;
+            // 開いた図面にグリッドの選択肢が無ければ作る
+            if (view.Cad.CadSetting.GridNumberList.Count == 0) MakeGridButtonsPanel(null, view.Cad.CadSetting.GridNumber);
+            // 備品の編集中は編集の終わりで元に戻す
+            if (ViewModel.EdittingBihin != null) return;
+            var sel = view.Cad.SelectItems;
+            if (view.isSelectOp() && sel != null && sel.Count == 1 && sel[0] is CadBihin)
+            {
+                EditRibbonGroupBox_BihinEdit.Visibility = Visibility.Visible;
+                EditRibbonGroupBox_ChangeBihinSize.Visibility = Visibility.Visible;
+                EditRibbonGroupBox_ChangeBihinPlace.Visibility = Visibility.Visible;
+                EditRibbonGroupBox_ChangeBihinPosType.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                SetEditRibbonItemsNeutral();
+            }
+        }
+
+        /// <summary>
+        /// 図面側（Escキー）で選択に戻った時
+        /// </summary>
+        private void cadViewSelected()
+        {
+            CommandChanged(null);
+            RibbonSelectButton.IsChecked = true;
+        }
+
+        /// <summary>
+        /// プランで階の使用可否が変わった時、使えない階を表示していれば使える階にする
+        /// </summary>
+        private void floorReload(CadView view)
+        {
+            if (view.Cad?.Figure == null || view.Cad.Figure.isActive) return;
+            var figure = view.Cad.figures.FirstOrDefault(x => x.isActive && x.isDefault) ?? view.Cad.figures.FirstOrDefault(x => x.isActive);
+            if (figure != null) view.Cad.Figure = figure;
+        }
+
+        private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case nameof(MainWindowViewModel.SnapValue):
+                    // スナップが変わるとガイド線の表示も変わる
+                    foreach (var v in cadViews)
+                    {
+                        v.SnapWall();
+                        v.ResetExFilter();
+                        v.redraw();
+                    }
+                    break;
+                case nameof(MainWindowViewModel.IsGridShow):
+                    foreach (var v in cadViews) v.redraw();
+                    break;
+                case nameof(MainWindowViewModel.IsPointCur):
+                    ChangeCurType(ViewModel.IsPointCur);
+                    break;
+            }
+        }
+        #endregion
+
+        #region リボン
+        /// <summary>
+        /// 表示フィルタのボタンと種類
+        /// </summary>
+        private IEnumerable<KeyValuePair<ToggleButton, FilterType>> FilterButtons
+        {
+            get
+            {
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonHeya, FilterType.Heya);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonKabe, FilterType.Kabe);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonMoji, FilterType.Moji);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonTategu, FilterType.Tategu);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonBihin, FilterType.Bihin);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonGaikou, FilterType.Gaikou);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonKaidan, FilterType.Kaidan);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonSen, FilterType.Sen);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonSunpou, FilterType.Sunpou);
+                yield return new KeyValuePair<ToggleButton, FilterType>(FilterButtonHoui, FilterType.Houi);
+            }
+        }
+
+        /// <summary>
+        /// 表示フィルタのボタンを指定のものだけ isChecked にし、他は逆にして、図面の表示フィルタに反映する
+        /// </summary>
+        private void CheckedToggleButton(bool isChecked, params ToggleButton[] buttons)
+        {
+            foreach (var pair in FilterButtons)
+            {
+                pair.Key.IsChecked = buttons.Contains(pair.Key) ? isChecked : !isChecked;
+            }
+            ApplyFilter();
+        }
+
+        /// <summary>
+        /// 表示フィルタのボタンが押された時
+        /// </summary>
+        private void FilterButton_Click(object sender, RoutedEventArgs e)
+        {
+            ApplyFilter();
+        }
+
+        /// <summary>
+        /// 表示フィルタのボタンの状態を図面に反映する（ボタンの無い種類は通常表示のまま）
+        /// </summary>
+        private void ApplyFilter()
+        {
+            if (cadView == null) return;
+            int filter = cadView.Filter;
+            foreach (var pair in FilterButtons)
+            {
+                if (pair.Key.IsChecked == true) filter |= pair.Value.MaskBit();
+                else filter &= ~pair.Value.MaskBit();
+            }
+            cadView.Filter = filter;
+            cadView.redraw();
+        }
+
+        /// <summary>
+        /// 入力の種類のボタンを command のものだけ押された状態にする（nullなら全て離す）
+        /// </summary>
+        private void CommandChanged(object command)
+        {
+            foreach (var group in RibbonTabItemHeya.Groups)
+            {
+                foreach (var item in group.Items)
+                {
+                    if (item is ToggleButton menu && menu.Tag != null)
+                    {
+                        menu.IsChecked = menu.Tag.Equals(command);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 選択ボタン：図面を選択の操作にする
+        /// </summary>
+        private void RibbonSelectButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            CommandChanged(null);
+            RibbonSelectButton.IsChecked = true;
+            cadView.selectOp();
+        }
+
+        /// <summary>
+        /// 備品編集ボタン：選択した備品の図形の編集を始める。編集中なら終える
+        /// </summary>
+        private void BihinEdit_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            if (ViewModel.EdittingBihin == null)
+            {
+                setupBihinEditing();
+            }
+            else
+            {
+                cadView.newGroupOp(null);
+                cadView.selectOp();
+            }
+        }
+
+        /// <summary>
+        /// グリッド（モジュールの分割数）のボタンを作る
+        /// </summary>
+        /// <param name="gridList">分割数の選択肢（nullなら既定）</param>
+        /// <param name="gridNumber">選ぶ分割数</param>
+        private void MakeGridButtonsPanel(List<string> gridList, int gridNumber)
+        {
+            var setting = cadView?.Cad?.CadSetting ?? AppStorage.Instance.CadSetting;
+            if (setting != null) setting.GridNumberList = gridList ?? new List<string>(DefaultGridNumberList);
+            ModuleButton.Items.Clear();
+            foreach (var g in gridList ?? new List<string>(DefaultGridNumberList))
+            {
+                var item = new Fluent.MenuItem { Header = g, Tag = int.Parse(g), IsCheckable = true };
+                item.Click += (s, e) => SetGridNumber((int)((Fluent.MenuItem)s).Tag);
+                ModuleButton.Items.Add(item);
+            }
+            SetGridNumber(gridNumber);
+        }
+
+        /// <summary>
+        /// グリッドの分割数を図面に設定し、ボタンの選択を合わせる
+        /// </summary>
+        private void SetGridNumber(int gridNumber)
+        {
+            cadView?.SetGrid(gridNumber);
+            foreach (var item in ModuleButton.Items.OfType<Fluent.MenuItem>())
+            {
+                item.IsChecked = (int)item.Tag == gridNumber;
+            }
+        }
+
+        /// <summary>
+        /// 壁厚の設定を入力パネルに反映する
+        /// </summary>
+        private void ReloadUserControl()
+        {
+            if (LeftLayoutAnchorable.Content is KabeHasiraUserControl uc)
+            {
+                uc.ViewModel.ComboThickness = AppStorage.Instance.CadSetting.KabeSize;
+            }
+        }
+
+        /// <summary>
+        /// プランの制限を図面に当て、リボンの値を設定に合わせる
+        /// </summary>
+        private void ReloadRibbonUI()
+        {
+            foreach (var v in cadViews.ToList())
+            {
+                AppStorage.Instance.Plan.SetPlanValue(v);
+            }
+            var setting = AppStorage.Instance.CadSetting;
+            if (setting == null) return;
+            ViewModel.KabeSize = setting.KabeSize;
+            if (!string.IsNullOrEmpty(setting.KabeColor)) ViewModel.KabeColor = (Color)ColorConverter.ConvertFromString(setting.KabeColor);
+        }
+
+        /// <summary>
+        /// 編集タブの備品用のグループを隠す
+        /// </summary>
+        private void SetEditRibbonItemsNeutral()
+        {
+            // 備品の編集中は編集の終わりで隠す
+            if (ViewModel.EdittingBihin != null) return;
+            EditRibbonGroupBox_BihinEdit.Visibility = Visibility.Collapsed;
+            EditRibbonGroupBox_ChangeBihinSize.Visibility = Visibility.Collapsed;
+            EditRibbonGroupBox_ChangeBihinPlace.Visibility = Visibility.Collapsed;
+            EditRibbonGroupBox_ChangeBihinPosType.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// データフォルダの下のフォルダをエクスプローラーで開く（無ければ作る）
+        /// </summary>
+        private void OpenFileDialog(string folder)
+        {
+            var path = Path.Combine(CommonUtils.GetDataDirectoryPath(), folder);
+            Directory.CreateDirectory(path);
+            System.Diagnostics.Process.Start("explorer.exe", path);
+        }
+
+        /// <summary>
+        /// 画像の効果をかけられる形式か（ベクター形式のEMF、SVGはかけない）
+        /// </summary>
+        private bool isAffectable(ImageType type)
+        {
+            return type != ImageType.EMF && type != ImageType.SVG;
+        }
+        #endregion
+
+        #region 入力の開始
+        /// <summary>
+        /// 部屋の入力（矩形、多角形、円弧）
+        /// </summary>
+        private void setInputHeyaType(HeyaUserControl.FormSelectArgs.selectType type)
+        {
+            if (cadView == null) return;
+            var tvm = InputTextEditController.ViewModel;
+            var fvm = InputHeyaFloorController.ViewModel;
+            var htvm = InputHeyaTexController.ViewModel;
+            var wvm = InputHeyaWallController.ViewModel;
+            switch (type)
+            {
+                case HeyaUserControl.FormSelectArgs.selectType.POLY:
+                    cadView.newOp(new CadView.RoomPolyOp(cadView, tvm, fvm, htvm, wvm));
+                    break;
+                case HeyaUserControl.FormSelectArgs.selectType.ARC:
+                    cadView.newOp(new CadView.RoomArcOp(cadView, tvm, fvm, htvm, wvm));
+                    break;
+                default:
+                    cadView.newOp(new CadView.RoomRectOp(cadView, tvm, fvm, htvm, wvm));
+                    break;
+            }
+        }
+
+        private void inputTategu(TateguUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.TateguOp(cadView, vm));
+        }
+
+        private void inputBihin(BihinUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.BihinOp(cadView, "備品入力", CadBihin.bihinGroup.bihin, vm));
+        }
+
+        private void inputGaikou(GaikouUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.BihinOp(cadView, "外構入力", CadBihin.bihinGroup.gaikou, vm));
+        }
+
+        private void inputHoui(HouiUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.BihinOp(cadView, "方位入力", CadBihin.bihinGroup.houi, vm));
+        }
+
+        /// <summary>
+        /// 階段の入力。部品は備品と同じ操作で置く（手書きの階段の入力操作は無い）
+        /// </summary>
+        private void inputKaidan(KaidanUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            if (vm?.Mode == KaidanMode.Auto)
+            {
+                cadView.newOp(new CadView.BihinOp(cadView, "階段入力", CadBihin.bihinGroup.kaidan, vm));
+            }
+            else
+            {
+                cadView.noOp();
+            }
+        }
+
+        /// <summary>
+        /// 部品を選んだ時、その部品を置く操作を始める（pathがnullなら選択を解除）
+        /// </summary>
+        private void selectBihin(string path, BihinUserControlViewModel vm)
+        {
+            var m = vm?.SelectedViewModel;
+            startBihin(path, "備品入力", CadBihin.bihinGroup.bihin, vm, m?.InitAnchor ?? CadElement.PosType.left_top, m?.Width ?? 0, m?.Height ?? 0);
+        }
+
+        private void selectBihin(string path, CadElement.PosType pos, HouiUserControlViewModel vm)
+        {
+            var m = vm?.SelectedViewModel;
+            startBihin(path, "方位入力", CadBihin.bihinGroup.houi, vm, pos, m?.Width ?? 0, m?.Height ?? 0);
+        }
+
+        private void selectGaikou(string path, GaikouUserControlViewModel vm)
+        {
+            var m = vm?.SelectedViewModel;
+            startBihin(path, "外構入力", CadBihin.bihinGroup.gaikou, vm, m?.InitAnchor ?? CadElement.PosType.left_top, m?.Width ?? 0, m?.Height ?? 0);
+        }
+
+        private void selectKaidan(string path, KaidanUserControlViewModel vm)
+        {
+            var m = vm?.SelectedViewModel;
+            startBihin(path, "階段入力", CadBihin.bihinGroup.kaidan, vm, m?.InitAnchor ?? CadElement.PosType.left_top, m?.Width ?? 0, m?.Height ?? 0);
+        }
+
+        private void startBihin(string path, string name, CadBihin.bihinGroup group, ViewModelBase vm, CadElement.PosType pos, double width, double height)
+        {
+            if (cadView == null) return;
+            var op = new CadView.BihinOp(cadView, name, group, vm);
+            if (path != null)
+            {
+                op.newBihin(path, pos, width, height);
+                InputBihinSizeController.SetBihinSize(width, height);
+            }
+            else
+            {
+                InputBihinSizeController.UnSetBihinSize();
+            }
+            cadView.newOp(op);
+        }
+
+        /// <summary>
+        /// 階段の種類（手書き・部品）が変わった時
+        /// </summary>
+        private void KaidanUserControl_OpChanged(KaidanUserControlViewModel vm)
+        {
+            inputKaidan(vm);
+        }
+
+        /// <summary>
+        /// 選択中の手書きの階段の値が変わった時、階段に反映する
+        /// </summary>
+        private void KaidanUserControl_PropertyChanged(KaidanUserControlViewModel vm)
+        {
+            var kaidan = vm.CadKaidan;
+            if (kaidan == null) return;
+            kaidan.Width = vm.Width;
+            kaidan.Position = vm.Position;
+            kaidan.FillColor = vm.ComboBackground;
+            kaidan.Cut = vm.Cut;
+            kaidan.Ikken = vm.Ikken;
+            kaidan.Magari = vm.Magari;
+            kaidan.IsReversed = vm.IsReversed;
+            kaidan.IsWithVector = vm.IsWithVector;
+            kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
+            kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
+            kaidan.DanArray[kaidan.PartIndex] = vm.Dan;
+            cadView?.redraw();
+        }
+
+        private void inputLine(SenUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.LineOp(cadView, vm));
+        }
+
+        private void inputRectLine(SenUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.LineRectOp(cadView, vm));
+        }
+
+        private void inputPolyLine(SenUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.LinePolyOp(cadView, vm));
+        }
+
+        private void inputArcLine(SenUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.LineArc2Op(cadView, vm));
+        }
+
+        private void inputCircleLine(SenUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.CircleCenterOp(cadView, vm));
+        }
+
+        private void inputKabeLine(KabeHasiraUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.KabeOp(cadView, vm));
+        }
+
+        private void inputKabeRect(KabeHasiraUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.KabeRectOp(cadView, vm));
+        }
+
+        private void inputKabePoly(KabeHasiraUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.KabePolyOp(cadView, vm));
+        }
+
+        private void inputKabeArc(KabeHasiraUserControlViewModel vm)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.KabeArcOp(cadView, vm));
+        }
+
+        /// <summary>
+        /// 柱の入力（柱の種類の図形を置く）
+        /// </summary>
+        private void inputHasira(KabeHasiraUserControlViewModel vm)
+        {
+            if (cadView == null || vm == null) return;
+            var op = new CadView.HasiraOp(cadView, vm);
+            op.newBihin(Path.Combine(CommonUtils.GetDataDirectoryPath(), CadBihin.GetHasiraPath(vm.InputType)));
+            cadView.newOp(op);
+        }
+
+        private void inputSunpou()
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.SunpouOp(cadView));
+        }
+
+        /// <summary>
+        /// 壁の削除（2点指定、範囲指定）
+        /// </summary>
+        private void inputKabeDelete(KabeDeleteUserControlViewModel vm)
+        {
+            if (cadView == null || vm == null) return;
+            if (vm.InputType == KabeDeleteInputType.Range)
+            {
+                cadView.newOp(new CadView.KabeDeleteRangeOp(cadView, vm));
+            }
+            else
+            {
+                cadView.newOp(new CadView.KabeDeleteOp(cadView, vm));
+            }
+        }
+        #endregion
     }
 }

@@ -111,7 +111,7 @@ namespace IxbeZo.CadLib {
 				return true;
 			}
 		}
-		class KabePolyOp : BasePolygonOp {
+		internal class KabePolyOp : BasePolygonOp {
 			public override string Name => "壁多角形入力";
 			private KabeHasiraUserControlViewModel vm;
 
@@ -204,7 +204,7 @@ namespace IxbeZo.CadLib {
 				return true;
 			}
 		}
-		class KabeArcOp : BaseArc2Op {
+		internal class KabeArcOp : BaseArc2Op {
 			public override string Name => "壁円弧入力";
 			private KabeHasiraUserControlViewModel vm;
 
@@ -226,7 +226,7 @@ namespace IxbeZo.CadLib {
 			}
 		}
 
-		class SunpouOp : BaseOp {
+		internal class SunpouOp : BaseOp {
 			public override string Name => "寸法入力";
 			private int state = 0;
 			protected Point[] points = new Point[3];

@@ -29,7 +29,7 @@ namespace IxbeZo.CadLib
         /// 建具入力の操作
         /// 始点、終点、確定
         /// </summary>
-        private partial class TateguOp : BaseOp
+        internal partial class TateguOp : BaseOp
         {
             /// <summary>始点を指示の状態</summary>
             public const int STATE_INPUT_POINT0 = 0;
@@ -475,7 +475,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 備品の入力操作
         /// </summary>
-        private class BihinOp : BaseOp
+        internal class BihinOp : BaseOp
         {
             public const int STATE_MODEL_SELECT = 0;
             public const int STATE_INPUT_POINT0 = 1;
@@ -876,7 +876,7 @@ namespace IxbeZo.CadLib
             }
         }
 
-        private class HasiraOp : BaseOp
+        internal class HasiraOp : BaseOp
         {
 
             protected int state;
@@ -1007,7 +1007,7 @@ namespace IxbeZo.CadLib
             }
         }
 
-        private class KabeOp : BaseLineOp
+        internal class KabeOp : BaseLineOp
         {
             public override string Name { get { return "壁入力"; } }
             IxbeZo.ViewModels.KabeHasiraUserControlViewModel vm;
@@ -1037,7 +1037,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 矩形で壁を入力する操作。
         /// </summary>
-        private partial class KabeRectOp : BaseRectOp
+        internal partial class KabeRectOp : BaseRectOp
         {
             public override string Name { get { return "壁矩形入力"; } }
 

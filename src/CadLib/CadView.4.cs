@@ -24,7 +24,7 @@ namespace IxbeZo.CadLib
 {
 	public partial class CadView : UserControl
 	{
-		private partial class KabeDeleteOp : CadView.BaseLineOp
+		internal partial class KabeDeleteOp : CadView.BaseLineOp
 		{
 			public override void leftButtonDown()
 			{
@@ -159,7 +159,7 @@ namespace IxbeZo.CadLib
 		/// Box wall delete: it deletes walls that lie wholly inside the dragged rectangle or that
 		/// cross one of its edges. It shows the box width and height as labels near the box.
 		/// </summary>
-		private class KabeDeleteRangeOp : CadView.BaseRectOp
+		internal class KabeDeleteRangeOp : CadView.BaseRectOp
 		{
 			public override string Name
 			{

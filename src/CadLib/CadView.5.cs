@@ -306,7 +306,7 @@ namespace IxbeZo.CadLib
         }
         #endregion
         #region CAD汎用追加処理
-        private class CadPasteCommand : CadCommand {
+        internal class CadPasteCommand : CadCommand {
             private Matrix mt;
             public CadPasteCommand(string message, CadFigure fig, Matrix mt) : base(message, fig) {
                 this.mt = mt;

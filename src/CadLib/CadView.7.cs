@@ -827,7 +827,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：線分
         /// </summary>
-        private class LineOp : BaseLineOp
+        internal class LineOp : BaseLineOp
         {
             public override string Name
             { get { return "線分入力"; } }
@@ -888,7 +888,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：多角形
         /// </summary>
-        private class LinePolyOp : BasePolygonOp
+        internal class LinePolyOp : BasePolygonOp
         {
             // 関連するビューモデルの参照
             SenUserControlViewModel vm;
@@ -921,7 +921,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：矩形
         /// </summary>
-        private class LineRectOp : BaseRectOp
+        internal class LineRectOp : BaseRectOp
         {
             public override string Name
             { get { return "矩形入力"; } }
@@ -952,7 +952,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：円弧（始点、終点、円弧上の点）
         /// </summary>
-        private class LineArc2Op : BaseArc2Op
+        internal class LineArc2Op : BaseArc2Op
         {
             public override string Name
             { get { return "円弧入力"; } }

@@ -168,7 +168,7 @@ namespace IxbeZo.CadLib
         /// 要素の形を変えるコマンド。対象の要素の実行前と実行後の複製を覚えて、
         /// 元に戻す・やり直すでは要素そのものに写し戻す(要素は図面の中で同じもののまま)
         /// </summary>
-        private abstract class CadTransformCommand : CadCommand
+        internal abstract class CadTransformCommand : CadCommand
         {
             // 対象の要素(nullのときは実行時の選択中の要素)
             protected List<CadElement> targets;

@@ -21,7 +21,7 @@ namespace IxbeZo.CadLib
     public partial class CadView : UserControl
     {
         // 描画するレイヤーの順（下から）
-        private static readonly CadFigure.Layer[] drawLayers = new CadFigure.Layer[] {
+        internal static readonly CadFigure.Layer[] drawLayers = new CadFigure.Layer[] {
             CadFigure.Layer.Back, CadFigure.Layer.Exterior, CadFigure.Layer.Floor, CadFigure.Layer.Wall,
             CadFigure.Layer.Wall_White, CadFigure.Layer.Joinery, CadFigure.Layer.Ceilling, CadFigure.Layer.Figure,
             CadFigure.Layer.Dimension, CadFigure.Layer.GuidLine,
@@ -642,19 +642,30 @@ namespace IxbeZo.CadLib
         }
 
         /// <summary>
-        /// 図面ファイル（XML）を開いて表示する
+        /// 図面ファイル（XML）を開いて表示する. 旧形式の図面（.mdz）は読み込んで新しい図面に変換する
         /// </summary>
         public void Open(string path)
         {
             CadDoc doc;
-            using (StreamReader sr = new StreamReader(path, new UTF8Encoding(false)))
+            if (System.IO.Path.GetExtension(path).ToLowerInvariant() == ".mdz")
             {
-                doc = (CadDoc)new XmlSerializer(typeof(CadDoc)).Deserialize(sr);
+                doc = new CadDoc(null);
+                ESZConverter oldDoc = new ESZConverter();
+                oldDoc.ZumenLoad(path);
+                oldDoc.gKabeW = (int)doc.CadSetting.KabeSize;
+                oldDoc.getCadDoc(doc);
             }
-            doc.setFigure();
+            else
+            {
+                using (StreamReader sr = new StreamReader(path, new UTF8Encoding(false)))
+                {
+                    doc = (CadDoc)new XmlSerializer(typeof(CadDoc)).Deserialize(sr);
+                }
+                doc.setFigure();
+                doc.SavedFullPath = path;
+                doc.SetSavedFlag();
+            }
             AppStorage.Instance.CadSetting = doc.CadSetting;
-            doc.SavedFullPath = path;
-            doc.SetSavedFlag();
             Cad = doc;
             Module = doc.CadSetting.Module;
             grid = module / Math.Max(1, doc.CadSetting.GridNumber);

@@ -282,7 +282,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：円（中心入力）
         /// </summary>
-        private class CircleCenterOp : BaseOp
+        internal class CircleCenterOp : BaseOp
         {
             // 代参照プロパティ＆メソッド定義
             // --------------------------------------------------------------------
@@ -723,7 +723,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：部屋矩形
         /// </summary>
-        private class RoomRectOp : BaseRectOp
+        internal class RoomRectOp : BaseRectOp
         {
             // 関連するビューモデルの参照
             TextEditControllerViewModel tvm;
@@ -981,7 +981,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：多角形
         /// </summary>
-        private class RoomPolyOp : BasePolygonOp
+        internal class RoomPolyOp : BasePolygonOp
         {
             // 関連するビューモデルの参照
             TextEditControllerViewModel tvm;
@@ -1141,7 +1141,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：部屋円弧
         /// </summary>
-        private class RoomArcOp : BaseArc2Op
+        internal class RoomArcOp : BaseArc2Op
         {
             // 関連するビューモデルの参照
             TextEditControllerViewModel tvm;
@@ -1193,7 +1193,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：建具
         /// </summary>
-        private partial class TateguOp : BaseOp
+        internal partial class TateguOp : BaseOp
         {
             public override string Name
             { get { return "建具入力"; } }

@@ -590,7 +590,7 @@ namespace IxbeZo.CadLib
             }
         }
 
-        private class InputActionCommand : CadCommand
+        internal class InputActionCommand : CadCommand
         {
             Action action;
             public InputActionCommand(string message, CadFigure fig, Action action) : base(message, fig)
@@ -603,7 +603,7 @@ namespace IxbeZo.CadLib
                 action();
             }
         }
-        private class DeleteCadElement : CadCommand
+        internal class DeleteCadElement : CadCommand
         {
             private List<CadElement> delList;
             public DeleteCadElement(string message, CadFigure fig) : base(message, fig)
@@ -629,7 +629,7 @@ namespace IxbeZo.CadLib
                 fig.deselect();
             }
         }
-        private class GroupingCommand : CadCommand
+        internal class GroupingCommand : CadCommand
         {
             public GroupingCommand(string message, CadFigure fig) : base(message, fig)
             {
@@ -663,7 +663,7 @@ namespace IxbeZo.CadLib
                 fig.setSelect(cg);
             }
         }
-        private class UngroupingCommand : CadCommand
+        internal class UngroupingCommand : CadCommand
         {
             public UngroupingCommand(string message, CadFigure fig) : base(message, fig)
             {
@@ -753,7 +753,7 @@ namespace IxbeZo.CadLib
             }
         }
 
-        private class RotateCommand : CadTransformCommand
+        internal class RotateCommand : CadTransformCommand
         {
             double kakudo;
             Point cp;
@@ -818,7 +818,7 @@ namespace IxbeZo.CadLib
                 }
             }
         }
-        private class ParallelDisplacementCommand : CadTransformCommand
+        internal class ParallelDisplacementCommand : CadTransformCommand
         {
             double step;
             Key direction;
@@ -857,7 +857,7 @@ namespace IxbeZo.CadLib
             }
         }
 
-        private class RoomCombineCommand : CadCommand
+        internal class RoomCombineCommand : CadCommand
         {
             CadView control;
             CadRoom room;
@@ -899,7 +899,7 @@ namespace IxbeZo.CadLib
                 return (false);
             }
         }
-        private class ModifyCadGeometryCommand : CadTransformCommand
+        internal class ModifyCadGeometryCommand : CadTransformCommand
         {
             private Action execAction;
             public ModifyCadGeometryCommand(string message, CadFigure fig) : base(message, fig)

@@ -407,8 +407,8 @@ namespace IxbeZo.CadLib
                         CadRoom retCad = new CadRoom();
                         // Bit 128 of drawSub selects a material wall. Within that, low nibble 6
                         // means handrail and 7 means dashed. Without bit 128 the wall is a body
-                        // wall.
-                        retCad.kabeType = (gDraws[dp].drawSub & 128) != 0 ? IxbeZo.Views.Info.KabeType.Zairyou : IxbeZo.Views.Info.KabeType.Taiheki;
+                        // wall, the editor's ordinary wall.
+                        retCad.kabeType = (gDraws[dp].drawSub & 128) != 0 ? IxbeZo.Views.Info.KabeType.Zairyou : IxbeZo.Views.Info.KabeType.Kabe;
                         if (retCad.kabeType == IxbeZo.Views.Info.KabeType.Zairyou)
                         {
                             if ((gDraws[dp].drawSub & 0xF) == 6)

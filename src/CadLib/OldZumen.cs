@@ -449,8 +449,10 @@ namespace IxbeZo.CadLib
                     short last = getInteger();
                     gDrawLinks = new DrawLinkRec[last + 1];
                     getUserStructArray(gDrawLinks);
-                    for (int n = last; n <= 15; n++)
+                    Array.Resize(ref gDrawLinks, Math.Max(last + 1, 16));
+                    for (int n = last + 1; n <= 15; n++)
                     {
+                        gDrawLinks[n] = new DrawLinkRec();
                         gDrawLinks[n].Count = 0;
                         gDrawLinks[n].root = -1;
                     }

@@ -253,6 +253,16 @@ namespace IxbeZo.Data
         }
         #endregion
 
+        #region 取り込み
+        /// <summary>
+        /// 行を取り込む. 主キーが同じ行は isOverwrite の時は置き換え、そうでなければ残す. 失敗時はロールバックしてfalse.
+        /// </summary>
+        public static bool ImportRows<T>(string connectionString, List<T> rows, bool isOverwrite) where T : class
+        {
+            return Execute(connectionString, db => rows.ForEach(x => Insert(db, x, null, isOverwrite ? "REPLACE" : "IGNORE")));
+        }
+        #endregion
+
         #region 共通
         /// <summary>
         /// テーブルの全行を取得
@@ -309,12 +319,12 @@ namespace IxbeZo.Data
         }
 
         /// <summary>
-        /// 行を追加する. skipColumn の列はデータベースに任せる.
+        /// 行を追加する. skipColumn の列はデータベースに任せる. conflict は主キーが同じ行がある時の扱い（REPLACE, IGNORE）.
         /// </summary>
-        private static void Insert(SQLiteConnection db, object entity, string skipColumn = null)
+        private static void Insert(SQLiteConnection db, object entity, string skipColumn = null, string conflict = null)
         {
             var columns = Columns(entity).Where(x => x.Key != skipColumn).ToList();
-            var sql = "INSERT INTO " + TableName(entity) + "(" + string.Join(", ", columns.Select(x => x.Key))
+            var sql = "INSERT " + (conflict == null ? "" : "OR " + conflict + " ") + "INTO " + TableName(entity) + "(" + string.Join(", ", columns.Select(x => x.Key))
                 + ") VALUES (" + string.Join(", ", columns.Select(x => "@" + x.Key)) + ")";
             using (var cmd = new SQLiteCommand(sql, db))
             {

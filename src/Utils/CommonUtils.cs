@@ -13,7 +13,7 @@ using System.Collections.Specialized;
 
 namespace IxbeZo.Utils
 {
-    public class CommonUtils
+    public static class CommonUtils
     {
         public static bool IsSketchWall = false;
 
@@ -280,7 +280,7 @@ namespace IxbeZo.Utils
             return false;
         }
 
-        public static Dictionary<string, string> ToDictionary(StringCollection sc)
+        public static Dictionary<string, string> ToDictionary(this StringCollection sc)
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
             if (sc.Count == 0)
@@ -298,7 +298,7 @@ namespace IxbeZo.Utils
             return result;
         }
 
-        public static StringCollection ToStringCollection(Dictionary<string, string> dic)
+        public static StringCollection ToStringCollection(this Dictionary<string, string> dic)
         {
             StringCollection sc = new StringCollection();
             foreach (var t in dic)

@@ -34,6 +34,16 @@ namespace IxbeZo.Views.Info
 		/// サイズのみ表示.
 		/// </summary>
 		SizeOnly,
+
+		/// <summary>
+		/// 旧形式の図面の部屋名（通常）.
+		/// </summary>
+		Normal,
+
+		/// <summary>
+		/// 旧形式の図面の部屋名（大）.
+		/// </summary>
+		Big,
 	}
 
 	/// <summary>

@@ -91,6 +91,8 @@ namespace IxbeZo.Views.Info
 		Tesuri,
 		/// <summary>間仕切線.</summary>
 		Dash,
+		/// <summary>材料壁(旧形式の図面の部屋).</summary>
+		Zairyou,
 	}
 
 	/// <summary>
