@@ -170,6 +170,20 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// 開いた・保存したファイルを最近使ったファイルの先頭にする（10件まで）
+        /// </summary>
+        private void AddRecentFile(string path)
+        {
+            var list = Properties.Settings.Default.RecentFiles ?? new System.Collections.Specialized.StringCollection();
+            list.Remove(path);
+            list.Insert(0, path);
+            while (list.Count > 10) list.RemoveAt(list.Count - 1);
+            Properties.Settings.Default.RecentFiles = list;
+            Properties.Settings.Default.Save();
+            ViewModel.RecentFiles = list.Cast<string>().ToList();
+        }
+
+        /// <summary>
         /// 上書き保存。バックステージの「名前を付けて保存」から呼ばれたときは保存先を選ぶ
         /// </summary>
         private void SaveCommand_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -191,11 +205,11 @@ namespace IxbeZo
         }
 
         /// <summary>
-        /// almevik版の上書き保存（契約の確認はしない）
+        /// almevik版の上書き保存（契約の確認は保存と同じ）
         /// </summary>
         private void AlmevikUpload(object parameter)
         {
-            if (CadView?.Cad == null) return;
+            if (CadView?.Cad == null || !AppStorage.Instance.Plan.CheckPlan(Data.Plan.CheckType.save, ViewModel)) return;
             string path = SaveDocument(false);
             if (path == null) return;
             AppStorage.Instance.Cloud?.UploadFileToCloud(path);
@@ -223,6 +237,7 @@ namespace IxbeZo
             CadView.Cad.SetSavedFlag();
             var doc = FindDocument(CadView);
             if (doc != null) doc.Title = Path.GetFileNameWithoutExtension(path);
+            AddRecentFile(path);
             return path;
         }
 
@@ -261,8 +276,7 @@ namespace IxbeZo
             if (CadView?.Cad == null) return;
             if (!IsBackstageTabOpen(BackstageTabType.OutputImage))
             {
-                Backstage.IsOpen = true;
-                BackstageTabControl.SelectedItem = BackTabImageOutput;
+                OpenBackstageTab(BackstageTabType.OutputImage);
                 return;
             }
             if (!AppStorage.Instance.Plan.CheckPlan(Data.Plan.CheckType.imageOut, ViewModel)) return;
@@ -281,7 +295,9 @@ namespace IxbeZo
             cs.PrintFillStyle = (int)vm.FloorStyle;
             cs.PrintFloorPattern = vm.IsCheckedFloorPattern;
             cs.PrintTatami = vm.IsCheckedTatami;
-            cs.PrintEffect = (int)vm.EffectType;
+            // 効果はベクター形式（EMF、SVG）にはかけない（アップロードと同じ）
+            ImageEffectType effect = isAffectable(vm.FileFormat) ? vm.EffectType : ImageEffectType.Non;
+            cs.PrintEffect = (int)effect;
             var size = (setting != null && setting.Size_width > 0 && setting.Size_height > 0) ?
                 new Size(setting.Size_width, setting.Size_height) : new Size(CadView.ActualWidth, CadView.ActualHeight);
 
@@ -294,7 +310,7 @@ namespace IxbeZo
             var bitmap = new RenderTargetBitmap((int)size.Width, (int)size.Height, 96, 96, PixelFormats.Pbgra32);
             bitmap.Render(DrawFigure(CadView, size));
             BitmapSource source = bitmap;
-            if (vm.EffectType == ImageEffectType.Grey)
+            if (effect == ImageEffectType.Grey)
             {
                 source = new FormatConvertedBitmap(bitmap, PixelFormats.Gray8, null, 0);
             }
@@ -420,7 +436,7 @@ namespace IxbeZo
         {
             if (cadView?.Cad == null) return;
             cadView.undo();
-            cadView.changeStateCallback?.Invoke();
+            CommandDone();
         }
 
         /// <summary>やり直す</summary>
@@ -428,7 +444,7 @@ namespace IxbeZo
         {
             if (cadView?.Cad == null) return;
             cadView.redo();
-            cadView.changeStateCallback?.Invoke();
+            CommandDone();
         }
 
         /// <summary>

@@ -467,6 +467,72 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// 下絵の編集（水平線指定回転・サイズ変更・基準点変更）
+        /// </summary>
+        private void SketchEditButton_Click(object sender, RoutedEventArgs e)
+        {
+            // Each button carries a SketchExplanationCmd in Tag and is handed to its operation,
+            // which releases the button when it finishes.
+            var button = (Fluent.ToggleButton)sender;
+            if (button.IsChecked != true)
+            {
+                cadView.noOp();
+                return;
+            }
+            switch ((SketchExplanationCmd)button.Tag)
+            {
+                case SketchExplanationCmd.Angle:
+                    cadView.newOp(new CadView.BackHorizontalOp(cadView, button));
+                    break;
+                case SketchExplanationCmd.Size:
+                    cadView.newOp(new CadView.BackSizeOp(cadView, button));
+                    break;
+                case SketchExplanationCmd.Point:
+                    cadView.newOp(new CadView.BackBasePointOp(cadView, button));
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// 下絵の削除
+        /// </summary>
+        private void SketchDeleteButton_Click(object sender, RoutedEventArgs e)
+        {
+            var backs = cadView.Cad.Figure.items.Where(x => x.drawLayer == CadFigure.Layer.Back).ToList();
+            if (backs.Count == 0) return;
+            new CadView.DeleteCadElement("下絵の削除", cadView.Cad.Figure, backs).invoke();
+            CommandDone();
+            SetSketchRibbon();
+        }
+
+        /// <summary>
+        /// 下絵の表示・非表示
+        /// </summary>
+        private void ShowSketchToggleButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            if (ShowSketchToggleButton.IsChecked == true)
+            {
+                cadView.Filter = cadView.Filter | FilterType.Sketch.MaskBit();
+            }
+            else
+            {
+                cadView.Filter = cadView.Filter & ~FilterType.Sketch.MaskBit();
+            }
+            cadView.redraw();
+        }
+
+        /// <summary>
+        /// 下絵の透明度
+        /// </summary>
+        private void ImageTranparentSlider_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            // 透明度を使えない契約では、ViewModelの透明度が戻される
+            if (!AppStorage.Instance.Plan.CheckPlan(Data.Plan.CheckType.imageTransparency, ViewModel)) return;
+            cadView?.redraw();
+        }
+
+        /// <summary>
         /// 入力項目が変わったらここでユーザコントロールを変更する（間仕切り）
         /// </summary>
         public void Heya_InputFormChanged(object sender, Views.HeyaUserControl.FormSelectArgs fsa)

@@ -835,6 +835,9 @@ namespace IxbeZo
             InputBihinSizeController.ViewModel.bihinSizeChanged = vm => cadView?.changeBihinSize((int)vm.WidthOfBihin, (int)vm.HeightOfBihin);
 
             NewDocument("図面" + AppStorage.FileIndex++);
+            // 選ぶ図面のタブが替わったら、その図面の設定に合わせる
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(LayoutDocumentPane.SelectedContentIndexProperty, typeof(LayoutDocumentPane))
+                .AddValueChanged(DocumentPane, (s, e) => documentSelected());
 
             // プランが変わったら画面とクラウドを合わせる
             AppStorage.Instance.changedPlan += changedPlan;
@@ -872,6 +875,18 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// 選んだ図面の設定を、設定の参照先とリボンに戻す
+        /// </summary>
+        private void documentSelected()
+        {
+            var setting = cadView?.Cad?.CadSetting;
+            if (setting == null) return;
+            AppStorage.Instance.CadSetting = setting;
+            MakeGridButtonsPanel(setting.GridNumberList.Count > 0 ? setting.GridNumberList : null, setting.GridNumber);
+            ReloadRibbonUI();
+        }
+
+        /// <summary>
         /// ドロップされたファイルを新しいタブで開く（旧形式の図面も同じOpenで開く）
         /// </summary>
         private void dragFile(string filePath)
@@ -882,6 +897,7 @@ namespace IxbeZo
                 view.Open(filePath);
                 view.ResetExFilter();
                 MakeGridButtonsPanel(null, view.Cad.CadSetting.GridNumber);
+                AddRecentFile(filePath);
             }
             catch (Exception e)
             {
@@ -1162,6 +1178,7 @@ namespace IxbeZo
             var fvm = InputHeyaFloorController.ViewModel;
             var htvm = InputHeyaTexController.ViewModel;
             var wvm = InputHeyaWallController.ViewModel;
+            setInputHeyaData(HeyaUserControl.Instance.ViewModel.Model);
             switch (type)
             {
                 case HeyaUserControl.FormSelectArgs.selectType.POLY:
@@ -1174,6 +1191,28 @@ namespace IxbeZo
                     cadView.newOp(new CadView.RoomRectOp(cadView, tvm, fvm, htvm, wvm));
                     break;
             }
+        }
+
+        /// <summary>
+        /// 入力欄に読み込んである部屋の種類
+        /// </summary>
+        private RoomList inputHeyaRoom;
+
+        /// <summary>
+        /// 部屋の一覧で選んだ部屋の種類を入力欄に読み込む（入力方法を変えただけのときは入力欄の変更を残す）
+        /// </summary>
+        private void setInputHeyaData(HeyaListViewModel model)
+        {
+            RoomList room = model?.Room;
+            if (room == null || room == inputHeyaRoom) return;
+            inputHeyaRoom = room;
+            InputTextEditController.isInput = true;
+            InputTextEditController.SetTextData(InputFontController, null, room, null);
+            // 部屋の種類は透明度を持たないので、新しい部屋と同じ不透明にする
+            InputHeyaFloorController.SetFloorData((HatchingStyleType)room.Floor_style, InputHeyaFloorController.ViewModel.HeyaFloorGradStyle, model.Color, CommonUtils.GetBrush(room.Floor_color), 1.0, null);
+            InputHeyaTexController.setTextureData(room.Texture == 1, room.Image_path, null);
+            InputHeyaWallController.setWallData((KabeType)room.Wall, null);
+            InputHeyaOtherController.setOhterData(room.Room_disp_name);
         }
 
         private void inputTategu(TateguUserControlViewModel vm)
@@ -1273,19 +1312,22 @@ namespace IxbeZo
         private void KaidanUserControl_PropertyChanged(KaidanUserControlViewModel vm)
         {
             var kaidan = vm.CadKaidan;
-            if (kaidan == null) return;
-            kaidan.Width = vm.Width;
-            kaidan.Position = vm.Position;
-            kaidan.FillColor = vm.ComboBackground;
-            kaidan.Cut = vm.Cut;
-            kaidan.Ikken = vm.Ikken;
-            kaidan.Magari = vm.Magari;
-            kaidan.IsReversed = vm.IsReversed;
-            kaidan.IsWithVector = vm.IsWithVector;
-            kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
-            kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
-            kaidan.DanArray[kaidan.PartIndex] = vm.Dan;
-            cadView?.redraw();
+            if (kaidan == null || cadView == null) return;
+            new CadView.ModifyCadGeometryCommand("階段の変更", cadView.Cad.Figure, () =>
+            {
+                kaidan.Width = vm.Width;
+                kaidan.Position = vm.Position;
+                kaidan.FillColor = vm.ComboBackground;
+                kaidan.Cut = vm.Cut;
+                kaidan.Ikken = vm.Ikken;
+                kaidan.Magari = vm.Magari;
+                kaidan.IsReversed = vm.IsReversed;
+                kaidan.IsWithVector = vm.IsWithVector;
+                kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
+                kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
+                kaidan.DanArray[kaidan.PartIndex] = vm.Dan;
+            }, kaidan).invoke();
+            cadView.redraw();
         }
 
         private void inputLine(SenUserControlViewModel vm)
@@ -1303,7 +1345,9 @@ namespace IxbeZo
         private void inputPolyLine(SenUserControlViewModel vm)
         {
             if (cadView == null) return;
-            cadView.newOp(new CadView.LinePolyOp(cadView, vm));
+            // 連続線は開いた線、多角形は閉じた線
+            if (vm?.InputType == LineInputType.Renzoku) cadView.newOp(new CadView.LineSerialOp(cadView, vm));
+            else cadView.newOp(new CadView.LinePolyOp(cadView, vm));
         }
 
         private void inputArcLine(SenUserControlViewModel vm)
@@ -1373,6 +1417,137 @@ namespace IxbeZo
             {
                 cadView.newOp(new CadView.KabeDeleteOp(cadView, vm));
             }
+        }
+        #endregion
+
+        #region 文字・敷地・範囲表示
+        /// <summary>
+        /// 文字入力の操作（フォントと枠の変更を入力中の文字に反映する）
+        /// </summary>
+        private CadView.StringOp stringOp;
+
+        /// <summary>
+        /// 文字入力ボタン：文字入力の操作を始め、フォントと枠のグループを表示する
+        /// </summary>
+        private void StringInputButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            var fvm = StringFontController.ViewModel;
+            stringOp = new CadView.StringOp(cadView, fvm);
+            // 既定のフォントを読んだ後で、フォントの変更を入力中の文字に反映する
+            fvm.fontChangeDelegate = StringFontChanged;
+            var font = AppStorage.Instance.CadSetting.StringFont;
+            StringTextDispStyleController.FrameBoxRibbonCheckBox.IsChecked = font.IsFraming;
+            StringTextDispStyleController.FrameTextRibbonCheckBox.IsChecked = font.IsFringing;
+            cadView.newOp(stringOp);
+            _StringFontGroupBox.Visibility = Visibility.Visible;
+            StringFontStyleGroupBox.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// 文字のフォントが変わった時、入力中の文字に反映する
+        /// </summary>
+        /// <param name="type">変わったプロパティの名前</param>
+        private void StringFontChanged(string type)
+        {
+            if (stringOp == null) return;
+            switch (type)
+            {
+                case "Font":
+                    stringOp.changeFont(TextElementType.FontFamily);
+                    break;
+                case "FontSize":
+                    stringOp.changeFont(TextElementType.FontSize);
+                    break;
+                case "IsBold":
+                    stringOp.changeFont(TextElementType.FontWeight);
+                    break;
+                case "IsItalic":
+                    stringOp.changeFont(TextElementType.FontStyle);
+                    break;
+                case "FontColorBrush":
+                    stringOp.changeFont(TextElementType.Foreground);
+                    break;
+                case "WithUnderLine":
+                    stringOp.changeFont(TextElementType.TextDecoration);
+                    break;
+                case "RTextAlignment":
+                    stringOp.changeFont(TextElementType.None);
+                    stringOp.alignmentChanged();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// 文字の枠・縁取りのチェックが変わった時、文字の設定と入力中の文字に反映する
+        /// </summary>
+        private void StringTextDispStyle_Click(object sender, RoutedEventArgs e)
+        {
+            var font = AppStorage.Instance.CadSetting?.StringFont;
+            if (font == null) return;
+            font.IsFraming = StringTextDispStyleController.FrameBoxRibbonCheckBox.IsChecked == true;
+            font.IsFringing = StringTextDispStyleController.FrameTextRibbonCheckBox.IsChecked == true;
+            stringOp?.frameChanged();
+            cadView?.redraw();
+        }
+
+        /// <summary>
+        /// 敷地入力ボタン：敷地の編集を始める。編集中なら終える
+        /// </summary>
+        private void ShikichiEditButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            if (ShikichiEditButton.IsChecked == true)
+            {
+                setupShikichiEditing();
+            }
+            else
+            {
+                // 敷地入力の操作を終えてから元の図面に戻す
+                cadView.selectOp();
+                cadView.newGroupOp(null);
+                LeftLayoutAnchorable.Content = null;
+                LeftLayoutAnchorable.Title = "";
+            }
+        }
+
+        /// <summary>
+        /// 敷地の編集。「敷地」の図面を表示し、敷地パネルと敷地入力の操作にする
+        /// </summary>
+        private void setupShikichiEditing()
+        {
+            ShikichiUserControl shikichiUserControl = ShikichiUserControl.Instance;
+            LeftLayoutAnchorable.Content = shikichiUserControl;
+            LeftLayoutAnchorable.Title = shikichiUserControl.Title;
+            var view = cadView;
+            var lastfig = view.Cad.LastFigure;
+            // 始めに「敷地」の図面に切り替え、終わりに元の図面に戻す
+            var callback = new CadView.ShikichiControlOp(new Action(() =>
+            {
+                view.Cad.LastFigure = view.Cad.getFigure("敷地");
+                view.FloorSettingButton.Visibility = Visibility.Hidden;
+                view.FloorScrollViewer.Visibility = Visibility.Hidden;
+                view.showFit();
+            }), new Action(() =>
+            {
+                view.Cad.SelectItems = new List<CadElement>();
+                view.Cad.LastFigure = lastfig;
+                view.FloorSettingButton.Visibility = Visibility.Visible;
+                view.FloorScrollViewer.Visibility = Visibility.Visible;
+                view.showFit();
+                ShikichiEditButton.IsChecked = false;
+            }));
+            view.newGroupOp(callback);
+            view.newOp(new CadView.ShikichiOp(view, shikichiUserControl.ViewModel));
+        }
+
+        /// <summary>
+        /// 範囲表示ボタン：指定した矩形の範囲を拡大して表示する操作にする
+        /// </summary>
+        private void ViewRectButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            cadView.newOp(new CadView.ViewRectOp(cadView));
         }
         #endregion
     }

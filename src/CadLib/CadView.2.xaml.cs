@@ -438,7 +438,7 @@ namespace IxbeZo.CadLib {
 				updateLabels();
 			}
 		}
-		class ViewRectOp : BaseRectOp {
+		internal class ViewRectOp : BaseRectOp {
 			public override string Name => "範囲表示";
 			private DoubleCollection dash = new DoubleCollection { 2, 2 };
 			private Cursor zoomcur;
@@ -583,7 +583,7 @@ namespace IxbeZo.CadLib {
 			}
 		}
 
-		class BackHorizontalOp : BaseLineOp {
+		internal class BackHorizontalOp : BaseLineOp {
 
 			private Fluent.ToggleButton tb;
 
@@ -645,7 +645,7 @@ namespace IxbeZo.CadLib {
 				tb.IsChecked = false;
 			}
 		}
-		class BackSizeOp : BaseLineOp {
+		internal class BackSizeOp : BaseLineOp {
 			Fluent.ToggleButton tb;
 
 			public override string Name => "サイズ変更";
@@ -706,7 +706,7 @@ namespace IxbeZo.CadLib {
 				tb.IsChecked = false;
 			}
 		}
-		class BackBasePointOp : BaseOp {
+		internal class BackBasePointOp : BaseOp {
 
 			private bool cancelled;
 

@@ -645,7 +645,7 @@ namespace IxbeZo.CadLib
 			private CadView.ShikichiOp op;
 		}
 
-		private class StringOp : CadView.BaseOp
+		internal class StringOp : CadView.BaseOp
 		{
 			public override string Name
 			{

@@ -858,7 +858,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 操作：連続線
         /// </summary>
-        private class LineSerialOp : BasePolygonOp
+        internal class LineSerialOp : BasePolygonOp
         {
             // 関連するビューモデルの参照
             SenUserControlViewModel vm;

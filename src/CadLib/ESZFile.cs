@@ -311,15 +311,16 @@ namespace IxbeZo.CadLib
             public short[] dan = new short[cDrawMax * 2 + 1];
         }
 
+        // 件数は呼び出し側が本体の前に読んで入れる（本体としては読まない）
         public class esSekisanTableType
         {
-            public short RecordCount;
+            public short RecordCount { get; set; }
         }
 
         public class esBukkenRecType
         {
-            public short KyoutuuCount;
-            public short DefSheetRecCount;
+            public short KyoutuuCount { get; set; }
+            public short DefSheetRecCount { get; set; }
         }
 
         // 変換で使わないデータ

@@ -26,6 +26,12 @@ namespace IxbeZo.Properties {
 		}
 
 		[UserScopedSetting]
+		public StringCollection RecentFiles {
+			get { return (StringCollection)this["RecentFiles"]; }
+			set { this["RecentFiles"] = value; }
+		}
+
+		[UserScopedSetting]
 		[DefaultSettingValue("##.##")]
 		public string User_AreaFormat {
 			get { return (string)this["User_AreaFormat"]; }

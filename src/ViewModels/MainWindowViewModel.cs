@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -34,7 +36,8 @@ namespace IxbeZo
         private PlanType plan;
         private HeyaStyleType styleType;
         private int heyaPitchSize;
-        private int imgTransparent;
+        private int imgTransparent = 10;
+        private List<string> recentFiles = (Properties.Settings.Default.RecentFiles ?? new StringCollection()).Cast<string>().ToList();
         private FontFamily heyaFont;
         private double heyaFontSize;
         private Brush heyaFontColor;
@@ -331,6 +334,19 @@ namespace IxbeZo
             {
                 if (imgTransparent == value) return;
                 imgTransparent = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// 最近使ったファイル（新しい順）
+        /// </summary>
+        public List<string> RecentFiles
+        {
+            get { return recentFiles; }
+            set
+            {
+                recentFiles = value;
                 RaisePropertyChanged();
             }
         }

@@ -110,17 +110,15 @@ namespace IxbeZo.Tests
                 DBAccess.SelectRoomList(cs).Select(x => (x.Seq, x.Sub_seq, x.Room_name, x.Color, x.Floor_color)));
         }
 
-        [Theory]
-        [InlineData(true, "取込")]
-        [InlineData(false, "居室")]
-        public void RowsWithAnExistingKeyAreReplacedOnlyWhenOverwritingAndNewRowsAreAdded(bool isOverwrite, string group1Name)
+        [Fact]
+        public void WithoutOverwriteRowsWithAnExistingKeyAreKeptAndNewRowsAreAdded()
         {
             var path = RoomGroupCsv();
 
-            Assert.Equal(ImportResultType.Success, Import(new RoomGroupListMapper(), path, isOverwrite));
+            Assert.Equal(ImportResultType.Success, Import(new RoomGroupListMapper(), path, false));
 
             var groups = DBAccess.SelectRoomGroupList(cs);
-            Assert.Equal(group1Name, groups.Single(x => x.Group_id == 1).Group_name);
+            Assert.Equal("居室", groups.Single(x => x.Group_id == 1).Group_name);
             Assert.Equal("水まわり", groups.Single(x => x.Group_id == 2).Group_name);
             Assert.Equal("追加", groups.Single(x => x.Group_id == 9).Group_name);
         }

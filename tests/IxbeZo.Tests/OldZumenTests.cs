@@ -60,7 +60,7 @@ namespace IxbeZo.Tests
             return oz;
         }
 
-        // 版、グリッド、マップ、部屋2件、描画2件、描画リンク(12件まで)
+        // 版、グリッド、マップ、部屋2件、積算、描画2件、描画リンク(12件まで)
         private void WriteZumen()
         {
             Shorts(17, 30);
@@ -78,13 +78,15 @@ namespace IxbeZo.Tests
                 Shorts(3, 0, 11, 1);
                 w.Write(455);
             }
+            // 積算テーブル: 件数は本体の前に一度だけ
+            Shorts(15, 3);
             Shorts(6, 1);
             Draw(1, 0, -1, 1, 0, 0, 1820, 0, 1820, 1820, 0, 1820);
             Draw(1, 1, 0, -1, 0, 0, 910, 0, 910, 910);
             Shorts(33, 11);
             for (short n = 0; n <= 11; n++)
             {
-                Shorts(n == 1 ? (short)0 : (short)-1, (short)(n == 1 ? 2 : 0));
+                Shorts(n == 1 ? (short)0 : n == 11 ? (short)1 : (short)-1, (short)(n == 1 ? 2 : 0));
             }
         }
 
@@ -110,9 +112,9 @@ namespace IxbeZo.Tests
             Assert.Equal(1, oz.gDraws[1].infoIndex);
             Assert.Equal(-1, oz.gDraws[1].nextLink);
             Assert.Equal(0, oz.gDrawLinks[1].root);
-            // 描画リンクが12件しかないファイルでも16件目までそろう（足りない分は空）
+            // 描画リンクが12件しかないファイルでも16件目までそろう（読んだ件は残り、足りない分は空）
             Assert.Equal(16, oz.gDrawLinks.Length);
-            Assert.Equal(-1, oz.gDrawLinks[11].root);
+            Assert.Equal(1, oz.gDrawLinks[11].root);
             Assert.All(new[] { 12, 13, 14, 15 }, n => Assert.Equal(-1, oz.gDrawLinks[n].root));
         }
 
