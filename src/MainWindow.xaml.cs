@@ -884,6 +884,8 @@ namespace IxbeZo
             AppStorage.Instance.CadSetting = setting;
             MakeGridButtonsPanel(setting.GridNumberList.Count > 0 ? setting.GridNumberList : null, setting.GridNumber);
             ReloadRibbonUI();
+            // 敷地の編集は図面ごとなので、敷地入力ボタンを選んだ図面に合わせる
+            ShikichiEditButton.IsChecked = cadView.groupOp is CadView.ShikichiControlOp;
         }
 
         /// <summary>
