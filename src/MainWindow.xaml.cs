@@ -833,6 +833,7 @@ namespace IxbeZo
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             ViewModel.fontCon = StringFontController;
             InputBihinSizeController.ViewModel.bihinSizeChanged = vm => cadView?.changeBihinSize((int)vm.WidthOfBihin, (int)vm.HeightOfBihin);
+            setupPanelEditing();
 
             NewDocument("図面" + AppStorage.FileIndex++);
             // 選ぶ図面のタブが替わったら、その図面の設定に合わせる
@@ -923,6 +924,7 @@ namespace IxbeZo
             // 備品の編集中は編集の終わりで元に戻す
             if (ViewModel.EdittingBihin != null) return;
             var sel = view.Cad.SelectItems;
+            setPanelSelectData();
             if (view.isSelectOp() && sel != null && sel.Count == 1 && sel[0] is CadBihin)
             {
                 EditRibbonGroupBox_BihinEdit.Visibility = Visibility.Visible;
@@ -934,6 +936,120 @@ namespace IxbeZo
             {
                 SetEditRibbonItemsNeutral();
             }
+        }
+
+        /// <summary>
+        /// 一つだけ選んだ要素（選択の操作中でなければnull）
+        /// </summary>
+        private CadElement selectedOne()
+        {
+            var sel = cadView?.Cad?.SelectItems;
+            return sel?.Count == 1 && cadView.isSelectOp() ? sel[0] : null;
+        }
+
+        /// <summary>
+        /// 一つだけ選んだ要素の種類の入力パネルが出ていれば、パネルをその要素の編集にする
+        /// </summary>
+        private void setPanelSelectData()
+        {
+            var panel = LeftLayoutAnchorable.Content;
+            switch (selectedOne())
+            {
+                case CadTategu t when panel is TateguUserControl tu:
+                    tu.SetSelectData(t);
+                    break;
+                case CadDraws d when panel is KabeHasiraUserControl kh:
+                    kh.SetSelectData(d);
+                    break;
+                case CadKaidan k when panel is KaidanUserControl ku:
+                    // 階段の選択解除で外れるので、選ぶたびに付け直す
+                    ku.kaidanPropertyChanged -= KaidanUserControl_PropertyChanged;
+                    ku.kaidanPropertyChanged += KaidanUserControl_PropertyChanged;
+                    ku.SetSelectData(k);
+                    break;
+                case CadBihin b when b.isKaidan() && panel is KaidanUserControl ku:
+                    ku.SetSelectData(b);
+                    break;
+                case CadBihin b when b.isBihin() && panel is BihinUserControl bu:
+                    bu.SetSelectData(b);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// 編集中のパネルの値が変わった時、選択中の要素に反映する（一度だけ登録）
+        /// </summary>
+        private void setupPanelEditing()
+        {
+            var tategu = TateguUserControl.Instance;
+            tategu.ViewModel.dataChanged = vm => modifySelected("建具の変更", tategu.SelectMode, tategu.ViewModel.CadTategu, () => applyTategu(tategu.ViewModel));
+            var kabe = KabeHasiraUserControl.Instance;
+            kabe.ViewModel.dataChanged = vm => modifySelected("壁の変更", kabe.SelectMode, kabe.ViewModel.CadDraws, () => applyKabe(kabe.ViewModel));
+            var bihin = BihinUserControl.Instance;
+            bihin.ViewModel.dataChanged = vm => modifySelected("備品の変更", bihin.SelectMode, bihin.ViewModel.CadBihin, () => applyBihin(bihin.ViewModel.CadBihin, bihin.ViewModel.SelectedViewModel));
+            var kaidan = KaidanUserControl.Instance.ViewModel;
+            kaidan.dataChanged = vm => modifySelected("階段の変更", kaidan.SelectMode, kaidan.CadBihin, () => applyBihin(kaidan.CadBihin, kaidan.SelectedViewModel));
+        }
+
+        /// <summary>
+        /// 選択中の要素がパネルの編集しているものなら変更する。変わった時だけ元に戻せるように覚える
+        /// </summary>
+        private void modifySelected(string name, bool selectMode, CadElement ce, Action action)
+        {
+            if (!selectMode || ce == null || selectedOne() != ce) return;
+            var command = new CadView.ModifyCadGeometryCommand(name, cadView.Cad.Figure);
+            command.begin();
+            action();
+            ce.modified();
+            command.done();
+            cadView.redraw();
+        }
+
+        /// <summary>
+        /// 建具パネルの選択を建具に（建具入力の操作と同じ属性）
+        /// </summary>
+        private void applyTategu(TateguUserControlViewModel vm)
+        {
+            var t = vm.CadTategu;
+            if (vm.SelectedTateguList == null) return;
+            t.name = vm.SelectedTateguList.Tategu_name;
+            t.groupName = vm.TateguGroupLists[(int)vm.TateguType].Group_name;
+            t.tateguId = Tategu.getSeq(vm);
+            t.isAmado = vm.IsCheckedAmado;
+            t.isKousi = vm.IsCheckedKousi;
+            t.isCenter = vm.IsCheckedCenter;
+            t.isFrame = vm.IsCheckedWall;
+            t.isUpside = vm.IsCheckedDashLine;
+        }
+
+        /// <summary>
+        /// 壁パネルの色と厚さを壁に（部分壁の属性も作り直す）
+        /// </summary>
+        private void applyKabe(KabeHasiraUserControlViewModel vm)
+        {
+            var kabe = vm.CadDraws;
+            var wall = kabe.getLayerAttr(CadFigure.Layer.Wall)?.Find(x => x.strokeType == KabeDeleteType.None);
+            var white = kabe.getLayerAttr(CadFigure.Layer.Wall_White)?.Find(x => x.strokeType == KabeDeleteType.None);
+            if (wall == null) return;
+            wall.color = vm.ComboBackground;
+            wall.PenSize = vm.ComboThickness;
+            if (white != null) white.PenSize = vm.ComboThickness - CadDoc.whiteOffset;
+            CadDraws.AddAllWallAttr(kabe);
+        }
+
+        /// <summary>
+        /// パネルで選んだ部品と基準位置を配置済みの部品に（部品が替われば図形と大きさも）
+        /// </summary>
+        private void applyBihin(CadBihin b, BihinViewListModel m)
+        {
+            if (m == null) return;
+            if (b.relativePath != m.RelativePath)
+            {
+                b.figure = CadFigure.Load(m.Path);
+                b.name = m.Name;
+                b.initialize(m.Path);
+            }
+            b.posType = m.InitAnchor;
         }
 
         /// <summary>
