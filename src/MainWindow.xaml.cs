@@ -1326,6 +1326,8 @@ namespace IxbeZo
             inputHeyaRoom = room;
             InputTextEditController.isInput = true;
             InputTextEditController.SetTextData(InputFontController, null, room, null);
+            // 部屋名の欄は部屋の種類を読み込んでから使える（部屋名の元が無いと欄の処理が動かない）
+            InputTextEditController.IsEnabled = true;
             // 部屋の種類は透明度を持たないので、新しい部屋と同じ不透明にする
             InputHeyaFloorController.SetFloorData((HatchingStyleType)room.Floor_style, InputHeyaFloorController.ViewModel.HeyaFloorGradStyle, model.Color, CommonUtils.GetBrush(room.Floor_color), 1.0, null);
             InputHeyaTexController.setTextureData(room.Texture == 1, room.Image_path, null);
@@ -1431,20 +1433,21 @@ namespace IxbeZo
         {
             var kaidan = vm.CadKaidan;
             if (kaidan == null || cadView == null) return;
-            new CadView.ModifyCadGeometryCommand("階段の変更", cadView.Cad.Figure, () =>
-            {
-                kaidan.Width = vm.Width;
-                kaidan.Position = vm.Position;
-                kaidan.FillColor = vm.ComboBackground;
-                kaidan.Cut = vm.Cut;
-                kaidan.Ikken = vm.Ikken;
-                kaidan.Magari = vm.Magari;
-                kaidan.IsReversed = vm.IsReversed;
-                kaidan.IsWithVector = vm.IsWithVector;
-                kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
-                kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
-                kaidan.DanArray[kaidan.PartIndex] = vm.Dan;
-            }, kaidan).invoke();
+            // 変わった時だけ元に戻せるように覚える
+            var command = new CadView.ModifyCadGeometryCommand("階段の変更", cadView.Cad.Figure, null, kaidan);
+            command.begin();
+            kaidan.Width = vm.Width;
+            kaidan.Position = vm.Position;
+            kaidan.FillColor = vm.ComboBackground;
+            kaidan.Cut = vm.Cut;
+            kaidan.Ikken = vm.Ikken;
+            kaidan.Magari = vm.Magari;
+            kaidan.IsReversed = vm.IsReversed;
+            kaidan.IsWithVector = vm.IsWithVector;
+            kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
+            kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
+            kaidan.DanArray[kaidan.PartIndex] = vm.Dan;
+            command.done();
             cadView.redraw();
         }
 

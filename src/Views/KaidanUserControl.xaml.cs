@@ -106,6 +106,8 @@ namespace IxbeZo.Views
         /// </summary>
         private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // 部品リストの選択の変更もここまで上がってくるので、タブの変更だけを扱う
+            if (e.Source != this.TabCon) return;
             var tabControl = (TabControl)sender;
             var selectedTabItem = (TabItem)tabControl.SelectedItem;
             if (tabControl.SelectedIndex < 0)

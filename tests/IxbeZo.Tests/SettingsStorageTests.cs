@@ -35,6 +35,9 @@ namespace IxbeZo.Tests
             Assert.NotEmpty(storage.UserRoomGroupList);
             Assert.NotEmpty(storage.UserTateguList);
             Assert.Equal(13, storage.UserFloorList.Count(x => x.Available == 1));
+            // No furniture ships: its lists are empty, not null, since the furniture panels read them at start.
+            Assert.Empty(storage.UserBihinGroupList);
+            Assert.Empty(storage.UserBihinList);
         }
     }
 }

@@ -70,8 +70,8 @@ namespace IxbeZo.Data.Storage {
 			var roomGroupList = DBAccess.SelectRoomGroupList(cs);
 			var roomList = DBAccess.SelectRoomList(cs);
 			var roomListName = DBAccess.SelectRoomListName(cs);
-			var bihinGroupList = DBAccess.SelectBihinGroupList(cs);
-			var bihinList = DBAccess.SelectBihinList(cs);
+			var bihinGroupList = DBAccess.Select<BihinGroupList>(cs);
+			var bihinList = DBAccess.Select<BihinList>(cs);
 			var tateguGroupList = DBAccess.Select<TateguGroupList>(cs);
 			var tateguList = DBAccess.Select<TateguList>(cs);
 			var floorList = DBAccess.Select<FloorList>(cs);
