@@ -730,6 +730,14 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// ファイルでバックステージを開いた時は情報のタブから始める（上書き保存・終了のタブをもう一度選べるように）
+        /// </summary>
+        private void FileButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (Backstage.IsOpen) BackstageTabControl.SelectedIndex = 0;
+        }
+
+        /// <summary>
         /// バックステージを開いて、その種類のタブを表示する
         /// </summary>
         private void OpenBackstageTab(BackstageTabType type)
