@@ -1360,7 +1360,7 @@ namespace IxbeZo
         }
 
         /// <summary>
-        /// 階段の入力。部品は備品と同じ操作で置く（手書きの階段の入力操作は無い）
+        /// 階段の入力。部品は備品と同じ操作で置き、手書きは階段の線を入力する
         /// </summary>
         private void inputKaidan(KaidanUserControlViewModel vm)
         {
@@ -1371,7 +1371,7 @@ namespace IxbeZo
             }
             else
             {
-                cadView.noOp();
+                cadView.newOp(new CadView.KaidanOp(cadView, vm));
             }
         }
 

@@ -987,6 +987,67 @@ namespace IxbeZo.CadLib
         }
         #endregion
 
+        #region 階段の入力
+        /// <summary>
+        /// 操作：手書きの階段（階段の線を連続線で入力し、最後の点をもう一度クリックで確定）
+        /// </summary>
+        internal class KaidanOp : BasePolygonOp
+        {
+            public override string Name
+            { get { return "階段入力"; } }
+
+            // 関連するビューモデルの参照
+            KaidanUserControlViewModel vm;
+
+            public KaidanOp(CadView control, KaidanUserControlViewModel vm) : base(control)
+            {
+                this.vm = vm;
+                this.isClosed = false;
+            }
+
+            /// <summary>
+            /// パネルの値で階段を追加する。辺の段数は一間（モジュールの２倍）の段数から長さに合わせ、
+            /// 曲がりの点は曲がり段、始点と終点は0
+            /// </summary>
+            public override bool storeData()
+            {
+                if (points.Count < 2)
+                {
+                    return false;
+                }
+                CadKaidan kaidan = new CadKaidan();
+                CadGeometry cg = new CadGeometry();
+                kaidan.DanArray = new int[points.Count * 2 - 1];
+                for (int i = 0; i < points.Count; i++)
+                {
+                    cg.Add(new GeomPoint() { Point = points[i] });
+                    if (i == 0) continue;
+                    // 長さのない辺があれば追加しない
+                    double len = (points[i] - points[i - 1]).Length;
+                    if (CadCom.almostZero(len))
+                    {
+                        return false;
+                    }
+                    kaidan.DanArray[2 * i - 1] = Math.Max(1, (int)Math.Round(len * vm.Ikken / (control.module * 2)));
+                    if (i + 1 < points.Count) kaidan.DanArray[2 * i] = vm.Magari;
+                }
+                kaidan.geo = cg;
+                kaidan.Width = vm.Width;
+                kaidan.Position = vm.Position;
+                kaidan.Cut = vm.Cut;
+                kaidan.FillColor = vm.ComboBackground;
+                kaidan.Ikken = vm.Ikken;
+                kaidan.Magari = vm.Magari;
+                kaidan.IsReversed = vm.IsReversed;
+                kaidan.IsWithVector = vm.IsWithVector;
+                kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
+                kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
+                new InputCadElement(this.Name, control.cad.Figure, kaidan).invoke();
+                return true;
+            }
+        }
+        #endregion
+
         #region 敷地
         public partial class ShikichiOp
         {

@@ -32,8 +32,8 @@ namespace IxbeZo.ViewModels
         /// </summary>
         public void Initialize()
         {
-            // The setting is read but not applied, so the arrow always starts unchecked.
             var setting = SettingsStorage.Instance.UserSetting;
+            IsCheckedArrow = setting.Kaidan_arrow == 1;
         }
         #endregion Private Method
 

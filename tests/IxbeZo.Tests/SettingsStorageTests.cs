@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using IxbeZo.Data;
 using IxbeZo.Data.Storage;
+using IxbeZo.ViewModels;
 using Xunit;
 
 namespace IxbeZo.Tests
@@ -38,6 +40,22 @@ namespace IxbeZo.Tests
             // No furniture ships: its lists are empty, not null, since the furniture panels read them at start.
             Assert.Empty(storage.UserBihinGroupList);
             Assert.Empty(storage.UserBihinList);
+        }
+
+        [Fact]
+        public void StairSettingShowsTheStoredArrow()
+        {
+            Directory.CreateDirectory(dataDir);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDir);
+            var storage = SettingsStorage.Instance;
+            storage.Load();
+            var setting = storage.UserSetting;
+            setting.Kaidan_arrow = 1;
+            DBAccess.UpdateSetting(DBAccess.GetUserConnectionString(), setting);
+            storage.Load();
+
+            // The backstage stair setting starts checked, so its 更新 writes the stored 1 back.
+            Assert.True(new KaidanSettingViewModel().IsCheckedArrow);
         }
     }
 }
