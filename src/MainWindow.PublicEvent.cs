@@ -55,10 +55,9 @@ namespace IxbeZo
                         Backstage.IsOpen = false;
                         break;
                     }
-                    // This writes back to the path the drawing was last saved to, and the saved
-                    // flag is set only after that write returns.
-                    this.CadView.Save(this.CadView.Cad.SavedFullPath);
-                    CadView.Cad.SetSavedFlag();
+                    // 保存コマンドと同じく、保存先が無い・古い形式（.mdz）のときは保存先を選ぶ
+                    string resavePath = SaveDocument(false);
+                    if (resavePath != null) AppStorage.Instance.Cloud?.UploadFileToCloud(resavePath);
                     Backstage.IsOpen = false;
                     break;
 

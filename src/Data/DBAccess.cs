@@ -6,6 +6,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using IxbeZo.Constants;
 using IxbeZo.Utils;
 
 namespace IxbeZo.Data
@@ -29,6 +30,12 @@ namespace IxbeZo.Data
         /// データベースが無い時に実行する、テーブル作成と初期データのスクリプト（埋め込みリソース）
         /// </summary>
         private const string CREATE_SCRIPT = "IxbeZo.Data.IxbeZoDB.sql";
+
+        /// <summary>
+        /// データベースを作る時にデータフォルダに書き出すファイル（備品・柱の図形とテクスチャー）の埋め込みリソース名の前置き.
+        /// 続きはデータフォルダからの相対パス
+        /// </summary>
+        private const string DATA_FILES = "IxbeZo.Data.Files";
 
         #region 接続文字列
         /// <summary>
@@ -74,8 +81,29 @@ namespace IxbeZo.Data
                     }
                     db.Close();
                 }
+                WriteDataFiles();
             }
             return connectionString;
+        }
+
+        /// <summary>
+        /// 初期データの備品が指す図形ファイル、柱の図形、テクスチャーを書き出し、追加備品フォルダを作る
+        /// </summary>
+        private static void WriteDataFiles()
+        {
+            var dataDirectory = CommonUtils.GetDataDirectoryPath();
+            var assembly = Assembly.GetExecutingAssembly();
+            foreach (var name in assembly.GetManifestResourceNames().Where(x => x.StartsWith(DATA_FILES)))
+            {
+                var path = Path.Combine(new[] { dataDirectory }.Concat(name.Substring(DATA_FILES.Length + 1).Split('\\', '/')).ToArray());
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                using (var stream = assembly.GetManifestResourceStream(name))
+                using (var file = File.Create(path))
+                {
+                    stream.CopyTo(file);
+                }
+            }
+            Directory.CreateDirectory(Path.Combine(dataDirectory, CommonConst.FOLDER_NAME_ADDITIONAL_BIHIN));
         }
         #endregion
 

@@ -39,9 +39,9 @@ namespace IxbeZo.Tests
             Assert.Contains(DBAccess.SelectRoomListName(cs), x => x.List_seq == setting.Room_list_seq);
             Assert.NotEmpty(DBAccess.SelectRoomList(cs).Where(x => x.Seq == setting.Room_list_seq));
             Assert.NotEmpty(DBAccess.SelectRoomGroupList(cs));
-            // No furniture ships: both empty tables read as null, which is what lets Conversion import.
-            Assert.Null(DBAccess.SelectBihinGroupList(cs));
-            Assert.Null(DBAccess.SelectBihinList(cs));
+            // The shipped furniture is in both tables, so Conversion finds them filled and imports nothing.
+            Assert.NotNull(DBAccess.SelectBihinGroupList(cs));
+            Assert.NotNull(DBAccess.SelectBihinList(cs));
         }
 
         [Fact]
@@ -62,15 +62,16 @@ namespace IxbeZo.Tests
         [Fact]
         public void InsertBihinListAssignsSeqAndUpdateBihinListChangesThatRow()
         {
+            var last = DBAccess.SelectBihinList(cs).Max(x => x.Seq);
             Assert.True(DBAccess.InsertBihinList(cs, new BihinList { Bihin_name = "a", Path = @"追加備品\a.fig", Group_id = 1 }));
             Assert.True(DBAccess.InsertBihinList(cs, new BihinList { Bihin_name = "b", Path = @"追加備品\b.fig", Group_id = 1 }));
 
-            var list = DBAccess.SelectBihinList(cs);
-            Assert.Equal(new[] { 1, 2 }, list.Select(x => x.Seq));
+            var list = DBAccess.SelectBihinList(cs).Where(x => x.Seq > last).ToList();
+            Assert.Equal(new[] { last + 1, last + 2 }, list.Select(x => x.Seq));
 
             list[1].Bihin_name = "c";
             Assert.True(DBAccess.UpdateBihinList(cs, list[1]));
-            Assert.Equal(new[] { "a", "c" }, DBAccess.SelectBihinList(cs).Select(x => x.Bihin_name));
+            Assert.Equal(new[] { "a", "c" }, DBAccess.SelectBihinList(cs).Where(x => x.Seq > last).Select(x => x.Bihin_name));
         }
 
         [Fact]

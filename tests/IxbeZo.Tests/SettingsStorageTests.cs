@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using IxbeZo.Data.Storage;
 using Xunit;
 
@@ -35,9 +36,35 @@ namespace IxbeZo.Tests
             Assert.NotEmpty(storage.UserRoomGroupList);
             Assert.NotEmpty(storage.UserTateguList);
             Assert.Equal(13, storage.UserFloorList.Count(x => x.Available == 1));
-            // No furniture ships: its lists are empty, not null, since the furniture panels read them at start.
-            Assert.Empty(storage.UserBihinGroupList);
-            Assert.Empty(storage.UserBihinList);
+        }
+
+        [Fact]
+        public void FirstLoadListsTheShippedItemsUnderEachPanelsFilterWithTheirFiles()
+        {
+            Directory.CreateDirectory(dataDir);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDir);
+            var storage = SettingsStorage.Instance;
+            storage.Load();
+            var groups = storage.UserBihinGroupList;
+            var items = storage.UserBihinList;
+
+            // 備品: the panel starts on group 1 of tab 0; each of its group buttons needs an icon (ids 1-14).
+            Assert.Contains(groups, x => x.Group_id == 1 && x.Gaikou == 0 && x.Tab_code == 0);
+            Assert.All(groups.Where(x => x.Gaikou == 0 && (x.Tab_code == 0 || x.Tab_code == 1)), x => Assert.InRange(x.Group_id, 1, 14));
+            Assert.Contains(items, x => x.Group_id == 1 && x.Visibility == 1 && x.Kaidan != 1);
+            // 外構: the first group whose gaikou flag is 1.
+            var gaikou = groups.Where(x => x.Gaikou == 1).OrderBy(x => x.Disp_code).First();
+            Assert.Contains(items, x => x.Group_id == gaikou.Group_id && x.Visibility == 1 && x.Kaidan != 1);
+            // 方位 and the 階段 部品 tab.
+            Assert.Contains(items, x => x.Houi == 1);
+            Assert.Contains(items, x => x.Kaidan == 1);
+
+            // Every listed figure, each column radio's figure and a texture are in the data folder.
+            var figures = items.Select(x => x.Path.Replace('\\', Path.DirectorySeparatorChar))
+                .Concat(new[] { "柱", "ポーチ柱", "床柱", "管柱", "階段柱", "通し柱" }.Select(x => Path.Combine("柱", x + ".fig")));
+            Assert.All(figures, x => Assert.Equal("CadFigure", XDocument.Load(Path.Combine(dataDir, x)).Root.Name.LocalName));
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(dataDir, "Texture")));
+            Assert.True(Directory.Exists(Path.Combine(dataDir, "追加備品")));
         }
     }
 }

@@ -357,7 +357,7 @@ namespace IxbeZo.Views.Dialog
             this.ViewModel.BihinList.Path = Path.Combine(CommonConst.FOLDER_NAME_ADDITIONAL_BIHIN + "\\" + fileName);
 
             //表示順
-            this.ViewModel.BihinList.Disp_code = Instance.UserBihinList.Where(x => x.Group_id == this.ViewModel.BihinList.Group_id).Max(x => x.Disp_code) + 1;
+            this.ViewModel.BihinList.Disp_code = Instance.UserBihinList.Where(x => x.Group_id == this.ViewModel.BihinList.Group_id).Select(x => x.Disp_code).DefaultIfEmpty(0).Max() + 1;
 
             //Width
             this.ViewModel.BihinList.Width = (int)this.ViewModel.cadbihin.Width;
