@@ -1345,6 +1345,21 @@ public class CadCom
         return new Vector(e.X - s.X, e.Y - s.Y);
     }
 
+    /// <summary>
+    /// 左上を location に置き、angle 度回した width x height の矩形を mt で移動・回転・拡大縮小する
+    /// </summary>
+    public static void transformBox(Matrix mt, ref Point location, ref double width, ref double height, ref double angle)
+    {
+        double rad = angle * Math.PI / 180;
+        // 矩形の横と縦の向きを変形して、大きさの倍率と新しい角度を求める
+        Vector ux = mt.Transform(new Vector(Math.Cos(rad), Math.Sin(rad)));
+        Vector uy = mt.Transform(new Vector(-Math.Sin(rad), Math.Cos(rad)));
+        location = mt.Transform(location);
+        width *= ux.Length;
+        height *= uy.Length;
+        angle = Math.Atan2(ux.Y, ux.X) * 180 / Math.PI;
+    }
+
     #endregion
 
     #region 20220709_3

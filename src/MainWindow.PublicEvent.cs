@@ -494,6 +494,39 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// 下絵の読込（画像かSVGのファイルを選ぶ）
+        /// </summary>
+        private void SketchLoadButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView == null) return;
+            var dialog = new Microsoft.Win32.OpenFileDialog
+            {
+                Filter = "下絵 (*.png;*.jpg;*.jpeg;*.bmp;*.gif;*.tif;*.tiff;*.svg)|*.png;*.jpg;*.jpeg;*.bmp;*.gif;*.tif;*.tiff;*.svg|すべてのファイル (*.*)|*.*",
+            };
+            if (dialog.ShowDialog(this) != true) return;
+            loadSketch(dialog.FileName);
+        }
+
+        /// <summary>
+        /// 画像かSVGのファイルを現在の階の下絵にする
+        /// </summary>
+        private void loadSketch(string path)
+        {
+            try
+            {
+                cadView.loadBackPicture(path);
+            }
+            catch (Exception ex)
+            {
+                logger.Warn("Err: load sketch: " + ex);
+                MessageBox.Show("下絵を読み込めませんでした。", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            CommandDone();
+            SetSketchRibbon();
+        }
+
+        /// <summary>
         /// 下絵の削除
         /// </summary>
         private void SketchDeleteButton_Click(object sender, RoutedEventArgs e)

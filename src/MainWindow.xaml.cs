@@ -894,6 +894,12 @@ namespace IxbeZo
         /// </summary>
         private void dragFile(string filePath)
         {
+            // 画像かSVGのファイルは開いている図面の下絵にする
+            if (cadView != null && CadView.isPictureFile(filePath))
+            {
+                loadSketch(filePath);
+                return;
+            }
             var view = NewDocument(Path.GetFileNameWithoutExtension(filePath));
             try
             {

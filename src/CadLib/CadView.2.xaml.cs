@@ -583,6 +583,42 @@ namespace IxbeZo.CadLib {
 			}
 		}
 
+		// 下絵にできるファイルの拡張子
+		private static readonly string[] pictureExtensions = { ".png", ".jpg", ".jpeg", ".bmp", ".gif", ".tif", ".tiff", ".svg" };
+
+		/// <summary>
+		/// 下絵にできるファイル(画像かSVG)かどうか
+		/// </summary>
+		public static bool isPictureFile(string path) {
+			return pictureExtensions.Contains(System.IO.Path.GetExtension(path).ToLowerInvariant());
+		}
+
+		/// <summary>
+		/// 画像かSVGのファイルを、表示範囲に収まる大きさで中央に置いて、現在の階の下絵にする(前の下絵と入れ替える)。
+		/// 読めないファイルは例外
+		/// </summary>
+		public void loadBackPicture(string path) {
+			CadImage img = System.IO.Path.GetExtension(path).ToLowerInvariant() == ".svg" ? new CadSvg() : new CadImage();
+			img.ImageData = File.ReadAllBytes(path);
+			ImageSource src = img.getImageSource();
+			img.Width = src.Width;
+			img.Height = src.Height;
+			Rect view = size.IsEmpty ? Rect.Empty : Rect.Transform(new Rect(size), imt);
+			if (!view.IsEmpty && src.Width > 0 && src.Height > 0) {
+				double ratio = Math.Min(view.Width / src.Width, view.Height / src.Height) * 0.9;
+				img.Width = src.Width * ratio;
+				img.Height = src.Height * ratio;
+				img.location = new Point(view.X + (view.Width - img.Width) / 2, view.Y + (view.Height - img.Height) / 2);
+			}
+			CadFigure fig = cad.Figure;
+			new InputActionCommand("下絵の読込", fig, () => {
+				fig.items.RemoveAll(x => x.drawLayer == CadFigure.Layer.Back);
+				fig.items.Insert(0, img);
+			}).invoke();
+			dataChanged?.Invoke();
+			redraw();
+		}
+
 		internal class BackHorizontalOp : BaseLineOp {
 
 			private Fluent.ToggleButton tb;
