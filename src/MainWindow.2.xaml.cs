@@ -609,7 +609,8 @@ namespace IxbeZo
         {
             int seq = SettingsStorage.Instance.UserSetting.Room_list_seq;
             var styles = SettingsStorage.Instance.UserRoomListName;
-            var dialog = new HeyaStyleDialog(SettingsStorage.Instance.UserRoomList.Where(x => x.Seq == seq).ToList(), styles, styles.FirstOrDefault(x => x.List_seq == seq))
+            // 部屋の編集は写しに行い、キャンセルで閉じた時に部屋の一覧へ残らないようにする
+            var dialog = new HeyaStyleDialog(SettingsStorage.Instance.UserRoomList.Where(x => x.Seq == seq).Select(x => (RoomList)x.Clone()).ToList(), styles, styles.FirstOrDefault(x => x.List_seq == seq))
             {
                 Owner = this,
             };

@@ -150,6 +150,8 @@ namespace IxbeZo.ViewModels
                     ImageFullPass = Path.Combine(CommonUtils.GetDataDirectoryPath(), SelectedRoom.Image_path);
                 }
 
+                // WallType is read from the room alone, so it is notified here.
+                this.RaisePropertyChanged("WallType");
                 this.RaisePropertyChanged("SelectedRoom");
             }
         }
@@ -277,8 +279,6 @@ namespace IxbeZo.ViewModels
             {
                 if (SelectedRoom == null)
                     return KabeType.None;
-                // WallType is not refreshed when the selection changes, so its binding may show
-                // the previous room's value.
                 return (KabeType)SelectedRoom.Wall;
             }
             set

@@ -1,9 +1,13 @@
+using IxbeZo.Constants;
 using IxbeZo.Data;
 using IxbeZo.Data.Storage;
 using IxbeZo.Properties;
+using IxbeZo.Utils;
+using IxbeZo.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -72,6 +76,11 @@ namespace IxbeZo.Views.Dialog
         public List<RoomList> RoomLists { get; set; }
 
         /// <summary>
+        /// 部屋の編集です. RoomListsの部屋をそのまま書き換え、保存で書き込まれます
+        /// </summary>
+        public HeyaGroupViewModel HeyaGroup { get; }
+
+        /// <summary>
         /// 現在のスタイルです
         /// </summary>
         public RoomListName CurrentStyle { get; set; }
@@ -113,6 +122,17 @@ namespace IxbeZo.Views.Dialog
             // Stays false until a delete, save or duplicate succeeds in the database.
             ChangeDB = false;
 
+            HeyaGroup = new HeyaGroupViewModel
+            {
+                RoomListName = selectedStyle,
+                RoomList = roomList,
+                RoomGroupList = SettingsStorage.Instance.UserRoomGroupList,
+            };
+            //床スタイル一覧作成
+            DrawUtils.CreateHatchingStyle(ComboBoxFloorStyle, 3.0, true);
+            RoomColorPicker.changeColorDelegate = sender => HeyaGroup.Color = RoomColorPicker.CurrentColor.Color;
+            FloorColorPicker.changeColorDelegate = sender => HeyaGroup.FloorColor = FloorColorPicker.CurrentColor.Color;
+
             // バインディングの設定
             this.DataContext = this;
         }
@@ -125,6 +145,8 @@ namespace IxbeZo.Views.Dialog
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             this.ListBoxRoomName.Focus();
+            // 最初のグループの部屋を表示
+            this.ComboBoxGroup.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -228,6 +250,54 @@ namespace IxbeZo.Views.Dialog
             }
 
             this.ButtonDelete.IsEnabled = !this.IsNotDeletable();
+        }
+
+        /// <summary>
+        /// 部屋のグループの選択が変わった時. そのグループの部屋を並べ、最初の部屋を選択する
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void ComboBoxGroup_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var group = ComboBoxGroup.SelectedItem as RoomGroupList;
+            if (group == null)
+            {
+                return;
+            }
+
+            HeyaGroup.ViewList = HeyaGroup.RoomList.Where(x => x.Group_id == group.Group_id).OrderBy(x => x.Disp_code).ToList();
+            HeyaGroup.SelectedRoom = HeyaGroup.ViewList.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// [画像選択]クリック. テクスチャーの画像を選ぶ
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void TextureButton_Click(object sender, RoutedEventArgs e)
+        {
+            // テクスチャーがONの時のみ動かす
+            if (HeyaGroup.SelectedRoom == null || !HeyaGroup.IsTexture)
+            {
+                return;
+            }
+
+            string folderPath = Path.Combine(CommonUtils.GetDataDirectoryPath(), CommonConst.TEXTURE_FOLDER);
+            if (!Directory.Exists(folderPath))
+            {
+                MessageBox.Show("テクスチャーのフォルダが見つかりませんでした。", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            var dialog = new ImageSelectDialog(folderPath, HeyaGroup.ImageFullPass) { Owner = this };
+            // 画像が選ばれずにOKされた時はそのまま
+            dialog.closeDelegate = d =>
+            {
+                if (dialog.ViewModel.FullPath != null)
+                {
+                    HeyaGroup.ImageFullPass = dialog.ViewModel.FullPath;
+                }
+            };
+            dialog.ShowDialog();
         }
 
         /// <summary>

@@ -17,6 +17,19 @@ namespace IxbeZo.Views.Parts
         }
 
         /// <summary>
+        /// タブ表示切り替え時の処理. 部屋スタイルダイアログで作ったスタイルも選べるように読み直す
+        /// </summary>
+        private void HeyaSetting_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (this.IsVisible)
+            {
+                // 一覧を先に差し替え、Initializeの選ぶスタイルがその一覧の項目になるようにする
+                this.ViewModel.RoomListNames = SettingsStorage.Instance.UserRoomListName;
+                this.ViewModel.Initialize();
+            }
+        }
+
+        /// <summary>
         /// 設定情報の更新処理
         /// </summary>
         private void ButtonSave_Click(object sender, RoutedEventArgs e)
