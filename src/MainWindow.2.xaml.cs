@@ -657,6 +657,7 @@ namespace IxbeZo
                 // その階の図面がまだ無ければ、メニューの階の名前の図面にする（無ければ作る）
                 target = cad.figures[cad.getFigure(item.Header as string)];
                 target.floorSeq = floorSeq;
+                cadView.makeFloorButtons();
             }
             if (target == fig) return;
             var copies = fig.items.Where(x => fig.SelectItems.Contains(x)).Select(x => x.clone()).ToList();

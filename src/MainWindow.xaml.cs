@@ -898,6 +898,7 @@ namespace IxbeZo
             try
             {
                 view.Open(filePath);
+                AppStorage.Instance.Plan?.SetPlanValue(view);
                 view.ResetExFilter();
                 MakeGridButtonsPanel(null, view.Cad.CadSetting.GridNumber);
                 AddRecentFile(filePath);
@@ -1062,13 +1063,15 @@ namespace IxbeZo
         }
 
         /// <summary>
-        /// プランで階の使用可否が変わった時、使えない階を表示していれば使える階にする
+        /// プランで階の使用可否が変わった時、階のボタンを作り直し、使えない階を表示していれば使える階にする
         /// </summary>
         private void floorReload(CadView view)
         {
-            if (view.Cad?.Figure == null || view.Cad.Figure.isActive) return;
-            var figure = view.Cad.figures.FirstOrDefault(x => x.isActive && x.isDefault) ?? view.Cad.figures.FirstOrDefault(x => x.isActive);
-            if (figure != null) view.Cad.Figure = figure;
+            if (view.Cad?.Figure == null) return;
+            view.makeFloorButtons();
+            if (view.Cad.Figure.isActive) return;
+            var figure = view.Cad.Floors.FirstOrDefault(x => x.isActive && x.isDefault) ?? view.Cad.Floors.FirstOrDefault(x => x.isActive);
+            if (figure != null) view.changeFloor(figure);
         }
 
         private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

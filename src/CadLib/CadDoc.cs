@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml.Serialization;
+using IxbeZo.Data;
 using IxbeZo.Data.Storage;
 
 namespace IxbeZo.CadLib
@@ -44,6 +45,9 @@ namespace IxbeZo.CadLib
 
         //最初の図面の名前
         private const string DefaultFigureName = "1階";
+
+        //1階の階の番号(floor_list の seq. Basic.defaultFloor と同じ)
+        private const int DefaultFloorSeq = 4;
 
         /// <summary>
         /// XmlSerializer用
@@ -107,7 +111,7 @@ namespace IxbeZo.CadLib
         public void setFigure()
         {
             if (figures.Count == 0) {
-                setFigure(DefaultFigureName);
+                setFigure(DefaultFigureName, DefaultFloorSeq);
                 return;
             }
             Figure = figures[0];
@@ -116,22 +120,59 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 名前の図面を表示する(無ければ作る)
         /// </summary>
-        public void setFigure(string name)
+        public void setFigure(string name, int floorSeq = 0)
         {
-            Figure = figures[getFigure(name)];
+            Figure = figures[getFigure(name, floorSeq)];
         }
 
         /// <summary>
-        /// 名前の図面の番号(無ければ作って末尾に加える)
+        /// 名前の図面の番号(無ければ階の番号 floorSeq で作って末尾に加える)
         /// </summary>
-        public int getFigure(string name)
+        public int getFigure(string name, int floorSeq = 0)
         {
             int index = figures.FindIndex(x => x.name == name);
             if (index < 0) {
-                figures.Add(new CadFigure() { name = name });
+                figures.Add(new CadFigure() { name = name, floorSeq = floorSeq });
                 index = figures.Count - 1;
             }
             return index;
+        }
+
+        //階の図面(階の番号の順. 備品・敷地の図面は階の番号が0)
+        [XmlIgnore]
+        public IEnumerable<CadFigure> Floors
+        {
+            get { return figures.Where(x => x.floorSeq > 0).OrderBy(x => x.floorSeq); }
+        }
+
+        /// <summary>
+        /// 階の番号(floor_list の seq. 地下3階が1、1階が4)の図面名
+        /// </summary>
+        public static string FloorName(int floorSeq)
+        {
+            int kai = floorSeq - DefaultFloorSeq;
+            return (kai < 0 ? "地下" + (-kai) : (kai + 1).ToString()) + "階";
+        }
+
+        /// <summary>
+        /// 階設定の結果を図面に当てる. 使う階(Available が1)は無ければ加え、使わない階は除く.
+        /// 使う階が無ければ何もしない. 表示中の階が除かれたら最初の階を表示する
+        /// </summary>
+        public void setFloors(IEnumerable<FloorList> floorLists)
+        {
+            if (!floorLists.Any(x => x.Available == 1)) {
+                return;
+            }
+            foreach (FloorList f in floorLists) {
+                if (f.Available == 1) {
+                    getFigure(FloorName(f.Seq), f.Seq);
+                } else {
+                    figures.RemoveAll(x => x.floorSeq == f.Seq);
+                }
+            }
+            if (!figures.Contains(Figure)) {
+                Figure = Floors.First();
+            }
         }
 
         /// <summary>

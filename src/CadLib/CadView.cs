@@ -53,6 +53,7 @@ namespace IxbeZo.CadLib
                 if (cad != null)
                 {
                     cad.cadDataChanged = new CadDoc.CadDataChanged(cadDataChanged);
+                    makeFloorButtons();
                 }
             }
         }

@@ -39,7 +39,7 @@ namespace IxbeZo.CadLib
             // Floors 1 to 3 map to kaiName[0..2], so kaiName needs at least three entries.
             for (int kai = 1; kai <= 3; kai++)
             {
-                cad.setFigure(kaiName[kai - 1]);
+                cad.setFigure(kaiName[kai - 1], Basic.defaultFloor + kai - 1);
                 foreach (short dp in reversRoomDraw(kai))
                 {
                     convData(dp, kai);
