@@ -301,21 +301,49 @@ namespace IxbeZo
             var size = (setting != null && setting.Size_width > 0 && setting.Size_height > 0) ?
                 new Size(setting.Size_width, setting.Size_height) : new Size(CadView.ActualWidth, CadView.ActualHeight);
 
-            if (vm.FileFormat == ImageType.SVG)
+            WriteImage(CadView, dialog.FileName, vm.FileFormat, size, effect);
+            Backstage.IsOpen = false;
+        }
+
+        /// <summary>
+        /// 表示中の階の図面を画像ファイルに書く（画像出力とアップロード）。床は CadSetting.PrintFillStyle の床の表示で塗り、効果をかける
+        /// </summary>
+        internal static void WriteImage(CadView view, string path, ImageType format, Size size, ImageEffectType effect)
+        {
+            view.Cad.IsImageOutput = true;
+            try
             {
-                WriteSvg(CadView, size, dialog.FileName);
-                Backstage.IsOpen = false;
-                return;
+                if (format == ImageType.SVG)
+                {
+                    WriteSvg(view, size, path);
+                    return;
+                }
+                WriteBitmap(view, path, format, size, effect);
             }
+            finally
+            {
+                view.Cad.IsImageOutput = false;
+            }
+        }
+
+        private static void WriteBitmap(CadView view, string path, ImageType format, Size size, ImageEffectType effect)
+        {
             var bitmap = new RenderTargetBitmap((int)size.Width, (int)size.Height, 96, 96, PixelFormats.Pbgra32);
-            bitmap.Render(DrawFigure(CadView, size));
+            bitmap.Render(DrawFigure(view, size));
             BitmapSource source = bitmap;
             if (effect == ImageEffectType.Grey)
             {
                 source = new FormatConvertedBitmap(bitmap, PixelFormats.Gray8, null, 0);
             }
+            else if (effect == ImageEffectType.ColorPencil)
+            {
+                // 線画（床・背景・外構を除いた図）はそのまま残し、残りにコンテの効果をかける
+                var lines = new RenderTargetBitmap((int)size.Width, (int)size.Height, 96, 96, PixelFormats.Pbgra32);
+                lines.Render(DrawFigure(view, size, CadFigure.Layer.Back | CadFigure.Layer.Floor | CadFigure.Layer.Exterior));
+                source = new ImageProc().ColorPencil(bitmap, lines);
+            }
             BitmapEncoder encoder;
-            switch (vm.FileFormat)
+            switch (format)
             {
                 case ImageType.BMP:
                 case ImageType.EMF:
@@ -333,16 +361,15 @@ namespace IxbeZo
             using (var stream = new MemoryStream())
             {
                 encoder.Save(stream);
-                if (vm.FileFormat == ImageType.EMF)
+                if (format == ImageType.EMF)
                 {
-                    WriteEmf(stream, dialog.FileName);
+                    WriteEmf(stream, path);
                 }
                 else
                 {
-                    File.WriteAllBytes(dialog.FileName, stream.ToArray());
+                    File.WriteAllBytes(path, stream.ToArray());
                 }
             }
-            Backstage.IsOpen = false;
         }
 
         /// <summary>
@@ -367,7 +394,7 @@ namespace IxbeZo
         }
 
         /// <summary>
-        /// 表示中の階の図面をSVGに書く（要素が作るSVG、ICadSVG）
+        /// 表示中の階の図面をSVGに書く（要素とグループの中の要素が作るSVG、ICadSVG）
         /// </summary>
         private static void WriteSvg(CadView view, Size size, string path)
         {
@@ -385,11 +412,10 @@ namespace IxbeZo
             {
                 foreach (CadElement ce in fig.items)
                 {
-                    if (ce.visible && (ce.drawLayer & layer) != 0 && ce is ICadSVG cadSvg && ce is ICadDrawable drawable
+                    if (ce.visible && (ce.drawLayer & layer) != 0 && ce is ICadDrawable drawable
                         && (drawable.getFilterType(layer) & view.Filter) != 0)
                     {
-                        var element = cadSvg.makeSvg(layer, view.Cad, mag);
-                        if (element != null) svg.Children.Add(element);
+                        AddSvg(svg, ce, layer, view.Cad, mag);
                     }
                 }
             }
@@ -397,9 +423,28 @@ namespace IxbeZo
         }
 
         /// <summary>
-        /// 表示中の階の図面を、大きさに収まるように白地に描く（印刷・画像出力用。グリッド・選択・操作の表示は描かない）
+        /// 要素のSVGを加える。グループ（部屋、グループ）はその中の、レイヤーにある表示する要素を加える（CadBihin.svgSub と同じ）
         /// </summary>
-        private static DrawingVisual DrawFigure(CadView view, Size size)
+        private static void AddSvg(Svg.SvgElement parent, CadElement ce, CadFigure.Layer layer, CadDoc doc, double mag)
+        {
+            if (ce is ICadSVG cadSvg)
+            {
+                var element = cadSvg.makeSvg(layer, doc, mag);
+                if (element != null) parent.Children.Add(element);
+            }
+            else if (ce is CadGroup group)
+            {
+                foreach (CadElement c in group.Items)
+                {
+                    if (c.visible && (c.drawLayer & layer) != 0) AddSvg(parent, c, layer, doc, mag);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 表示中の階の図面を、大きさに収まるように白地に描く（印刷・画像出力用。グリッド・選択・操作の表示と skip のレイヤーは描かない）
+        /// </summary>
+        private static DrawingVisual DrawFigure(CadView view, Size size, CadFigure.Layer skip = CadFigure.Layer.none)
         {
             CadFigure fig = view.Cad.Figure;
             var visual = new DrawingVisual();
@@ -415,7 +460,7 @@ namespace IxbeZo
                 mt.Translate(size.Width / 2, size.Height / 2);
                 dc.PushTransform(new MatrixTransform(mt));
                 // 表示のフィルタで表示している種類だけ描く
-                foreach (CadFigure.Layer layer in IxbeZo.CadLib.CadView.drawLayers)
+                foreach (CadFigure.Layer layer in IxbeZo.CadLib.CadView.drawLayers.Where(x => (x & skip) == 0))
                 {
                     foreach (CadElement ce in fig.items)
                     {

@@ -42,6 +42,9 @@ namespace IxbeZo.CadLib
         //保存済みかどうか
         [XmlIgnore] public bool IsSaved { get; private set; }
 
+        //画像出力中かどうか(床を出力の床の表示 CadSetting.PrintFillStyle で塗る)
+        [XmlIgnore] public bool IsImageOutput { get; set; }
+
         //最初の図面の名前
         private const string DefaultFigureName = "1階";
 

@@ -115,7 +115,7 @@ namespace IxbeZo.CadLib
             }
             //塗り
             if (isFill) {
-                Brush brush = gray ? CommonUtils.GetGrayScaleBrush(new SolidColorBrush(fillColor)) : makeFillBrush(doc);
+                Brush brush = gray ? CommonUtils.GetGrayScaleBrush(new SolidColorBrush(fillColor)) : makeFillBrush(doc, layer);
                 brush.Opacity = opacity;
                 dc.DrawGeometry(brush, null, g);
                 if (!gray && hatching != null) {
@@ -156,9 +156,20 @@ namespace IxbeZo.CadLib
             return selectedPenDash < dashPatterns.Length ? dashPatterns[selectedPenDash] : null;
         }
 
-        //塗りのブラシを作る(床画像、グラデーション、単色の順)
-        private Brush makeFillBrush(CadDoc doc)
+        //塗りのブラシを作る(床画像、グラデーション、単色の順).
+        //画像出力の床は床の表示で塗る(リアルは図面のまま、カラーはグラデーションなし、モノクロは床画像なしの灰色、グラデーションは白へのグラデーション)
+        private Brush makeFillBrush(CadDoc doc, CadFigure.Layer layer)
         {
+            HeyaStyleType style = doc?.IsImageOutput == true && layer == CadFigure.Layer.Floor ? (HeyaStyleType)doc.CadSetting.PrintFillStyle : HeyaStyleType.Real;
+            if (style == HeyaStyleType.Monochrome) {
+                return new SolidColorBrush(CommonUtils.GetGrayScaleColor(fillColor));
+            }
+            GradationStyleType direction = gradation?.Direction ?? GradationStyleType.Non;
+            if (style == HeyaStyleType.Color) {
+                direction = GradationStyleType.Non;
+            } else if (style == HeyaStyleType.Gradation && direction == GradationStyleType.Non) {
+                direction = GradationStyleType.Vertical;
+            }
             if (imageName != null && doc?.CadSetting?.PrintFloorPattern != false) {
                 ImageSource img = loadImage(imageName);
                 if (img != null) {
@@ -170,9 +181,9 @@ namespace IxbeZo.CadLib
                     };
                 }
             }
-            if (gradation != null && gradation.Direction != GradationStyleType.Non) {
-                StartEndPoint se = CadGradation.GetGradationPoint(gradation.Direction);
-                if (gradation.Direction == GradationStyleType.Radial) {
+            if (direction != GradationStyleType.Non) {
+                StartEndPoint se = CadGradation.GetGradationPoint(direction);
+                if (direction == GradationStyleType.Radial) {
                     return new RadialGradientBrush(fillColor, Colors.White) {
                         Center = se.StartPoint,
                         GradientOrigin = se.StartPoint,

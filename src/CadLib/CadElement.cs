@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml.Serialization;
@@ -184,6 +185,62 @@ namespace IxbeZo.CadLib
         private static System.Drawing.PointF toPointF(Point p)
         {
             return new System.Drawing.PointF((float)p.X, (float)p.Y);
+        }
+
+        /// <summary>
+        /// 要素が描く図形をSVGにする(描画と同じ図形を、塗りと線の色・太さ・点線で)
+        /// </summary>
+        public static Svg.SvgElement svgDrawn(ICadDrawable drawable, CadFigure.Layer layer, CadDoc doc, double mag)
+        {
+            DrawingGroup dg = new DrawingGroup();
+            using (DrawingContext dc = dg.Open()) {
+                drawable.draw(dc, mag, layer, doc);
+            }
+            return svgDrawing(dg);
+        }
+
+        private static Svg.SvgElement svgDrawing(Drawing drawing)
+        {
+            if (drawing is GeometryDrawing gd) {
+                Svg.SvgPath path = new Svg.SvgPath() { PathData = new SvgPathSegmentList() };
+                foreach (PathFigure f in gd.Geometry.GetFlattenedPathGeometry().Figures) {
+                    path.PathData.Add(new SvgMoveToSegment(false, toPointF(f.StartPoint)));
+                    foreach (PathSegment s in f.Segments) {
+                        foreach (Point p in s is PolyLineSegment pl ? pl.Points : new PointCollection { ((LineSegment)s).Point }) {
+                            path.PathData.Add(new SvgLineSegment(false, toPointF(p)));
+                        }
+                    }
+                    if (f.IsClosed) {
+                        path.PathData.Add(new SvgClosePathSegment(false));
+                    }
+                }
+                path.Fill = svgPaint(gd.Brush);
+                path.Stroke = svgPaint(gd.Pen?.Brush);
+                if (gd.Pen != null) {
+                    path.StrokeWidth = new Svg.SvgUnit((float)gd.Pen.Thickness);
+                    if (gd.Pen.DashStyle?.Dashes.Count > 0) {
+                        path.StrokeDashArray = new Svg.SvgUnitCollection();
+                        path.StrokeDashArray.AddRange(gd.Pen.DashStyle.Dashes.Select(x => new Svg.SvgUnit((float)(x * gd.Pen.Thickness))));
+                    }
+                }
+                return path;
+            }
+            Svg.SvgGroup group = new Svg.SvgGroup();
+            if (drawing is DrawingGroup dg) {
+                foreach (Drawing d in dg.Children) {
+                    group.Children.Add(svgDrawing(d));
+                }
+            }
+            return group;
+        }
+
+        //単色の塗り(透明、単色以外はなし)
+        private static Svg.SvgPaintServer svgPaint(Brush brush)
+        {
+            if (!(brush is SolidColorBrush sb) || sb.Color.A == 0) {
+                return Svg.SvgPaintServer.None;
+            }
+            return new Svg.SvgColourServer(System.Drawing.Color.FromArgb(sb.Color.A, sb.Color.R, sb.Color.G, sb.Color.B));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace IxbeZo.CadLib
     /// 辺は段の線で、曲がりの点は回り段（段数1以下は踊り場）で描く
     /// </summary>
     [Serializable]
-    public class CadKaidan : CadElement, ICadDrawable
+    public class CadKaidan : CadElement, ICadDrawable, ICadSVG
     {
         public delegate void DeselectedCallback(CadElement ce);
 
@@ -319,6 +319,12 @@ namespace IxbeZo.CadLib
                 dc.DrawLine(pen, c[n - 1], c[n - 1] - v * hs + normal(v) * (hs / 2));
                 dc.DrawLine(pen, c[n - 1], c[n - 1] - v * hs - normal(v) * (hs / 2));
             }
+        }
+
+        //階段をSVGにする(描画と同じ図形)
+        public Svg.SvgElement makeSvg(CadFigure.Layer layer, CadDoc doc, double mag)
+        {
+            return CadElement.svgDrawn(this, layer, doc, mag);
         }
 
         //階段をフィルタする番号を求める

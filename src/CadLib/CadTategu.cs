@@ -11,7 +11,7 @@ namespace IxbeZo.CadLib
     /// Geoは壁芯上の２点（角窓は始点、角、終点の３点）。壁は白で消してから記号を描く
     /// </summary>
     [Serializable]
-    public class CadTategu : CadElement, ICadDrawable, ICadGeometry
+    public class CadTategu : CadElement, ICadDrawable, ICadSVG, ICadGeometry
     {
         public CadGeometry Geo;
         //建具id（0は建具なし）
@@ -176,6 +176,12 @@ namespace IxbeZo.CadLib
                     dc.DrawGeometry(null, new Pen(brush, mag), getFrameGeometry(kabew2));
                 }
             }
+        }
+
+        //建具をSVGにする(描画と同じ図形)
+        public Svg.SvgElement makeSvg(CadFigure.Layer layer, CadDoc doc, double mag)
+        {
+            return CadElement.svgDrawn(this, layer, doc, mag);
         }
 
         //建具をフィルタする番号を求める

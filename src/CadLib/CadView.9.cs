@@ -626,11 +626,11 @@ namespace IxbeZo.CadLib
         }
 
         /// <summary>
-        /// アップロード用に図面をファイルに保存する（印刷の設定は呼び出し側でCadSettingに入れてある）
+        /// アップロード用に図面を画像出力と同じ画像にして、設定の大きさと形式でファイルに書く（印刷の設定は呼び出し側でCadSettingに入れてある）
         /// </summary>
         public void Save4ielove(string path, SettingImage setting)
         {
-            writeCadDoc(path);
+            MainWindow.WriteImage(this, path, (ImageType)setting.File_format, new Size(setting.Size_width, setting.Size_height), (ImageEffectType)setting.Effect_style);
         }
 
         private void writeCadDoc(string path)

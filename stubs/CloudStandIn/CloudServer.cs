@@ -3,7 +3,8 @@
 // - the REST API (auth/login, auth/refresh: requests signed with AWS Signature Version 4 by the
 //   registered key pair; storage/status, settings/url, upload/url: an ID token in Authorization),
 // - the upload target that upload/url hands out (a multipart form POST, like a pre-signed upload),
-// - KMS Encrypt (AWS JSON 1.1, X-Amz-Target TrentService.Encrypt, signed by the same key pair).
+// - KMS Encrypt (AWS JSON 1.1, X-Amz-Target TrentService.Encrypt, signed by the same key pair),
+// - the listing-site upload (Upload_ielove_url, "/upload"): a floor-plan image and its listing fields.
 // Ciphertexts are AES under a key of this server, so it reads back the IDs that callers encrypt.
 using Newtonsoft.Json;
 using System;
@@ -33,6 +34,8 @@ namespace CloudStandIn
         private readonly Dictionary<string, KeyValuePair<string, string>> uploadPolicies = new Dictionary<string, KeyValuePair<string, string>>();
         private readonly Dictionary<string, string> managePages = new Dictionary<string, string>();
         private readonly Dictionary<string, Dictionary<string, byte[]>> stored = new Dictionary<string, Dictionary<string, byte[]>>();
+        private readonly Dictionary<string, byte[]> listings = new Dictionary<string, byte[]>();
+        private int templateCount;
 
         /// <summary>Base URL, "http://localhost:port/".</summary>
         public string Url { get; }
@@ -54,6 +57,12 @@ namespace CloudStandIn
             listener.Prefixes.Add(Url);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        /// <summary>The image the listing-site upload kept as "accountId/bknId/imageNum" or "accountId/template/templateId"; null if none.</summary>
+        public byte[] ListingImage(string name)
+        {
+            lock (ids) return listings.TryGetValue(name, out byte[] data) ? data : null;
         }
 
         /// <summary>Registers a licence ID that may sign in.</summary>
@@ -140,6 +149,11 @@ namespace CloudStandIn
                 Upload(context, request.ContentType, body);
                 return;
             }
+            if (request.HttpMethod == "POST" && path == "/upload")
+            {
+                Listing(context, request.ContentType, request.Headers["x-api-key"], body);
+                return;
+            }
             if (path.StartsWith("/manage/") && managePages.TryGetValue(path.Substring(8), out string owner))
             {
                 Reply(context, 200, string.Concat(Files(owner).Select(x => x.Key + "\t" + x.Value.Length + "\n")), "text/plain; charset=utf-8");
@@ -201,6 +215,38 @@ namespace CloudStandIn
             uploadPolicies.Remove(policy);
             Files(target.Key)[target.Value] = form["file"];
             Reply(context, 204, "");
+        }
+
+        /// <summary>
+        /// Keeps the "fileData" part of a listing-site upload. Always needed: the x-api-key header and accountId,
+        /// groupId, bknType; then name for a new template (answered with its number in message), templateId for
+        /// bknType "madori", else bknId and imageNum. Answers result "0000", or "1000" naming the missing field in detail.
+        /// </summary>
+        private void Listing(HttpListenerContext context, string contentType, string apiKey, byte[] body)
+        {
+            Dictionary<string, byte[]> form = ReadForm(contentType, body);
+            string Field(string name) => form.TryGetValue(name, out byte[] value) ? Encoding.UTF8.GetString(value) : "";
+            var required = new List<string> { "accountId", "groupId", "bknType", "fileData" };
+            required.AddRange(form.ContainsKey("name") ? new[] { "name" } : Field("bknType") == "madori" ? new[] { "templateId" } : new[] { "bknId", "imageNum" });
+            string missing = string.IsNullOrEmpty(apiKey) ? "x-api-key" : required.FirstOrDefault(x => Field(x) == "");
+            if (missing != null)
+            {
+                Reply(context, 200, JsonConvert.SerializeObject(new { result = "1000", message = "", detail = missing + " is required" }));
+                return;
+            }
+            string message = "";
+            string place = Field("bknId") + "/" + Field("imageNum");
+            if (form.ContainsKey("name"))
+            {
+                message = (++templateCount).ToString();
+                place = "template/" + message;
+            }
+            else if (Field("bknType") == "madori")
+            {
+                place = "template/" + Field("templateId");
+            }
+            listings[Field("accountId") + "/" + place] = form["fileData"];
+            Reply(context, 200, JsonConvert.SerializeObject(new { result = "0000", message, detail = "" }));
         }
 
         private void Kms(HttpListenerContext context, byte[] body)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Amazon.KeyManagementService;
@@ -127,6 +128,47 @@ namespace IxbeZo.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public async Task TheListingUploadKeepsTheImageAndRefusesAFormWithoutItsImageNumber()
+        {
+            // MainWindow.IeloveUploadCommand_Executed for the start arguments
+            // accountId=A100 groupId=G20 bknType=chintai bknId=B300 imageNum=4 key=api-key-1: its form, posted by ConnectCloud.
+            Settings.Default.Upload_ielove_url = server.Url + "upload";
+            byte[] image = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 };
+
+            var cc = new ConnectCloud();
+            var result = await cc.PostRequestAsync<ConnectCloud.IeloveResponse>(CommonConst.UPLOAD_IELOVE_URL, IeloveForm(image, "4"));
+            Assert.False(cc.IsError(), cc.GetMessage());
+            Assert.Equal("0000", result.result);
+            Assert.Equal(image, server.ListingImage("A100/B300/4"));
+
+            var refused = await cc.PostRequestAsync<ConnectCloud.IeloveResponse>(CommonConst.UPLOAD_IELOVE_URL, IeloveForm(image, null));
+            Assert.Equal("1000", refused.result);
+            Assert.Contains("imageNum", refused.detail);
+        }
+
+        /// <summary>
+        /// The form IeloveUploadCommand_Executed sends for a listing (AddParam parts, the image as "fileData", the key in x-api-key).
+        /// </summary>
+        private static MultipartFormDataContent IeloveForm(byte[] image, string imageNum)
+        {
+            var content = new MultipartFormDataContent();
+            var fields = new List<KeyValuePair<string, string>> { new("accountId", "A100"), new("groupId", "G20"), new("bknType", "chintai"), new("bknId", "B300") };
+            if (imageNum != null) fields.Add(new("imageNum", imageNum));
+            foreach (var field in fields)
+            {
+                var part = new StringContent(field.Value);
+                part.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = field.Key };
+                content.Add(part);
+            }
+            var file = new ByteArrayContent(image);
+            file.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "fileData", FileName = "honya" };
+            file.Headers.ContentType = new MediaTypeHeaderValue("binary/octet-stream");
+            content.Add(file);
+            content.Headers.Add("x-api-key", "api-key-1");
+            return content;
         }
 
         /// <summary>
