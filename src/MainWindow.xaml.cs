@@ -870,6 +870,8 @@ namespace IxbeZo
             DocumentPane.SelectedContentIndex = DocumentPane.Children.IndexOf(doc);
 
             view.ResetExFilter();
+            // カーソルはリボンの点指定に合わせる
+            view.crossCursor(!ViewModel.IsPointCur);
             MakeGridButtonsPanel(null, view.Cad.CadSetting.GridNumber);
             AppStorage.Instance.Plan?.SetPlanValue(view);
             return view;

@@ -178,13 +178,9 @@ namespace IxbeZo.CadLib
             }
         }
 
-        //建具をフィルタする番号を求める
+        //建具をフィルタする番号を求める（壁を消す部分も建具として、壁の色によらず描く）
         public int getFilterType(CadFigure.Layer layer)
         {
-            if (layer == CadFigure.Layer.Wall_White)
-            {
-                return FilterType.KabeWhite.MaskBit();
-            }
             return FilterType.Tategu.MaskBit();
         }
 
