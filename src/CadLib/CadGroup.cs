@@ -28,7 +28,7 @@ namespace IxbeZo.CadLib
         }
 
         //表示する要素のうち、描画するレイヤーにある要素を描画
-        public void draw(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
+        public virtual void draw(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
         {
             foreach (CadElement ce in Items) {
                 if (ce.visible && (ce.drawLayer & layer) != 0 && ce is ICadDrawable drawable) {
@@ -38,7 +38,7 @@ namespace IxbeZo.CadLib
         }
 
         //灰色で描画
-        public void drawGray(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
+        public virtual void drawGray(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
         {
             foreach (CadElement ce in Items) {
                 if (ce.visible && (ce.drawLayer & layer) != 0 && ce is ICadDrawable drawable) {

@@ -104,6 +104,26 @@ namespace IxbeZo.CadLib
             drawLayer = Items.Aggregate(CadFigure.Layer.Floor, (layer, x) => layer | x.drawLayer);
         }
 
+        //部屋名の面積を図面の単位で求めてから描く
+        public override void draw(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
+        {
+            setAreaText(doc);
+            base.draw(dc, mag, layer, doc);
+        }
+
+        public override void drawGray(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
+        {
+            setAreaText(doc);
+            base.drawGray(dc, mag, layer, doc);
+        }
+
+        //部屋名の文字に床の面積を渡す
+        private void setAreaText(CadDoc doc)
+        {
+            CadGeometry geo = getCadGeometry();
+            getName().AreaText = geo == null ? null : doc.CadSetting.RoomUnit.AreaText(Math.Abs(geo.area()), module);
+        }
+
         //フィルタをする番号は床と同じ(部屋名も部屋として扱う)
         public override int getFilterType(CadFigure.Layer layer)
         {

@@ -1,4 +1,6 @@
 using IxbeZo.Constants;
+using IxbeZo.Converter;
+using IxbeZo.Properties;
 using IxbeZo.Utils;
 using IxbeZo.Views.Info;
 using Svg;
@@ -6,6 +8,7 @@ using Svg.Transforms;
 using System;
 using System.ComponentModel;
 using System.Globalization;
+using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Markup;
@@ -102,6 +105,9 @@ namespace IxbeZo.CadLib
         //下線
         [XmlAttribute] public bool isUnderline { get; set; }
 
+        //部屋の面積(部屋名の面積の書式をこの文字にして描く。部屋が描くときに設定する)
+        [XmlIgnore] public string AreaText { get; set; }
+
         /// <summary>
         /// 文字のフォント. 設定すると書体、サイズ、太さ、スタイル、色、縦書きを文字に写す(保存は写した値で行う).
         /// </summary>
@@ -154,60 +160,129 @@ namespace IxbeZo.CadLib
             return c;
         }
 
-        //表示する文字列(Textが空なら書式付きの文字から取り出す、縦書きは1文字ずつ改行)
-        private string getDispText()
+        //部屋の面積の書式を面積にする
+        private string withArea(string s)
         {
-            string s = Text;
-            if (string.IsNullOrEmpty(s) && !string.IsNullOrEmpty(RichText)) {
-                if (XamlReader.Parse(RichText) is FlowDocument fd) {
-                    s = TextUtils.GetText(fd).TrimEnd('\r', '\n');
-                }
-            }
-            s = s ?? "";
-            if (isTate) {
-                s = string.Join("\n", s.Replace("\r", "").ToCharArray());
-            }
-            return s;
+            return AreaText == null ? s : s.Replace(Settings.Default.User_AreaFormat, AreaText);
         }
 
-        //描画用の文字を作る
+        //書式付きの文字(ないときはnull). 面積の書式は面積にし、文字サイズは図面の単位(ポイント × FONT_SCALE)にする
+        private FlowDocument getRichDocument()
+        {
+            if (string.IsNullOrEmpty(RichText) || !(XamlReader.Parse(RichText) is FlowDocument fd)) {
+                return null;
+            }
+            foreach (Run run in FlowDocumentExtensions.GetRunsAndParagraphs(fd).OfType<Run>().ToList()) {
+                run.Text = withArea(run.Text);
+                run.FontSize *= CommonConst.FONT_SCALE;
+            }
+            return fd;
+        }
+
+        //表示する文字列(書式付きの文字があればその文字)
+        private string getDispText()
+        {
+            FlowDocument fd = getRichDocument();
+            return fd != null ? TextUtils.GetText(fd) : withArea(Text ?? "");
+        }
+
+        //描画用の文字を作る(書式付きの文字はその書式で描き、brushがnullなら書式の色のまま)
         private FormattedText makeFormattedText(Brush brush)
         {
-            FormattedText ft = new FormattedText(getDispText(), CultureInfo.GetCultureInfo("ja-JP"), FlowDirection.LeftToRight,
-                new Typeface(new FontFamily(fontName), fontStyle, fontWeight, FontStretches.Normal), fontSize > 0 ? fontSize : 1, brush, 1.0);
+            FlowDocument fd = getRichDocument();
+            FormattedText ft;
+            if (fd != null) {
+                ft = fd.GetFormattedText();
+                if (brush != null) {
+                    ft.SetForegroundBrush(brush);
+                }
+            }
+            else {
+                ft = new FormattedText(getDispText(), CultureInfo.GetCultureInfo("ja-JP"), FlowDirection.LeftToRight,
+                    new Typeface(new FontFamily(fontName), fontStyle, fontWeight, FontStretches.Normal), fontSize > 0 ? fontSize : 1, brush ?? new SolidColorBrush(Color), 1.0);
+                if (isUnderline) {
+                    ft.SetTextDecorations(TextDecorations.Underline);
+                }
+            }
             //行の揃えは文字全体の幅の中で行う
             ft.MaxTextWidth = Math.Ceiling(ft.WidthIncludingTrailingWhitespace) + 1;
             ft.TextAlignment = TextAlignment;
-            if (isUnderline) {
-                ft.SetTextDecorations(TextDecorations.Underline);
-            }
             return ft;
         }
 
-        //回す前の文字の枠
-        private Rect getRect(FormattedText ft)
+        /// <summary>
+        /// 縦書きの文字の形. 段落(行)ごとにTategakiで文字を並べて右へ90度回し、行は右から左へ置いて、全体の中心をLocationにする
+        /// </summary>
+        private Geometry makeTateGeometry()
         {
+            FlowDocument fd = getRichDocument();
+            if (fd == null) {
+                fd = new FlowDocument();
+                foreach (string line in withArea(Text ?? "").Replace("\r", "").Split('\n')) {
+                    fd.Blocks.Add(new Paragraph(new Run(line)) {
+                        FontFamily = new FontFamily(fontName), FontSize = fontSize > 0 ? fontSize : 1, FontStyle = fontStyle, FontWeight = fontWeight
+                    });
+                }
+            }
+            GeometryGroup gg = new GeometryGroup();
+            double x = 0;
+            foreach (Paragraph p in fd.Blocks.OfType<Paragraph>().ToList()) {
+                fd.Blocks.Remove(p);
+                FlowDocument line = new FlowDocument(p);
+                string str = string.Concat(FlowDocumentExtensions.GetRunsAndParagraphs(line).OfType<Run>().Select(r => r.Text));
+                Geometry g = new Tategaki() { FlwDoc = line, Str = str }.makeVertical();
+                if (g == null) {
+                    continue;
+                }
+                //横に並んだ文字の上端を行の右端xに、左端を上端0にする
+                Rect b = g.Bounds;
+                TransformGroup tg = new TransformGroup();
+                tg.Children.Add(new RotateTransform(90));
+                tg.Children.Add(new TranslateTransform(x + b.Top, -b.Left));
+                gg.Children.Add(new GeometryGroup() { Children = { g }, Transform = tg });
+                x -= b.Height * 1.5;
+            }
+            Rect r = gg.Bounds;
+            if (!r.IsEmpty) {
+                gg.Transform = new TranslateTransform(Location.X - r.X - r.Width / 2, Location.Y - r.Y - r.Height / 2);
+            }
+            return gg;
+        }
+
+        //回す前の文字の枠(縦書きは形の枠)
+        private Rect getRect(FormattedText ft, Geometry tate)
+        {
+            if (tate != null) {
+                return tate.Bounds.IsEmpty ? new Rect(Location, Location) : tate.Bounds;
+            }
             return new Rect(Location.X - ft.MaxTextWidth / 2, Location.Y - ft.Height / 2, ft.MaxTextWidth, ft.Height);
+        }
+
+        //回す前の文字の枠を求める
+        private Rect getRect()
+        {
+            return isTate ? getRect(null, makeTateGeometry()) : getRect(makeFormattedText(Brushes.Black), null);
         }
 
         public void draw(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
         {
-            drawProc(dc, mag, Color, LabelColor);
+            drawProc(dc, mag, Color, LabelColor, true);
         }
 
         public void drawGray(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
         {
-            drawProc(dc, mag, CommonUtils.GetGrayScaleColor(Color), CommonUtils.GetGrayScaleColor(LabelColor));
+            drawProc(dc, mag, CommonUtils.GetGrayScaleColor(Color), CommonUtils.GetGrayScaleColor(LabelColor), false);
         }
 
-        private void drawProc(DrawingContext dc, double mag, Color textColor, Color labelColor)
+        //richColor: 書式付きの文字を書式の色で描く
+        private void drawProc(DrawingContext dc, double mag, Color textColor, Color labelColor, bool richColor)
         {
             if (!visible) {
                 return;
             }
-            Brush brush = new SolidColorBrush(textColor) { Opacity = FontTransparency };
-            FormattedText ft = makeFormattedText(brush);
-            Rect rect = getRect(ft);
+            Geometry tate = isTate ? makeTateGeometry() : null;
+            FormattedText ft = isTate ? null : makeFormattedText(richColor && !string.IsNullOrEmpty(RichText) ? null : new SolidColorBrush(textColor));
+            Rect rect = getRect(ft, tate);
             dc.PushTransform(new RotateTransform(Angle * 180 / Math.PI, Location.X, Location.Y));
             if (isFringing) {
                 dc.DrawRectangle(new SolidColorBrush(labelColor), null, rect);
@@ -215,7 +290,14 @@ namespace IxbeZo.CadLib
             if (isFraming) {
                 dc.DrawRectangle(null, new Pen(new SolidColorBrush(textColor), mag), rect);
             }
-            dc.DrawText(ft, rect.TopLeft);
+            dc.PushOpacity(FontTransparency);
+            if (tate != null) {
+                dc.DrawGeometry(new SolidColorBrush(textColor), null, tate);
+            }
+            else {
+                dc.DrawText(ft, rect.TopLeft);
+            }
+            dc.Pop();
             dc.Pop();
         }
 
@@ -245,8 +327,7 @@ namespace IxbeZo.CadLib
         //文字の枠(回転込み)を求める
         public override Geometry getGeometry()
         {
-            Rect rect = getRect(makeFormattedText(Brushes.Black));
-            return new RectangleGeometry(rect, 0, 0, new RotateTransform(Angle * 180 / Math.PI, Location.X, Location.Y));
+            return new RectangleGeometry(getRect(), 0, 0, new RotateTransform(Angle * 180 / Math.PI, Location.X, Location.Y));
         }
 
         //データを回転、拡大縮小、移動する
@@ -260,7 +341,7 @@ namespace IxbeZo.CadLib
         //文字の枠の中(誤差er)なら選択
         public override bool Select(Point po, double er)
         {
-            Rect rect = getRect(makeFormattedText(Brushes.Black));
+            Rect rect = getRect();
             rect.Inflate(er, er);
             Matrix mt = Matrix.Identity;
             mt.RotateAt(-Angle * 180 / Math.PI, Location.X, Location.Y);

@@ -269,6 +269,7 @@ namespace IxbeZo.CadLib
                 Rect bound = cg.getBound();
                 name.Location = new Point(bound.X + bound.Width / 2, bound.Y + bound.Height / 2);
                 name.RichText = tvm.RoomNameRichText;
+                name.isTate = tvm.FontVm?.IsVerticalWriting == true;
                 room.modified();
 
                 new InputCadElement(this.Name, control.cad.Figure, room).invoke();

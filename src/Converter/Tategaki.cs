@@ -37,7 +37,7 @@ namespace IxbeZo.Converter
 
         public string Str
         {
-            set { ; }
+            set { str = value; }
         }
 
         public FlowDocument FlwDoc
@@ -58,38 +58,30 @@ namespace IxbeZo.Converter
         /// <summary>
         /// Returns null when str is empty. Full-width characters are rotated -90 degrees.
         /// Half-width characters are only shifted.
+        /// Each character takes the font family, size, style and weight of the character at the
+        /// same place in FlwDoc, or the document's own once FlwDoc has no more characters.
         /// </summary>
         public Geometry makeVertical()
         {
             Geometry geometry = null;
 
-            var fDoc = new System.Windows.Documents.FlowDocument();
-
-            Paragraph paragraph = new System.Windows.Documents.Paragraph(
-                new System.Windows.Documents.Run("aiueokakikukeko"));
-            paragraph.FontSize = 15;
-            paragraph.FontFamily = new System.Windows.Media.FontFamily("メイリオ");
-            paragraph.FontWeight = FontWeights.Normal;
-            paragraph.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black);
-            paragraph.FontStyle = FontStyles.Normal;
-            fDoc.TextAlignment = TextAlignment.Center;
-
-            // フロードキュメントに段落を割り当てる
-            fDoc.Blocks.Add(paragraph);
-
-            // 先のrtのドキュメントにフロードキュメントを割り当てる
-            this.rt.Document = fDoc;
-
-            this.rt.Document.ContentStart.GetNextContextPosition(LogicalDirection.Forward);
+            TextPointer pos = this.rt.Document.ContentStart.GetNextContextPosition(LogicalDirection.Forward);
 
             foreach (char c in str)
             {
-                double fontSize = 15;
+                while (pos != null && pos.GetPointerContext(LogicalDirection.Forward) != TextPointerContext.Text)
+                {
+                    pos = pos.GetNextContextPosition(LogicalDirection.Forward);
+                }
+                DependencyObject fmt = (DependencyObject)(pos?.Parent as TextElement) ?? this.rt.Document;
+                pos = pos?.GetPositionAtOffset(1, LogicalDirection.Forward);
+                double fontSize = (double)fmt.GetValue(TextElement.FontSizeProperty);
                 // Unicode文字列から文字形状を生成
                 FormattedText ft = new FormattedText(c.ToString(),
                     CultureInfo.CurrentCulture,
                     FlowDirection.LeftToRight,
-                    new Typeface(new FontFamily("メイリオ"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal),
+                    new Typeface((FontFamily)fmt.GetValue(TextElement.FontFamilyProperty), (FontStyle)fmt.GetValue(TextElement.FontStyleProperty),
+                        (FontWeight)fmt.GetValue(TextElement.FontWeightProperty), FontStretches.Normal),
                     fontSize, // フォント サイズ
                     System.Windows.Media.Brushes.Black // 塗りつぶすブラシ
                     );
@@ -97,6 +89,8 @@ namespace IxbeZo.Converter
                 // is the offset for the next glyph.
                 double preWidth = geometry == null ? 0 : geometry.Bounds.Width;
                 var nextGeometry = ft.BuildGeometry(new Point(0, 0));
+                // A blank has no outline (empty bounds), so it would give infinite offsets; it is skipped.
+                if (nextGeometry.Bounds.IsEmpty) continue;
                 var height = nextGeometry.Bounds.Height;
 
 

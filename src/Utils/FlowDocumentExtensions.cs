@@ -9,7 +9,7 @@ namespace IxbeZo.Utils
 {
     public static class FlowDocumentExtensions
     {
-        static IEnumerable<TextElement> GetRunsAndParagraphs(FlowDocument doc)
+        internal static IEnumerable<TextElement> GetRunsAndParagraphs(FlowDocument doc)
         {
             var position = doc.ContentStart;
             // Walks every context position from start to end; a null next position ends the walk

@@ -19,5 +19,14 @@ namespace IxbeZo.Views.Info
 					return "帖";
 			}
 		}
+
+		/// <summary>
+		/// 部屋名に出す面積(㎡は面積/1,000,000、それ以外は面積/(モジュール²×2)).
+		/// </summary>
+		public static string AreaText(this int unit, double area, double module)
+		{
+			double ar = (HeyaUnitType)unit == HeyaUnitType.SquareMeter ? area / 1000000 : area / (module * module * 2);
+			return ar.ToString("#####0.##");
+		}
 	}
 }
