@@ -545,6 +545,16 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// 反転。選択中の要素をその範囲の縦の中心線で左右に反転する
+        /// </summary>
+        private void ReverseButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (cadView?.Cad == null || !cadView.is_selected()) return;
+            new CadView.ReverseCommand("反転", cadView.Cad.Figure).invoke();
+            CommandDone();
+        }
+
+        /// <summary>
         /// 数値移動。方向と量（AmountX・AmountY のどちらか一方）だけ選択中の要素を動かす
         /// </summary>
         private void PointMoveButton_Click(object sender, RoutedEventArgs e)

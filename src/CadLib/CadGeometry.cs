@@ -141,6 +141,27 @@ namespace IxbeZo.CadLib
 		}
 
 		/// <summary>
+		/// 点に近い角の頂点のインデックス(角まるめ用. 前後の辺が直線の頂点だけで、閉じていない図形の端点は角でない. 無ければ-1)
+		/// </summary>
+		public int nearVertex(Point p)
+		{
+			int n = Points.Count;
+			int idx = -1;
+			double min = double.MaxValue;
+			for (int i = loop ? 0 : 1; n >= 3 && i < (loop ? n : n - 1); i++) {
+				if (Points[i] is GeomArc || Points[(i - 1 + n) % n] is GeomArc) {
+					continue;
+				}
+				double d = CadCom.dist(Points[i].Point, p);
+				if (d < min) {
+					min = d;
+					idx = i;
+				}
+			}
+			return idx;
+		}
+
+		/// <summary>
 		/// 指定した辺の上で点に近い点
 		/// </summary>
 		public Point onPoint(int i, Point p)

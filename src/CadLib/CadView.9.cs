@@ -734,7 +734,7 @@ namespace IxbeZo.CadLib
         /// <summary>
         /// 選択：クリック・範囲で選ぶ。選んだ要素をドラッグで移動（Ctrlで複写）、頂点のハンドルで点を動かす
         /// </summary>
-        private class SelectOp : AreaSelectOp
+        private class SelectOp : AreaSelectOp, IContextMenu
         {
             public override string Name => "選択";
 
@@ -751,6 +751,9 @@ namespace IxbeZo.CadLib
             private List<HandlePoint> handles = new List<HandlePoint>();
             private HandlePoint curHandle;
 
+            // 右クリックした選択中の要素のメニュー
+            private ContextMenu menu;
+
             public SelectOp(CadView control) : base(control)
             {
                 changeView(control);
@@ -762,7 +765,7 @@ namespace IxbeZo.CadLib
                 control.canvas.KeyDown -= keyDown;
                 control.canvas.KeyDown += keyDown;
                 setHandles();
-                Guide("左クリック：選択、ドラッグ：範囲選択・移動（Ctrl：追加選択・複写）、右クリック：選択解除");
+                Guide("左クリック：選択、ドラッグ：範囲選択・移動（Ctrl：追加選択・複写）、右クリック：選択解除（選択中の要素の上：メニュー）");
             }
 
             /// <summary>
@@ -941,8 +944,59 @@ namespace IxbeZo.CadLib
             public override void rightButtonDown()
             {
                 base.rightButtonDown();
-                control.cad.Figure.deselect();
-                setHandles();
+                // 選択中の要素の上で、その要素の操作があればメニューを開き、他では選択を解除する
+                double tol = 10 * control.imt.M11;
+                CadElement ce = control.cad.Figure.SelectItems.FirstOrDefault(x => x.Select(orgmouse, tol));
+                menu = new ContextMenu();
+                // 部屋は部屋分割と角丸め、線は角丸め（クリックに近い頂点）、建具は建具変更
+                if (ce is CadRoom room)
+                {
+                    addMenu("部屋分割", () => new DivideRoomOp(control, room));
+                }
+                // 部屋の頂点は床の形にある
+                CadElement shape = ce is CadRoom r ? r.getFloor() : ce as CadLine;
+                int index = (shape as ICadGeometry)?.getCadGeometry()?.nearVertex(orgmouse) ?? -1;
+                if (index >= 0)
+                {
+                    addMenu("角丸め", () => new FilletOp(control, shape, index));
+                }
+                if (ce is CadTategu tategu)
+                {
+                    addMenu("建具変更", () => new TateguRelocateOp(control, tategu));
+                }
+                if (menu.Items.Count == 0)
+                {
+                    menu = null;
+                    control.cad.Figure.deselect();
+                    setHandles();
+                }
+            }
+
+            // 項目を選ぶと操作を選択の途中に始める（終わると選択に戻る）
+            private void addMenu(string header, Func<BaseOp> create)
+            {
+                MenuItem item = new MenuItem() { Header = header };
+                item.Click += (s, e) => control.subOp(create);
+                menu.Items.Add(item);
+            }
+
+            public bool isMenuVisible()
+            {
+                return menu != null;
+            }
+
+            /// <summary>
+            /// 右クリックで作ったメニューを一度だけ返す
+            /// </summary>
+            public ContextMenu contextMenu(object source)
+            {
+                ContextMenu cm = menu;
+                menu = null;
+                return cm;
+            }
+
+            public void menuOpen(ContextMenu cm)
+            {
             }
 
             public override void scaleChanged()

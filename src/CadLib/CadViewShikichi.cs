@@ -717,7 +717,7 @@ namespace IxbeZo.CadLib
                 fig.SelectItems = celist;
             }
         }
-        private class ReverseCommand : CadTransformCommand
+        internal class ReverseCommand : CadTransformCommand
         {
             Matrix mt;
             public ReverseCommand(string message, CadFigure fig) : base(message, fig)
