@@ -713,6 +713,8 @@ namespace IxbeZo
                 // その階の図面がまだ無ければ、メニューの階の名前の図面にする（無ければ作る）
                 target = cad.figures[cad.getFigure(item.Header as string)];
                 target.floorSeq = floorSeq;
+                // プランで使えない階は押せないようにする
+                AppStorage.Instance.Plan?.SetPlanValue(cadView);
                 cadView.makeFloorButtons();
             }
             if (target == fig) return;

@@ -117,7 +117,7 @@ namespace IxbeZo.CadLib
                 setFigure(DefaultFigureName, DefaultFloorSeq);
                 return;
             }
-            Figure = figures[0];
+            Figure = Floors.FirstOrDefault() ?? figures[0];
         }
 
         /// <summary>

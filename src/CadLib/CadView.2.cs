@@ -27,7 +27,7 @@ namespace IxbeZo.CadLib
             dialog.ViewModel.FloorLists = new ObservableCollection<FloorList>(SettingsStorage.Instance.UserFloorList
                 .Where(x => x.Available == 1)
                 .Select(x => new FloorList { Seq = x.Seq, Available = cad.Floors.Any(f => f.floorSeq == x.Seq) ? 1 : 0 }));
-            if (dialog.ShowDialog() != true)
+            if (dialog.ShowDialog() != true || !dialog.ViewModel.FloorLists.Any(x => x.Available == 1))
             {
                 return;
             }
