@@ -153,7 +153,7 @@ namespace IxbeZo.CadLib
         }
 
         /// <summary>
-        /// Wall_Whiteでは建具の幅の壁を白で消し、Joineryでは記号と枠を描く
+        /// Wall_Whiteでは建具の幅の壁を白で消し、Joineryでは壁の色によらず建具の幅の壁を白で消してから記号と枠を描く
         /// </summary>
         private void drawProc(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc, Brush brush)
         {
@@ -165,6 +165,7 @@ namespace IxbeZo.CadLib
             }
             if ((layer & CadFigure.Layer.Joinery) != 0)
             {
+                dc.DrawGeometry(Brushes.White, null, getWallGeometry(kabew2));
                 Pen pen = new Pen(brush, mag);
                 if (isUpside)
                 {
@@ -184,9 +185,13 @@ namespace IxbeZo.CadLib
             return CadElement.svgDrawn(this, layer, doc, mag);
         }
 
-        //建具をフィルタする番号を求める（壁を消す部分も建具として、壁の色によらず描く）
+        //建具をフィルタする番号を求める
         public int getFilterType(CadFigure.Layer layer)
         {
+            if (layer == CadFigure.Layer.Wall_White)
+            {
+                return FilterType.KabeWhite.MaskBit();
+            }
             return FilterType.Tategu.MaskBit();
         }
 

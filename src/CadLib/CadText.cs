@@ -6,6 +6,7 @@ using IxbeZo.Views.Info;
 using Svg;
 using Svg.Transforms;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -172,11 +173,40 @@ namespace IxbeZo.CadLib
             if (string.IsNullOrEmpty(RichText) || !(XamlReader.Parse(RichText) is FlowDocument fd)) {
                 return null;
             }
-            foreach (Run run in FlowDocumentExtensions.GetRunsAndParagraphs(fd).OfType<Run>().ToList()) {
-                run.Text = withArea(run.Text);
-                run.FontSize *= CommonConst.FONT_SCALE;
+            List<Run> runs = new List<Run>();
+            foreach (TextElement te in FlowDocumentExtensions.GetRunsAndParagraphs(fd).ToList()) {
+                if (te is Run run) {
+                    run.FontSize *= CommonConst.FONT_SCALE;
+                    runs.Add(run);
+                }
+                else {
+                    replaceArea(runs);
+                    runs.Clear();
+                }
             }
             return fd;
+        }
+
+        //段落のRunの文字の面積の書式を面積にする(書式がRunに分かれていれば、最初のRunの書式で面積を入れ、残りを後のRunから消す)
+        private void replaceArea(List<Run> runs)
+        {
+            string fmt = Settings.Default.User_AreaFormat;
+            if (AreaText == null || string.IsNullOrEmpty(fmt)) {
+                return;
+            }
+            string text = string.Concat(runs.Select(r => r.Text));
+            for (int i = text.IndexOf(fmt, StringComparison.Ordinal); i >= 0; i = text.IndexOf(fmt, i + AreaText.Length, StringComparison.Ordinal)) {
+                int k = 0, o = i, n = fmt.Length;
+                for (; o >= runs[k].Text.Length; k++) {
+                    o -= runs[k].Text.Length;
+                }
+                for (int j = k; n > 0; j++, o = 0) {
+                    int t = Math.Min(n, runs[j].Text.Length - o);
+                    runs[j].Text = runs[j].Text.Remove(o, t).Insert(o, j == k ? AreaText : "");
+                    n -= t;
+                }
+                text = string.Concat(runs.Select(r => r.Text));
+            }
         }
 
         //表示する文字列(書式付きの文字があればその文字)
@@ -292,7 +322,8 @@ namespace IxbeZo.CadLib
             }
             dc.PushOpacity(FontTransparency);
             if (tate != null) {
-                dc.DrawGeometry(new SolidColorBrush(textColor), null, tate);
+                Brush richBrush = richColor && getRichDocument() is FlowDocument rd ? FlowDocumentExtensions.GetRunsAndParagraphs(rd).OfType<Run>().FirstOrDefault()?.Foreground : null;
+                dc.DrawGeometry(richBrush ?? new SolidColorBrush(textColor), null, tate);
             }
             else {
                 dc.DrawText(ft, rect.TopLeft);
