@@ -156,21 +156,30 @@ namespace IxbeZo.CadLib
             return selectedPenDash < dashPatterns.Length ? dashPatterns[selectedPenDash] : null;
         }
 
+        //画像出力の床の表示(画像出力の床でなければリアル)
+        private static HeyaStyleType getFillStyle(CadDoc doc, CadFigure.Layer layer)
+        {
+            return doc?.IsImageOutput == true && layer == CadFigure.Layer.Floor ? (HeyaStyleType)doc.CadSetting.PrintFillStyle : HeyaStyleType.Real;
+        }
+
+        //塗りの色(画像出力の床の表示がモノクロの床は白)
+        public Color getFillColor(CadDoc doc, CadFigure.Layer layer)
+        {
+            return getFillStyle(doc, layer) == HeyaStyleType.Monochrome ? Colors.White : fillColor;
+        }
+
         //塗りのブラシを作る(床画像、グラデーション、単色の順).
-        //画像出力の床は床の表示で塗る(リアルは図面のまま、カラーはグラデーションなし、モノクロは床画像なしの灰色、グラデーションは白へのグラデーション)
+        //画像出力の床は床の表示で塗る(床画像はリアルだけ、カラーとモノクロはグラデーションなし、モノクロは白、グラデーションは白へのグラデーション)
         private Brush makeFillBrush(CadDoc doc, CadFigure.Layer layer)
         {
-            HeyaStyleType style = doc?.IsImageOutput == true && layer == CadFigure.Layer.Floor ? (HeyaStyleType)doc.CadSetting.PrintFillStyle : HeyaStyleType.Real;
-            if (style == HeyaStyleType.Monochrome) {
-                return new SolidColorBrush(CommonUtils.GetGrayScaleColor(fillColor));
-            }
+            HeyaStyleType style = getFillStyle(doc, layer);
             GradationStyleType direction = gradation?.Direction ?? GradationStyleType.Non;
-            if (style == HeyaStyleType.Color) {
+            if (style == HeyaStyleType.Color || style == HeyaStyleType.Monochrome) {
                 direction = GradationStyleType.Non;
             } else if (style == HeyaStyleType.Gradation && direction == GradationStyleType.Non) {
                 direction = GradationStyleType.Vertical;
             }
-            if (imageName != null && doc?.CadSetting?.PrintFloorPattern != false) {
+            if (style == HeyaStyleType.Real && imageName != null && doc?.CadSetting?.PrintFloorPattern != false) {
                 ImageSource img = loadImage(imageName);
                 if (img != null) {
                     double module = doc?.CadSetting?.Module > 0 ? doc.CadSetting.Module : 910;
@@ -193,7 +202,7 @@ namespace IxbeZo.CadLib
                 }
                 return new LinearGradientBrush(fillColor, Colors.White, se.StartPoint, se.EndPoint);
             }
-            return new SolidColorBrush(fillColor);
+            return new SolidColorBrush(getFillColor(doc, layer));
         }
 
         //テクスチャーフォルダの床画像を読む(ないときはnull)
@@ -341,12 +350,13 @@ namespace IxbeZo.CadLib
             return sg;
         }
 
-        //SVGのパスに属性を付ける(Layer.noneは塗り、それ以外は線)
-        public Svg.SvgElement makeSvg(CadFigure.Layer layer, SvgPath path, CadGeometry geo, double mag)
+        //SVGのパスに属性を付ける(Layer.noneは塗り(paintの色、ないときは塗りの色)、それ以外は線)
+        public Svg.SvgElement makeSvg(CadFigure.Layer layer, SvgPath path, CadGeometry geo, double mag, Color? paint = null)
         {
             if (layer == CadFigure.Layer.none) {
-                path.Fill = new SvgColourServer(toDrawingColor(fillColor));
-                path.FillOpacity = (float)(opacity * fillColor.A / 255.0);
+                Color fill = paint ?? fillColor;
+                path.Fill = new SvgColourServer(toDrawingColor(fill));
+                path.FillOpacity = (float)(opacity * fill.A / 255.0);
                 path.Stroke = SvgPaintServer.None;
                 return path;
             }

@@ -131,7 +131,7 @@ namespace IxbeZo.CadLib
             foreach (CadDrawAttr attr in getAttr(layer)) {
                 if (attr.isFill) {
                     SvgPath fill = new SvgPath() { PathData = CadElement.svgSegment(new SvgPathSegmentList(), geo) };
-                    group.Children.Add(attr.makeSvg(CadFigure.Layer.none, fill, geo, mag));    //塗りの色設定
+                    group.Children.Add(attr.makeSvg(CadFigure.Layer.none, fill, geo, mag, attr.getFillColor(doc, layer)));    //塗りの色設定
                 }
                 if (attr.PenSize > 0) {
                     SvgPath line = new SvgPath() { PathData = CadElement.svgSegment(new SvgPathSegmentList(), geo, attr.strokeType) };

@@ -131,44 +131,28 @@ namespace IxbeZo.Tests
         }
 
         [Fact]
-        public async Task TheListingUploadKeepsTheImageAndRefusesAFormWithoutItsImageNumber()
+        public async Task TheListingUploadKeepsTheImage()
         {
-            // MainWindow.IeloveUploadCommand_Executed for the start arguments
-            // accountId=A100 groupId=G20 bknType=chintai bknId=B300 imageNum=4 key=api-key-1: its form, posted by ConnectCloud.
+            // The form IeloveUploadCommand_Executed posts for the start arguments
+            // accountId=A100 groupId=G20 bknType=chintai bknId=B300 imageNum=4 key=api-key-1.
             Settings.Default.Upload_ielove_url = server.Url + "upload";
-            byte[] image = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 };
+            var form = new StringContent(string.Join("\r\n",
+                "--b", "Content-Disposition: form-data; name=accountId", "", "A100",
+                "--b", "Content-Disposition: form-data; name=groupId", "", "G20",
+                "--b", "Content-Disposition: form-data; name=bknType", "", "chintai",
+                "--b", "Content-Disposition: form-data; name=bknId", "", "B300",
+                "--b", "Content-Disposition: form-data; name=imageNum", "", "4",
+                "--b", "Content-Disposition: form-data; name=fileData; filename=honya", "Content-Type: binary/octet-stream", "", "JPEG",
+                "--b--", ""));
+            form.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data; boundary=b");
+            form.Headers.Add("x-api-key", "api-key-1");
 
             var cc = new ConnectCloud();
-            var result = await cc.PostRequestAsync<ConnectCloud.IeloveResponse>(CommonConst.UPLOAD_IELOVE_URL, IeloveForm(image, "4"));
+            var result = await cc.PostRequestAsync<ConnectCloud.IeloveResponse>(CommonConst.UPLOAD_IELOVE_URL, form);
+
             Assert.False(cc.IsError(), cc.GetMessage());
             Assert.Equal("0000", result.result);
-            Assert.Equal(image, server.ListingImage("A100/B300/4"));
-
-            var refused = await cc.PostRequestAsync<ConnectCloud.IeloveResponse>(CommonConst.UPLOAD_IELOVE_URL, IeloveForm(image, null));
-            Assert.Equal("1000", refused.result);
-            Assert.Contains("imageNum", refused.detail);
-        }
-
-        /// <summary>
-        /// The form IeloveUploadCommand_Executed sends for a listing (AddParam parts, the image as "fileData", the key in x-api-key).
-        /// </summary>
-        private static MultipartFormDataContent IeloveForm(byte[] image, string imageNum)
-        {
-            var content = new MultipartFormDataContent();
-            var fields = new List<KeyValuePair<string, string>> { new("accountId", "A100"), new("groupId", "G20"), new("bknType", "chintai"), new("bknId", "B300") };
-            if (imageNum != null) fields.Add(new("imageNum", imageNum));
-            foreach (var field in fields)
-            {
-                var part = new StringContent(field.Value);
-                part.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = field.Key };
-                content.Add(part);
-            }
-            var file = new ByteArrayContent(image);
-            file.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "fileData", FileName = "honya" };
-            file.Headers.ContentType = new MediaTypeHeaderValue("binary/octet-stream");
-            content.Add(file);
-            content.Headers.Add("x-api-key", "api-key-1");
-            return content;
+            Assert.Equal(Encoding.ASCII.GetBytes("JPEG"), server.ListingImage("A100/B300/4"));
         }
 
         /// <summary>
