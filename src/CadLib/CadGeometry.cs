@@ -141,7 +141,7 @@ namespace IxbeZo.CadLib
 		}
 
 		/// <summary>
-		/// 点に近い角の頂点のインデックス(角まるめ用. 前後の辺が直線の頂点だけで、閉じていない図形の端点は角でない. 無ければ-1)
+		/// 点に近い角の頂点のインデックス(角まるめ用. 閉じていない図形の端点は角でない. 前後の辺が直線でなければ-1)
 		/// </summary>
 		public int nearVertex(Point p)
 		{
@@ -149,14 +149,14 @@ namespace IxbeZo.CadLib
 			int idx = -1;
 			double min = double.MaxValue;
 			for (int i = loop ? 0 : 1; n >= 3 && i < (loop ? n : n - 1); i++) {
-				if (Points[i] is GeomArc || Points[(i - 1 + n) % n] is GeomArc) {
-					continue;
-				}
 				double d = CadCom.dist(Points[i].Point, p);
 				if (d < min) {
 					min = d;
 					idx = i;
 				}
+			}
+			if (idx >= 0 && (Points[idx] is GeomArc || Points[(idx - 1 + n) % n] is GeomArc)) {
+				return -1;
 			}
 			return idx;
 		}

@@ -834,6 +834,7 @@ namespace IxbeZo.CadLib
             public override void leftButtonDown()
             {
                 base.leftButtonDown();
+                menu = null;
                 addMode = pressCtrl() || Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
                 curHandle = handles.FirstOrDefault(h => h.isClicked(orgmouse.X, orgmouse.Y, control.tf.Value.M11));
                 if (curHandle != null)
@@ -944,9 +945,9 @@ namespace IxbeZo.CadLib
             public override void rightButtonDown()
             {
                 base.rightButtonDown();
-                // 選択中の要素の上で、その要素の操作があればメニューを開き、他では選択を解除する
+                // 選択中の要素の上で、その要素の操作があればメニューを開き、他では選択を解除する（部品・敷地の編集中はメニューなし）
                 double tol = 10 * control.imt.M11;
-                CadElement ce = control.cad.Figure.SelectItems.FirstOrDefault(x => x.Select(orgmouse, tol));
+                CadElement ce = control.groupOp?.groudId() > 0 ? null : control.cad.Figure.SelectItems.FirstOrDefault(x => x.Select(orgmouse, tol));
                 menu = new ContextMenu();
                 // 部屋は部屋分割と角丸め、線は角丸め（クリックに近い頂点）、建具は建具変更
                 if (ce is CadRoom room)

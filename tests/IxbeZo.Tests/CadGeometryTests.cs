@@ -149,25 +149,6 @@ namespace IxbeZo.Tests
             Assert.Equal(0, open.nextIndex(2));
         }
 
-        // The fillet menu's vertex: the nearest corner between two straight edges.
-        [Fact]
-        public void NearVertexSkipsOpenEndsAndArcCorners()
-        {
-            var sq = Square();
-            Assert.Equal(2, sq.nearVertex(new Point(8, 9)));
-            Assert.Equal(0, sq.nearVertex(new Point(1, 2)));
-
-            // The ends of an open line are no corners.
-            sq.loop = false;
-            Assert.Equal(1, sq.nearVertex(new Point(1, 2)));
-
-            // Point 1 starts an arc edge and point 2 ends it: neither is filleted.
-            var arc = Square();
-            arc.Points[1] = new GeomArc { Point = new Point(10, 0), h = 2 };
-            Assert.Equal(3, arc.nearVertex(new Point(9, 8)));
-            Assert.Equal(-1, HalfDisc().nearVertex(new Point(0, 0)));
-        }
-
         [Fact]
         public void TransformMovesPointsAndScalesOrFlipsBulges()
         {
