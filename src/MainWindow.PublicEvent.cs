@@ -56,7 +56,7 @@ namespace IxbeZo
                         break;
                     }
                     // 保存コマンドと同じく、保存先が無い・古い形式（.mdz）のときは保存先を選ぶ
-                    string resavePath = SaveDocument(false);
+                    string resavePath = CadView?.Cad == null ? null : SaveDocument(false);
                     if (resavePath != null) AppStorage.Instance.Cloud?.UploadFileToCloud(resavePath);
                     Backstage.IsOpen = false;
                     break;

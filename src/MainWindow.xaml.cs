@@ -976,7 +976,7 @@ namespace IxbeZo
                     ku.kaidanPropertyChanged += KaidanUserControl_PropertyChanged;
                     ku.SetSelectData(k);
                     break;
-                case CadBihin b when b.isKaidan() && panel is KaidanUserControl ku:
+                case CadBihin b when b.isKaidan() && !b.isHasira() && panel is KaidanUserControl ku:
                     ku.SetSelectData(b);
                     break;
                 case CadBihin b when b.isBihin() && panel is BihinUserControl bu:

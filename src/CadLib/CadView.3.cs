@@ -923,8 +923,8 @@ namespace IxbeZo.CadLib
                     g.name = this.bihinName;
                 g.figure = this.cadBihin;
                 g.posType = CadElement.PosType.center_center;
-                // The relative path is set to the full path passed to newBihin.
-                g.relativePath = this.bihinName;
+                // 備品と同じくデータフォルダからの相対パス（柱\…で柱と分かる）
+                g.relativePath = this.bihinName.Replace(CommonUtils.GetDataDirectoryPath() + System.IO.Path.DirectorySeparatorChar, "");
                 g.kabeoff = false;
                 // The column records the wall and column panel's input type as its tag.
                 g.tag = ucVM.InputType.ToString();

@@ -192,15 +192,15 @@ INSERT INTO tategu_list(seq, group_id, tategu_name) VALUES(64, 3, 'FIX窓');
 INSERT INTO tategu_list(seq, group_id, tategu_name) VALUES(65, 3, '上げ下げ窓');
 INSERT INTO tategu_list(seq, group_id, tategu_name) VALUES(66, 3, 'ジャロジー窓');
 
--- 備品: 各パネルで試せるだけの仮の図形. 図形ファイル(src/Data/Files の備品フォルダ)は DBAccess がデータベースを作る時にデータフォルダに書き出す.
+-- 備品: 各パネルで試せるだけの仮の図形. 図形ファイル(src/Data/Files の備品・外構・シンボルフォルダ)は DBAccess がデータベースを作る時にデータフォルダに書き出す.
 -- グループ1は備品パネルの基本タブ(tab_code 0)、13は階段の部品(備品パネルのタブには出さない)、15は外構(gaikou 1). 方位はグループ無し(0).
 INSERT INTO bihin_group_list(group_id, group_name, disp_code, gaikou, tab_code) VALUES(1, '家具', 1, 0, 0);
 INSERT INTO bihin_group_list(group_id, group_name, disp_code, gaikou, tab_code) VALUES(13, '階段', 13, 0, 2);
 INSERT INTO bihin_group_list(group_id, group_name, disp_code, gaikou, tab_code) VALUES(15, '外構', 15, 1, 0);
 INSERT INTO bihin_list(seq, bihin_name, path, group_id, disp_code, visibility, gaikou, houi, kaidan, init_anchor, class_id, width, height) VALUES(1, 'テーブル', '備品\家具\テーブル.fig', 1, 1, 1, 0, 0, 0, 0, 1, 1200, 750);
 INSERT INTO bihin_list(seq, bihin_name, path, group_id, disp_code, visibility, gaikou, houi, kaidan, init_anchor, class_id, width, height) VALUES(2, 'ベッド', '備品\家具\ベッド.fig', 1, 2, 1, 0, 0, 0, 0, 1, 1000, 2000);
-INSERT INTO bihin_list(seq, bihin_name, path, group_id, disp_code, visibility, gaikou, houi, kaidan, init_anchor, class_id, width, height) VALUES(3, '植栽', '備品\外構\植栽.fig', 15, 1, 1, 1, 0, 0, 0, 1, 1000, 1000);
-INSERT INTO bihin_list(seq, bihin_name, path, group_id, disp_code, visibility, gaikou, houi, kaidan, init_anchor, class_id, width, height) VALUES(4, '方位', '備品\方位\方位.fig', 0, 1, 1, 0, 1, 0, 9, 1, 600, 1000);
+INSERT INTO bihin_list(seq, bihin_name, path, group_id, disp_code, visibility, gaikou, houi, kaidan, init_anchor, class_id, width, height) VALUES(3, '植栽', '外構\植栽.fig', 15, 1, 1, 1, 0, 0, 0, 1, 1000, 1000);
+INSERT INTO bihin_list(seq, bihin_name, path, group_id, disp_code, visibility, gaikou, houi, kaidan, init_anchor, class_id, width, height) VALUES(4, '方位', 'シンボル\方位.fig', 0, 1, 1, 0, 1, 0, 9, 1, 600, 1000);
 INSERT INTO bihin_list(seq, bihin_name, path, group_id, disp_code, visibility, gaikou, houi, kaidan, init_anchor, class_id, width, height) VALUES(5, '直階段', '備品\階段\直階段.fig', 13, 1, 1, 0, 0, 1, 0, 1, 910, 1820);
 
 INSERT INTO floor_list(seq, available) VALUES(1, 1);
