@@ -511,6 +511,8 @@ namespace IxbeZo
         /// </summary>
         private void loadSketch(string path)
         {
+            // 部品・敷地の編集中は階の図面でないので置かない
+            if (cadView.groupOp?.groudId() > 0) return;
             try
             {
                 cadView.loadBackPicture(path);

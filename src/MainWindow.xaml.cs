@@ -930,6 +930,8 @@ namespace IxbeZo
             if (view?.Cad == null) return;
             // 開いた図面にグリッドの選択肢が無ければ作る
             if (view.Cad.CadSetting.GridNumberList.Count == 0) MakeGridButtonsPanel(null, view.Cad.CadSetting.GridNumber);
+            // 下絵のタブは、階の切り替えや元に戻すで下絵が出来たり無くなったりするのに合わせる
+            if (MyRibbon.SelectedTabItem?.Tag is RibbonTabType tab && tab == RibbonTabType.Sketch) SetSketchRibbon();
             // 備品の編集中は編集の終わりで元に戻す
             if (ViewModel.EdittingBihin != null) return;
             var sel = view.Cad.SelectItems;

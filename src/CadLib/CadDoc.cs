@@ -137,6 +137,9 @@ namespace IxbeZo.CadLib
             if (index < 0) {
                 figures.Add(new CadFigure() { name = name, floorSeq = floorSeq });
                 index = figures.Count - 1;
+            } else if (figures[index].floorSeq == 0) {
+                // 階の番号を持たない図面(番号の無い時に保存した階)は、その階の番号にする
+                figures[index].floorSeq = floorSeq;
             }
             return index;
         }

@@ -69,6 +69,11 @@ namespace IxbeZo.CadLib
         /// </summary>
         public void changeFloor(CadFigure fig)
         {
+            // 前の階の要素を扱うサブ操作(部屋分割・角丸めなど)は終える
+            if (isSpecialOp())
+            {
+                selectOp();
+            }
             if (CurOp is INotifyPreFloorChange notify)
             {
                 notify.preFloorChange(fig);
@@ -79,6 +84,7 @@ namespace IxbeZo.CadLib
             showFit();
             redraw();
             selectCheck();
+            changeStateCallback?.Invoke();
         }
     }
 }

@@ -16,6 +16,17 @@ namespace IxbeZo.Views.Parts
         }
 
         /// <summary>
+        /// タブ表示切り替え時の処理
+        /// </summary>
+        private void KaidanSetting_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (this.IsVisible)
+            {
+                this.ViewModel.Initialize();
+            }
+        }
+
+        /// <summary>
         /// 設定情報の更新処理
         /// </summary>
         private void ButtonSave_Click(object sender, RoutedEventArgs e)
