@@ -104,6 +104,13 @@ namespace IxbeZo.CadLib
             drawLayer = Items.Aggregate(CadFigure.Layer.Floor, (layer, x) => layer | x.drawLayer);
         }
 
+        //鏡映(反転)すると床の形の向きが逆になるので、時計回りに戻す
+        public override void transform(Matrix mt)
+        {
+            base.transform(mt);
+            if (mt.Determinant < 0) getCadGeometry()?.reverse();
+        }
+
         //部屋名の面積を図面の単位で求めてから描く
         public override void draw(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc)
         {

@@ -98,7 +98,7 @@ namespace IxbeZo.CadLib
             // Becomes 0 when stored user settings are missing.
             RoomListSeq = SettingsStorage.Instance?.UserSetting?.Room_list_seq ?? default;
             RoomNameSize = 0;
-            RoomUnit = 0;
+            RoomUnit = SettingsStorage.Instance?.UserSetting?.Room_unit ?? 0;
             GridNumber = 1;
             // Lists start empty, so settings that were never loaded from XML still have non-null
             // lists.

@@ -365,6 +365,8 @@ namespace IxbeZo.CadLib
         public override void transform(Matrix mt)
         {
             Vector v = mt.Transform(new Vector(Math.Cos(Angle), Math.Sin(Angle)));
+            // 鏡映(反転)では向きを逆にして、文字が逆さまにならないようにする
+            if (mt.Determinant < 0) v = -v;
             Location = mt.Transform(Location);
             Angle = Math.Atan2(v.Y, v.X);
         }
