@@ -1354,9 +1354,12 @@ public class CadCom
         // 矩形の横と縦の向きを変形して、大きさの倍率と新しい角度を求める
         Vector ux = mt.Transform(new Vector(Math.Cos(rad), Math.Sin(rad)));
         Vector uy = mt.Transform(new Vector(-Math.Sin(rad), Math.Cos(rad)));
-        location = mt.Transform(location);
+        // 鏡映(反転)では画像を裏返せないので、鏡映した範囲に裏返さずに置く(右上の角が左上になる)
+        bool mirror = mt.Determinant < 0;
+        location = mt.Transform(mirror ? location + new Vector(Math.Cos(rad), Math.Sin(rad)) * width : location);
         width *= ux.Length;
         height *= uy.Length;
+        if (mirror) ux = -ux;
         angle = Math.Atan2(ux.Y, ux.X) * 180 / Math.PI;
     }
 

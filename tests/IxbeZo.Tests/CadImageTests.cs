@@ -10,7 +10,7 @@ namespace IxbeZo.Tests
     public class CadImageTests
     {
         [Fact]
-        public void HorizontalLineRotateLevelsThePictureAboutTheFirstPoint()
+        public void HorizontalLineRotateLevelsThePictureAboutTheFirstPointAndMirrorKeepsItUpright()
         {
             // A picture turned 30 degrees; the line picked along its top edge starts at p0.
             var location = new Point(100, 50);
@@ -37,6 +37,13 @@ namespace IxbeZo.Tests
             Assert.Equal(0, angle, 6);
             Assert.Equal(800, width, 6);
             Assert.Equal(400, height, 6);
+
+            // 反転 mirrors about a vertical line: the picture covers the mirrored place, upright.
+            var before = location;
+            CadCom.transformBox(new Matrix(-1, 0, 0, 1, 0, 0), ref location, ref width, ref height, ref angle);
+            Assert.Equal(0, angle, 6);
+            Assert.Equal(-before.X - 800, location.X, 6);
+            Assert.Equal(before.Y, location.Y, 6);
         }
     }
 }
