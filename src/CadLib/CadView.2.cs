@@ -73,6 +73,7 @@ namespace IxbeZo.CadLib
             if (isSpecialOp())
             {
                 selectOp();
+                selectCallBack?.Invoke();
             }
             if (CurOp is INotifyPreFloorChange notify)
             {
