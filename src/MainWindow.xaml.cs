@@ -1449,16 +1449,7 @@ namespace IxbeZo
             // 変わった時だけ元に戻せるように覚える
             var command = new CadView.ModifyCadGeometryCommand("階段の変更", cadView.Cad.Figure, null, kaidan);
             command.begin();
-            kaidan.Width = vm.Width;
-            kaidan.Position = vm.Position;
-            kaidan.FillColor = vm.ComboBackground;
-            kaidan.Cut = vm.Cut;
-            kaidan.Ikken = vm.Ikken;
-            kaidan.Magari = vm.Magari;
-            kaidan.IsReversed = vm.IsReversed;
-            kaidan.IsWithVector = vm.IsWithVector;
-            kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
-            kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
+            CadView.KaidanOp.setPanelValues(kaidan, vm);
             kaidan.DanArray[kaidan.PartIndex] = vm.Dan;
             command.done();
             cadView.redraw();

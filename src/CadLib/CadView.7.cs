@@ -1033,6 +1033,16 @@ namespace IxbeZo.CadLib
                     if (i + 1 < points.Count) kaidan.DanArray[2 * i] = vm.Magari;
                 }
                 kaidan.geo = cg;
+                setPanelValues(kaidan, vm);
+                new InputCadElement(this.Name, control.cad.Figure, kaidan).invoke();
+                return true;
+            }
+
+            /// <summary>
+            /// 手書きタブの値(段数の並び以外)を階段に写す. 入力と、選択中の階段の変更で使う
+            /// </summary>
+            public static void setPanelValues(CadKaidan kaidan, KaidanUserControlViewModel vm)
+            {
                 kaidan.Width = vm.Width;
                 kaidan.Position = vm.Position;
                 kaidan.Cut = vm.Cut;
@@ -1043,8 +1053,6 @@ namespace IxbeZo.CadLib
                 kaidan.IsWithVector = vm.IsWithVector;
                 kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
                 kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
-                new InputCadElement(this.Name, control.cad.Figure, kaidan).invoke();
-                return true;
             }
         }
         #endregion
