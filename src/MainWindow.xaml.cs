@@ -834,6 +834,7 @@ namespace IxbeZo
             ViewModel.fontCon = StringFontController;
             InputBihinSizeController.ViewModel.bihinSizeChanged = vm => cadView?.changeBihinSize((int)vm.WidthOfBihin, (int)vm.HeightOfBihin);
             setupPanelEditing();
+            setupEditBihin();
 
             NewDocument("図面" + AppStorage.FileIndex++);
             // 選ぶ図面のタブが替わったら、その図面の設定に合わせる
@@ -942,6 +943,7 @@ namespace IxbeZo
                 EditRibbonGroupBox_ChangeBihinSize.Visibility = Visibility.Visible;
                 EditRibbonGroupBox_ChangeBihinPlace.Visibility = Visibility.Visible;
                 EditRibbonGroupBox_ChangeBihinPosType.Visibility = Visibility.Visible;
+                showEditBihin((CadBihin)sel[0]);
             }
             else
             {
@@ -1017,6 +1019,42 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// 編集タブの備品の大きさ・反転・基準位置を、選択中の備品の変更にする（一度だけ登録）
+        /// </summary>
+        private void setupEditBihin()
+        {
+            // 幅と高さの符号は反転なので、大きさの変更では残す
+            EditBihinSizeController.ViewModel.bihinSizeChanged = vm => modifySelectedBihin("備品の大きさ変更",
+                b => b.SetRect(b.Width < 0 ? -vm.WidthOfBihin : vm.WidthOfBihin, b.Height < 0 ? -vm.HeightOfBihin : vm.HeightOfBihin));
+            EditBihinPlaceController.ViewModel.flipBihinDelegate = vm => modifySelectedBihin("備品の反転",
+                b => b.SetRect(vm.FlipHorizontal ? -Math.Abs(b.Width) : Math.Abs(b.Width), vm.FlipVertical ? -Math.Abs(b.Height) : Math.Abs(b.Height)));
+            // 片側だけ反転した備品は、表示の基準位置を図形での位置に戻す（入力の基準位置と同じ）
+            EditPosTypeController.ViewModel.posTypeChangedDelegate = pt => modifySelectedBihin("基準位置の変更",
+                b => b.posType = (b.Width < 0) != (b.Height < 0) ? pt.flipH() : pt);
+        }
+
+        /// <summary>
+        /// 選択中の備品を変更して、編集タブの表示を合わせる
+        /// </summary>
+        private void modifySelectedBihin(string name, Action<CadBihin> action)
+        {
+            if (!(selectedOne() is CadBihin b)) return;
+            modifySelected(name, true, b, () => action(b));
+            showEditBihin(b);
+        }
+
+        /// <summary>
+        /// 編集タブに備品の大きさ・反転・基準位置を出す
+        /// </summary>
+        private void showEditBihin(CadBihin b)
+        {
+            EditBihinSizeController.SetBihinSize(b.Width, b.Height);
+            EditBihinPlaceController.ViewModel.SetViewHorizontalCheckBox(b.Width < 0);
+            EditBihinPlaceController.ViewModel.FlipVertical = b.Height < 0;
+            EditPosTypeController.ViewModel.SetViewPosType(b.posType, b.Width < 0, b.Height < 0);
+        }
+
+        /// <summary>
         /// 建具パネルの選択を建具に（建具入力の操作と同じ属性）
         /// </summary>
         private void applyTategu(TateguUserControlViewModel vm)
@@ -1054,9 +1092,9 @@ namespace IxbeZo
         private void applyBihin(CadBihin b, BihinViewListModel m)
         {
             if (m == null) return;
-            if (b.relativePath != m.RelativePath)
+            if (b.relativePath != m.RelativePath && BihinView.loadFigure(m.Path) is CadFigure figure)
             {
-                b.figure = CadFigure.Load(m.Path);
+                b.figure = figure;
                 b.name = m.Name;
                 b.initialize(m.Path);
             }
@@ -1422,7 +1460,8 @@ namespace IxbeZo
             if (path != null)
             {
                 op.newBihin(path, pos, width, height);
-                InputBihinSizeController.SetBihinSize(width, height);
+                // 大きさの無い部品は図形の大きさで置くので、その大きさを出す
+                InputBihinSizeController.SetBihinSize(op.Width, op.Height);
             }
             else
             {

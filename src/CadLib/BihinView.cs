@@ -117,30 +117,31 @@ namespace IxbeZo.CadLib
         }
 
         /// <summary>
-        /// ファイルから備品図形を読む（.fig と .esp）. ファイルが無いときはnull
+        /// 表示する備品図形（読んだ図形は覚えておく）
         /// </summary>
         private static CadFigure getFigure(string path, bool reload)
         {
             if (string.IsNullOrEmpty(path)) return null;
             if (!reload && figures.TryGetValue(path, out CadFigure f)) return f;
+            return figures[path] = loadFigure(path);
+        }
 
-            f = null;
-            if (File.Exists(path))
+        /// <summary>
+        /// ファイルから備品図形を読む（.fig と .esp）. ファイルが無いときはnull
+        /// </summary>
+        internal static CadFigure loadFigure(string path)
+        {
+            if (!File.Exists(path)) return null;
+            switch (Path.GetExtension(path).ToLowerInvariant())
             {
-                switch (Path.GetExtension(path).ToLowerInvariant())
-                {
-                    case ".esp":
-                        CadESP cesp = new CadESP();
-                        cesp.LoadESP(path);
-                        f = cesp.getCadFig();
-                        break;
-                    case ".fig":
-                        f = CadFigure.Load(path);
-                        break;
-                }
+                case ".esp":
+                    CadESP cesp = new CadESP();
+                    cesp.LoadESP(path);
+                    return cesp.getCadFig();
+                case ".fig":
+                    return CadFigure.Load(path);
             }
-            figures[path] = f;
-            return f;
+            return null;
         }
 
         private void setFigure()

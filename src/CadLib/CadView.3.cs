@@ -510,6 +510,12 @@ namespace IxbeZo.CadLib
             double mag = 0;
             public override string Name { get { return opName; } }
 
+            /// <summary>
+            /// 置く大きさ（左右反転中は幅が負）
+            /// </summary>
+            public double Width { get { return setWidth; } }
+            public double Height { get { return setHeight; } }
+
             public BihinOp(CadView control, string name, CadBihin.bihinGroup group, IxbeZo.ViewModels.ViewModelBase vm) : base(control)
             {
                 this.pos = CadElement.PosType.left_top;
@@ -530,7 +536,8 @@ namespace IxbeZo.CadLib
 
             private void InputtingsizeChange(int width, int height)
             {
-                setWidth = width;
+                // 左右反転は幅の符号なので残す
+                setWidth = setWidth < 0 ? -width : width;
                 setHeight = height;
                 makeFigOnCanvas();
                 CanvasView();
