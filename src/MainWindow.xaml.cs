@@ -1016,6 +1016,8 @@ namespace IxbeZo
             ce.modified();
             command.done();
             cadView.redraw();
+            // 備品は編集タブの表示も合わせる
+            if (ce is CadBihin b) showEditBihin(b);
         }
 
         /// <summary>
@@ -1034,13 +1036,11 @@ namespace IxbeZo
         }
 
         /// <summary>
-        /// 選択中の備品を変更して、編集タブの表示を合わせる
+        /// 選択中の備品を変更する
         /// </summary>
         private void modifySelectedBihin(string name, Action<CadBihin> action)
         {
-            if (!(selectedOne() is CadBihin b)) return;
-            modifySelected(name, true, b, () => action(b));
-            showEditBihin(b);
+            if (selectedOne() is CadBihin b) modifySelected(name, true, b, () => action(b));
         }
 
         /// <summary>
@@ -1096,7 +1096,10 @@ namespace IxbeZo
             {
                 b.figure = figure;
                 b.name = m.Name;
+                bool flipH = b.Width < 0, flipV = b.Height < 0;
                 b.initialize(m.Path);
+                // 反転はパネルの表示のまま残す
+                b.SetRect(flipH ? -b.Width : b.Width, flipV ? -b.Height : b.Height);
             }
             b.posType = m.InitAnchor;
         }
