@@ -833,6 +833,7 @@ namespace IxbeZo
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             ViewModel.fontCon = StringFontController;
             InputBihinSizeController.ViewModel.bihinSizeChanged = vm => cadView?.changeBihinSize((int)vm.WidthOfBihin, (int)vm.HeightOfBihin);
+            InputHeyaOtherController.setInputData(InputTextEditController.ViewModel, InputHeyaFloorController.ViewModel, InputHeyaTexController.ViewModel, InputHeyaWallController.ViewModel);
             setupPanelEditing();
             setupEditBihin();
 

@@ -2,10 +2,13 @@ using Fluent;
 using IxbeZo.Data;
 using IxbeZo.Data.Storage;
 using IxbeZo.Utils;
+using IxbeZo.Views;
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace IxbeZo.Custom
 {
@@ -34,27 +37,42 @@ namespace IxbeZo.Custom
             ViewModel.HeyaListText = heyaListText;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// 登録する部屋の値を読む入力欄（部屋名、床、テクスチャー、壁）
+        /// </summary>
+        public void setInputData(TextEditControllerViewModel tvm, HeyaFloorControllerViewModel fvm, HeyaTexControllerViewModel htvm, HeyaWallControllerViewModel wvm)
         {
+            this.tvm = tvm;
+            this.fvm = fvm;
+            this.htvm = htvm;
+            this.wvm = wvm;
         }
 
+        private TextEditControllerViewModel tvm;
+        private HeyaFloorControllerViewModel fvm;
+        private HeyaTexControllerViewModel htvm;
+        private HeyaWallControllerViewModel wvm;
 
-        private string GetHeyaListName(int groupId, string value, int number)
+        /// <summary>
+        /// 入力欄の今の値を、選んだグループの部屋として登録し、部屋の一覧を読み直す
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
         {
-            string dispName;
-            if(number == 0)
+            // 色は床の塗りと柄の色、画像はデータフォルダからの相対パス（部屋の一覧と同じ）
+            var room = new RoomList
             {
-                dispName = value;
-            }
-            else
-            {
-                dispName = value + "（" + number.ToString() + "）";
-            }
-            if (SettingsStorage.Instance.UserRoomList.Count(x => x.Group_id == groupId && x.Room_disp_name == dispName) > 0)
-            {
-                return GetHeyaListName(groupId, value, number + 1);
-            }            
-            return dispName;            
+                Room_name = tvm.BaseName ?? ViewModel.HeyaListText,
+                Size_disp = (int)tvm.HeyaDisplay,
+                Color = CommonUtils.GetColorRGB((fvm.HeyaFloorFillColor as SolidColorBrush)?.Color ?? Colors.White),
+                Floor_color = CommonUtils.GetColorRGB((fvm.HeyaFloorStyleColor as SolidColorBrush)?.Color ?? Colors.Black),
+                Floor_style = (int)fvm.HeyaFloorStyle,
+                Wall = (int)wvm.WallType,
+                Texture = htvm.IsHeyaTexture ? 1 : 0,
+                Image_path = htvm.HeyaImageFullPath?.Replace(CommonUtils.GetDataDirectoryPath(), "").TrimStart(Path.DirectorySeparatorChar) ?? "",
+            };
+            if (!ViewModel.SaveHeya(room)) return;
+            HeyaUserControl.Instance.ReloadHeyaList();
+            HeyaSaveDoropDown.IsDropDownOpen = false;
         }
     }
 }

@@ -229,6 +229,14 @@ namespace IxbeZo.Data
             return ok ? SelectRoomList(connectionString).Where(x => x.Seq == roomListSeq).ToList() : null;
         }
 
+        /// <summary>
+        /// 部屋を追加する
+        /// </summary>
+        public static bool InsertRoomList(string connectionString, RoomList roomList)
+        {
+            return Execute(connectionString, db => Insert(db, roomList));
+        }
+
         private static void DeleteRooms(SQLiteConnection db, int listSeq)
         {
             using (var cmd = new SQLiteCommand("DELETE FROM room_list WHERE seq = @seq", db))

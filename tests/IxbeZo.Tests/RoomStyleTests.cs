@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using IxbeZo.Constants;
 using IxbeZo.Data;
 using IxbeZo.Data.Storage;
 using IxbeZo.ViewModels;
@@ -9,7 +10,7 @@ using Xunit;
 namespace IxbeZo.Tests
 {
     /// <summary>
-    /// The backstage room setting, over a temporary data folder.
+    /// The room style dialog's 保存 and the backstage room setting, over a temporary data folder.
     /// </summary>
     [Collection("DataDirectory")]
     public class RoomStyleTests : IDisposable
@@ -28,6 +29,25 @@ namespace IxbeZo.Tests
         public void Dispose()
         {
             Directory.Delete(dataDir, true);
+        }
+
+        [Fact]
+        public void StyleSaveKeepsATextureChosenFromTheTextureFolder()
+        {
+            // 画像選択 lists the data folder's Texture folder; the room keeps the chosen file relative to the data folder.
+            string chosen = Directory.GetFiles(Path.Combine(dataDir, CommonConst.TEXTURE_FOLDER)).First();
+            int seq = SettingsStorage.Instance.UserSetting.Room_list_seq;
+            var rooms = SettingsStorage.Instance.UserRoomList.Where(x => x.Seq == seq).Select(x => (RoomList)x.Clone()).ToList();
+            rooms[1].Texture = 1;
+            rooms[1].Image_path = Path.Combine(CommonConst.TEXTURE_FOLDER, Path.GetFileName(chosen));
+
+            // 保存 writes the style's rooms and reads the store again.
+            Assert.NotNull(DBAccess.UpdateRoomLists(cs, rooms, seq));
+            SettingsStorage.Instance.UserRoomList = DBAccess.SelectRoomList(cs);
+
+            var saved = SettingsStorage.Instance.UserRoomList.Single(x => x.Seq == seq && x.Sub_seq == rooms[1].Sub_seq);
+            Assert.Equal(1, saved.Texture);
+            Assert.Equal(chosen, Path.Combine(dataDir, saved.Image_path));
         }
 
         [Fact]

@@ -50,9 +50,9 @@ namespace IxbeZo.Views.Dialog
             if (Owner == null)
                 return;
             
-            // Positioning is skipped without an owner. An owner that is not a MainWindow makes the
-            // cast null and this throws.
-            var p = CommonUtils.GetWindowPoint((Owner as MainWindow).CadView,
+            // Positioning is skipped without an owner. An owner that is not a MainWindow (the room
+            // style dialog) has no CadView, so the saved position is used.
+            var p = CommonUtils.GetWindowPoint((Owner as MainWindow)?.CadView,
                 new Point(Settings.Default.Window_ImageSelectDialog_Left, Settings.Default.Window_ImageSelectDialog_Top));
             Left = p.X;
             Top = p.Y;
