@@ -986,7 +986,46 @@ namespace IxbeZo
                 case CadBihin b when b.isBihin() && panel is BihinUserControl bu:
                     bu.SetSelectData(b);
                     break;
+                case CadBihin b when b.isHasira() && panel is KabeHasiraUserControl kh:
+                    kh.SetSelectHasiraData(b);
+                    break;
+                case CadRoom r when panel is HeyaUserControl:
+                    setSelectHeyaData(r);
+                    break;
+                default:
+                    // 部屋の選択が外れたら、部屋の欄を入力中の部屋の種類に戻す
+                    if (selectedHeyaRoom != null)
+                    {
+                        selectedHeyaRoom = null;
+                        inputHeyaRoom = null;
+                        setInputHeyaData(HeyaUserControl.Instance.ViewModel.Model);
+                    }
+                    break;
             }
+        }
+
+        /// <summary>
+        /// 部屋の欄で編集している選択中の部屋（部屋の入力中はnull）
+        /// </summary>
+        private CadRoom selectedHeyaRoom;
+
+        /// <summary>
+        /// 選択中の部屋を部屋の欄（部屋名・床・テクスチャー・壁）に読み込み、欄の変更をその部屋に反映する
+        /// </summary>
+        private void setSelectHeyaData(CadRoom room)
+        {
+            selectedHeyaRoom = room;
+            var yuka = room.getFloor().getLayerAttr(CadFigure.Layer.Floor)[0];
+            InputTextEditController.SetTextData(InputFontController, room, null,
+                (tvm, fvm) => modifySelected("部屋名の変更", true, room, () => CadView.BaseOp.setRoomName(room, tvm)));
+            InputTextEditController.IsEnabled = true;
+            InputHeyaFloorController.SetFloorData(yuka.hatching.HatchStyle, room.FloorGradStyle, new SolidColorBrush(yuka.fillColor), new SolidColorBrush(yuka.hatching.color), room.Opacity,
+                fvm => modifySelected("床の変更", true, room, () => CadView.BaseOp.setRoomFloor(room, fvm, InputHeyaTexController.ViewModel)));
+            // 床の画像の名前はテクスチャーのフォルダから（入力した部屋はフルパス）
+            InputHeyaTexController.setTextureData(yuka.imageName != null, yuka.imageName == null ? null : Path.Combine(CommonConst.TEXTURE_FOLDER, yuka.imageName),
+                htvm => modifySelected("床の変更", true, room, () => CadView.BaseOp.setRoomFloor(room, InputHeyaFloorController.ViewModel, htvm)));
+            InputHeyaWallController.setWallData(room.kabeType,
+                wvm => modifySelected("部屋の壁の変更", true, room, () => CadView.BaseOp.setRoomWall(room, wvm)));
         }
 
         /// <summary>
@@ -997,7 +1036,12 @@ namespace IxbeZo
             var tategu = TateguUserControl.Instance;
             tategu.ViewModel.dataChanged = vm => modifySelected("建具の変更", tategu.SelectMode, tategu.ViewModel.CadTategu, () => applyTategu(tategu.ViewModel));
             var kabe = KabeHasiraUserControl.Instance;
-            kabe.ViewModel.dataChanged = vm => modifySelected("壁の変更", kabe.SelectMode, kabe.ViewModel.CadDraws, () => applyKabe(kabe.ViewModel));
+            kabe.ViewModel.dataChanged = vm =>
+            {
+                // 柱を選んでいる時は壁がnull
+                if (kabe.ViewModel.CadBihin != null) modifySelected("柱の変更", kabe.SelectMode, kabe.ViewModel.CadBihin, () => applyHasira(kabe.ViewModel));
+                else modifySelected("壁の変更", kabe.SelectMode, kabe.ViewModel.CadDraws, () => applyKabe(kabe.ViewModel));
+            };
             var bihin = BihinUserControl.Instance;
             bihin.ViewModel.dataChanged = vm => modifySelected("備品の変更", bihin.SelectMode, bihin.ViewModel.CadBihin, () => applyBihin(bihin.ViewModel.CadBihin, bihin.ViewModel.SelectedViewModel));
             var kaidan = KaidanUserControl.Instance.ViewModel;
@@ -1084,6 +1128,19 @@ namespace IxbeZo
             wall.PenSize = vm.ComboThickness;
             if (white != null) white.PenSize = vm.ComboThickness - CadDoc.whiteOffset;
             CadDraws.AddAllWallAttr(kabe);
+        }
+
+        /// <summary>
+        /// 壁・柱パネルで選んだ柱の種類を柱に（柱入力の操作と同じく、図形・名前・大きさ・種類のタグ）
+        /// </summary>
+        private void applyHasira(KabeHasiraUserControlViewModel vm)
+        {
+            var b = vm.CadBihin;
+            var path = Path.Combine(CommonUtils.GetDataDirectoryPath(), CadBihin.GetHasiraPath(vm.InputType));
+            b.figure = CadFigure.Load(path);
+            b.name = path;
+            b.initialize(path);
+            b.tag = vm.InputType.ToString();
         }
 
         /// <summary>
@@ -1366,18 +1423,22 @@ namespace IxbeZo
         }
 
         /// <summary>
-        /// 入力欄に読み込んである部屋の種類
+        /// 入力欄に読み込んである部屋の種類と、その時の図面の部屋の単位
         /// </summary>
         private RoomList inputHeyaRoom;
+        private int inputHeyaUnit;
 
         /// <summary>
-        /// 部屋の一覧で選んだ部屋の種類を入力欄に読み込む（入力方法を変えただけのときは入力欄の変更を残す）
+        /// 部屋の一覧で選んだ部屋の種類を入力欄に読み込む（入力方法を変えただけのときは入力欄の変更を残す。
+        /// 図面の部屋の単位が違えば、部屋名の単位を合わせるために読み直す）
         /// </summary>
         private void setInputHeyaData(HeyaListViewModel model)
         {
             RoomList room = model?.Room;
-            if (room == null || room == inputHeyaRoom) return;
+            int unit = AppStorage.Instance.CadSetting.RoomUnit;
+            if (room == null || room == inputHeyaRoom && unit == inputHeyaUnit) return;
             inputHeyaRoom = room;
+            inputHeyaUnit = unit;
             InputTextEditController.isInput = true;
             InputTextEditController.SetTextData(InputFontController, null, room, null);
             // 部屋名の欄は部屋の種類を読み込んでから使える（部屋名の元が無いと欄の処理が動かない）

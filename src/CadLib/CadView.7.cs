@@ -239,27 +239,13 @@ namespace IxbeZo.CadLib
             {
                 CadRoom room = new CadRoom();
                 room.module = control.module;
-                room.kabeType = wvm.WallType;
-                room.Opacity = fvm.HeyaColorOpacity;
-                room.FloorGradStyle = fvm.HeyaFloorGradStyle;
-                room.BaseName = tvm.BaseName;
-                room.displayForm = tvm.HeyaDisplay;
 
                 CadDraws floor = new CadDraws();
                 floor.tag = CadRoom.TagFloor;
                 floor.geo = cg;
-                CadDrawAttr yuka = new CadDrawAttr();
-                CadRoom.setYuka(yuka, (fvm.HeyaFloorFillColor as SolidColorBrush)?.Color ?? Colors.White, room.Opacity, room.FloorGradStyle);
-                CadRoom.setHatch(yuka, fvm.HeyaFloorStyle, 0);
-                yuka.hatching.color = (fvm.HeyaFloorStyleColor as SolidColorBrush)?.Color ?? Colors.Black;
-                if (htvm.IsHeyaTexture && !string.IsNullOrEmpty(htvm.HeyaImageFullPath))
-                {
-                    CadRoom.setImage(yuka, htvm.HeyaImageFullPath);
-                }
-                floor.setAttr(CadFigure.Layer.Floor, yuka);
-                CadRoom.MakeWallAttr(floor, room.kabeType);
-                CadDraws.AddAllWallAttr(floor);
                 room.Items.Add(floor);
+                setRoomFloor(room, fvm, htvm);
+                setRoomWall(room, wvm);
 
                 // 部屋名は床の中央に置く
                 CadText name = room.getName();
@@ -268,11 +254,52 @@ namespace IxbeZo.CadLib
                 name.isPart = true;
                 Rect bound = cg.getBound();
                 name.Location = new Point(bound.X + bound.Width / 2, bound.Y + bound.Height / 2);
-                name.RichText = tvm.RoomNameRichText;
-                name.isTate = tvm.FontVm?.IsVerticalWriting == true;
+                setRoomName(room, tvm);
                 room.modified();
 
                 new InputCadElement(this.Name, control.cad.Figure, room).invoke();
+            }
+
+            /// <summary>
+            /// 部屋パネルの床の値（色、不透明度、グラデーション、模様、テクスチャー）を部屋の床に写す. 入力と、選択中の部屋の変更で使う
+            /// </summary>
+            public static void setRoomFloor(CadRoom room, HeyaFloorControllerViewModel fvm, HeyaTexControllerViewModel htvm)
+            {
+                room.Opacity = fvm.HeyaColorOpacity;
+                room.FloorGradStyle = fvm.HeyaFloorGradStyle;
+                CadDrawAttr yuka = new CadDrawAttr();
+                CadRoom.setYuka(yuka, (fvm.HeyaFloorFillColor as SolidColorBrush)?.Color ?? Colors.White, room.Opacity, room.FloorGradStyle);
+                CadRoom.setHatch(yuka, fvm.HeyaFloorStyle, 0);
+                yuka.hatching.color = (fvm.HeyaFloorStyleColor as SolidColorBrush)?.Color ?? Colors.Black;
+                if (htvm.IsHeyaTexture && !string.IsNullOrEmpty(htvm.HeyaImageFullPath))
+                {
+                    CadRoom.setImage(yuka, htvm.HeyaImageFullPath);
+                }
+                room.getFloor().setAttr(CadFigure.Layer.Floor, yuka);
+            }
+
+            /// <summary>
+            /// 部屋パネルの壁の種類で部屋の壁の属性を作り直す. 入力と、選択中の部屋の変更で使う
+            /// </summary>
+            public static void setRoomWall(CadRoom room, HeyaWallControllerViewModel wvm)
+            {
+                room.kabeType = wvm.WallType;
+                CadDraws floor = room.getFloor();
+                floor.attrs.RemoveAll(x => x.layer == CadFigure.Layer.Wall || x.layer == CadFigure.Layer.Wall_White);
+                CadRoom.MakeWallAttr(floor, room.kabeType);
+                CadDraws.AddAllWallAttr(floor);
+            }
+
+            /// <summary>
+            /// 部屋パネルの部屋名（文字、表示形式、縦書き）を部屋に写す. 入力と、選択中の部屋の変更で使う
+            /// </summary>
+            public static void setRoomName(CadRoom room, TextEditControllerViewModel tvm)
+            {
+                room.BaseName = tvm.BaseName;
+                room.displayForm = tvm.HeyaDisplay;
+                CadText name = room.getName();
+                name.RichText = tvm.RoomNameRichText;
+                name.isTate = tvm.FontVm?.IsVerticalWriting == true;
             }
         }
 
