@@ -674,6 +674,19 @@ namespace IxbeZo
         }
 
         /// <summary>
+        /// 備品一覧。備品の表示・非表示と追加した備品の削除。OKで閉じたら、読み直した備品で一覧を作り直す
+        /// </summary>
+        private void showBihinDialog()
+        {
+            var dialog = new BihinDialog { Owner = this };
+            if (dialog.ShowDialog() != true) return;
+            BihinUserControl.Instance.SetBihinList(true);
+            GaikouUserControl.Instance.SetGaikouList(true);
+            HouiUserControl.Instance.SetHouiList(true);
+            KaidanUserControl.Instance.SetKaidanList(true);
+        }
+
+        /// <summary>
         /// 階の移動。表示中の階の図面全体を、範囲の左上か中央が原点に来るように動かす
         /// </summary>
         private void MoveFloorButton_Click(object sender, RoutedEventArgs e)

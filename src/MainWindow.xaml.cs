@@ -835,6 +835,8 @@ namespace IxbeZo
             InputBihinSizeController.ViewModel.bihinSizeChanged = vm => cadView?.changeBihinSize((int)vm.WidthOfBihin, (int)vm.HeightOfBihin);
             setupPanelEditing();
             setupEditBihin();
+            // 配置の備品一覧のリンク（入力・編集タブ）
+            InputBihinPlaceController.hyperlinkClick = EditBihinPlaceController.hyperlinkClick = obj => showBihinDialog();
 
             NewDocument("図面" + AppStorage.FileIndex++);
             // 選ぶ図面のタブが替わったら、その図面の設定に合わせる

@@ -279,6 +279,21 @@ namespace IxbeZo.Data
         {
             return Execute(connectionString, db => Update(db, bihinList, "seq"));
         }
+
+        /// <summary>
+        /// 備品を削除する.
+        /// </summary>
+        public static bool DeleteBihinList(string connectionString, BihinList bihinList)
+        {
+            return Execute(connectionString, db =>
+            {
+                using (var cmd = new SQLiteCommand("DELETE FROM bihin_list WHERE seq = @seq", db))
+                {
+                    cmd.Parameters.AddWithValue("@seq", bihinList.Seq);
+                    cmd.ExecuteNonQuery();
+                }
+            });
+        }
         #endregion
 
         #region 取り込み

@@ -84,5 +84,36 @@ namespace IxbeZo.Tests
             // The backstage stair setting starts checked, so its 更新 writes the stored 1 back.
             Assert.True(new KaidanSettingViewModel().IsCheckedArrow);
         }
+
+        [Fact]
+        public void BihinListDialogShowsAHiddenItemAndDeletesAnAddedOne()
+        {
+            Directory.CreateDirectory(dataDir);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDir);
+            var cs = DBAccess.GetUserConnectionString();
+            // An item saved from the part edit mode without a list row comes in hidden (visibility 0).
+            DBAccess.InsertBihinList(cs, new BihinList { Bihin_name = "hidden", Path = @"追加備品\hidden.fig", Group_id = 1 });
+            DBAccess.InsertBihinList(cs, new BihinList { Bihin_name = "added", Path = @"追加備品\added.fig", Group_id = 1, Visibility = 1 });
+            var storage = SettingsStorage.Instance;
+            storage.Load();
+
+            // The dialog opens on group 1; a shipped item cannot be deleted, an added one can.
+            var vm = new BihinDialogViewModel();
+            vm.SetVisibility(vm.HiddenList.Single(x => x.Bihin_name == "hidden"), true);
+            vm.SelectedItem = vm.VisibleList.Single(x => x.Bihin_name == "テーブル");
+            Assert.False(vm.IsDeletable);
+            vm.SelectedItem = vm.VisibleList.Single(x => x.Bihin_name == "added");
+            Assert.True(vm.IsDeletable);
+            vm.Delete();
+            Assert.DoesNotContain(vm.VisibleList, x => x.Bihin_name == "added");
+            Assert.True(vm.Save());
+
+            // OK wrote the user database and reread the list the panels are rebuilt from.
+            var rows = DBAccess.SelectBihinList(cs);
+            Assert.Equal(1, rows.Single(x => x.Bihin_name == "hidden").Visibility);
+            Assert.DoesNotContain(rows, x => x.Bihin_name == "added");
+            Assert.Contains(storage.UserBihinList, x => x.Bihin_name == "hidden" && x.Group_id == 1 && x.Visibility == 1);
+            Assert.DoesNotContain(storage.UserBihinList, x => x.Bihin_name == "added");
+        }
     }
 }
