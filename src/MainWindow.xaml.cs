@@ -836,6 +836,8 @@ namespace IxbeZo
             InputHeyaOtherController.setInputData(InputTextEditController.ViewModel, InputHeyaFloorController.ViewModel, InputHeyaTexController.ViewModel, InputHeyaWallController.ViewModel);
             setupPanelEditing();
             setupEditBihin();
+            // 配置の備品一覧のリンク（入力・編集タブ）
+            InputBihinPlaceController.hyperlinkClick = EditBihinPlaceController.hyperlinkClick = obj => showBihinDialog();
 
             NewDocument("図面" + AppStorage.FileIndex++);
             // 選ぶ図面のタブが替わったら、その図面の設定に合わせる
