@@ -983,6 +983,10 @@ namespace IxbeZo
                 case CadBihin b when b.isKaidan() && !b.isHasira() && panel is KaidanUserControl ku:
                     ku.SetSelectData(b);
                     break;
+                case var _ when panel is KaidanUserControl ku:
+                    // 階段を選んでいなければ、階段パネルは入力に戻す
+                    ku.ViewModel.SelectMode = false;
+                    break;
                 case CadBihin b when b.isBihin() && panel is BihinUserControl bu:
                     bu.SetSelectData(b);
                     break;
@@ -1484,17 +1488,19 @@ namespace IxbeZo
         /// <summary>
         /// 選択中の手書きの階段の値が変わった時、階段に反映する
         /// </summary>
-        private void KaidanUserControl_PropertyChanged(KaidanUserControlViewModel vm)
+        private void KaidanUserControl_PropertyChanged(KaidanUserControlViewModel vm, string propertyName)
         {
             var kaidan = vm.CadKaidan;
             if (kaidan == null || cadView == null) return;
             // 変わった時だけ元に戻せるように覚える
             var command = new CadView.ModifyCadGeometryCommand("階段の変更", cadView.Cad.Figure, null, kaidan);
             command.begin();
-            CadView.KaidanOp.setPanelValues(kaidan, vm);
             kaidan.DanArray[kaidan.PartIndex] = vm.Dan;
+            CadView.KaidanOp.setPanelValues(kaidan, vm, cadView, propertyName);
             command.done();
             cadView.redraw();
+            // 段数を決め直した時は、選んだ部分の段数を出す
+            vm.Dan = kaidan.DanArray[kaidan.PartIndex];
         }
 
         private void inputLine(SenUserControlViewModel vm)

@@ -176,6 +176,19 @@ namespace IxbeZo.CadLib
             return Math.Min((A[i + 1] - p) * u, (B[i + 1] - p) * u);
         }
 
+        /// <summary>
+        /// 辺iの段を並べる長さ（描画と同じく、曲がりの角と端の寄せを除く）
+        /// </summary>
+        public double flightLength(int i, double kabew2)
+        {
+            double a, b;
+            getSide(kabew2, out a, out b);
+            double e = IsOffsetedEdge ? kabew2 : 0;
+            Point[] A = offsetLine(a, e);
+            Point[] B = offsetLine(b, e);
+            return flightEnd(i, A, B, e) - flightStart(i, A, B, e);
+        }
+
         //２点以上で長さ0の辺が無いこと
         private bool hasShape()
         {
@@ -367,7 +380,7 @@ namespace IxbeZo.CadLib
                 double t = (po - p) * normal(u);
                 if (s >= -er && s <= len + er && t >= b - er && t <= a + er)
                 {
-                    if (PartIndex == 2 * i - 1)
+                    if (i > 0 && PartIndex == 2 * i - 1)
                     {
                         PartIndex = 2 * i;
                         return true;

@@ -1007,8 +1007,7 @@ namespace IxbeZo.CadLib
             }
 
             /// <summary>
-            /// パネルの値で階段を追加する。辺の段数は一間（モジュールの２倍）の段数から長さに合わせ、
-            /// 曲がりの点は曲がり段、始点と終点は0
+            /// パネルの値で階段を追加する（段数はsetPanelValuesで決める）
             /// </summary>
             public override bool storeData()
             {
@@ -1029,19 +1028,19 @@ namespace IxbeZo.CadLib
                     {
                         return false;
                     }
-                    kaidan.DanArray[2 * i - 1] = Math.Max(1, (int)Math.Round(len * vm.Ikken / (control.module * 2)));
-                    if (i + 1 < points.Count) kaidan.DanArray[2 * i] = vm.Magari;
                 }
                 kaidan.geo = cg;
-                setPanelValues(kaidan, vm);
+                setPanelValues(kaidan, vm, control);
                 new InputCadElement(this.Name, control.cad.Figure, kaidan).invoke();
                 return true;
             }
 
             /// <summary>
-            /// 手書きタブの値(段数の並び以外)を階段に写す. 入力と、選択中の階段の変更で使う
+            /// 手書きタブの値を階段に写す. 入力と、選択中の階段の変更で使う.
+            /// 辺の段数は一間（モジュールの２倍）の段数から段を並べる長さに合わせ、曲がりの点は曲がり段、始点と終点は0.
+            /// 選択中の階段では、一間段数か曲がり段が変わった時（changedがその名前）だけ段数を決め直す
             /// </summary>
-            public static void setPanelValues(CadKaidan kaidan, KaidanUserControlViewModel vm)
+            public static void setPanelValues(CadKaidan kaidan, KaidanUserControlViewModel vm, CadView control, string changed = null)
             {
                 kaidan.Width = vm.Width;
                 kaidan.Position = vm.Position;
@@ -1053,6 +1052,15 @@ namespace IxbeZo.CadLib
                 kaidan.IsWithVector = vm.IsWithVector;
                 kaidan.IsOffsetedWidth = vm.IsOffsetedWidth;
                 kaidan.IsOffsetedEdge = vm.IsOffsetedEdge;
+                for (int i = 0; i + 1 < kaidan.geo.Points.Count; i++)
+                {
+                    if (changed == null || changed == nameof(vm.Ikken))
+                    {
+                        double len = kaidan.flightLength(i, control.cad.Figure.Kabew2);
+                        kaidan.DanArray[2 * i + 1] = Math.Max(1, (int)Math.Round(len * vm.Ikken / (control.module * 2)));
+                    }
+                    if (i > 0 && (changed == null || changed == nameof(vm.Magari))) kaidan.DanArray[2 * i] = vm.Magari;
+                }
             }
         }
         #endregion

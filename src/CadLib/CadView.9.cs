@@ -845,7 +845,14 @@ namespace IxbeZo.CadLib
                 }
                 CadFigure fig = control.cad.Figure;
                 double tol = 10 * control.imt.M11;
+                CadKaidan kaidan = fig.SelectItems.FirstOrDefault() as CadKaidan;
+                int part = kaidan?.PartIndex ?? -1;
                 bool onSelected = !addMode && fig.SelectItems.Any(ce => ce.Select(orgmouse, tol));
+                // 選択中の階段の別の部分を指した時は、パネルをその部分にする
+                if (onSelected && kaidan != null && kaidan.PartIndex != part)
+                {
+                    control.changeStateCallback?.Invoke();
+                }
                 if (onSelected || control.select_cad(orgmouse, addMode))
                 {
                     state = STATE_MOVE;

@@ -28,7 +28,7 @@ namespace IxbeZo.Views
         #endregion
 
         #region イベント
-        public delegate void KaidanPropertyChanged(KaidanUserControlViewModel viewModel);
+        public delegate void KaidanPropertyChanged(KaidanUserControlViewModel viewModel, string propertyName);
         /// <summary>
         /// 手書きビューに値を通知する
         /// </summary>
@@ -180,7 +180,10 @@ namespace IxbeZo.Views
 
             //選択状態に切り替え
             ViewModel.CadKaidan = cadKaidan;
+            ViewModel.CadBihin = null;
             ViewModel.Position = cadKaidan.Position;
+            //位置のボタンも階段に合わせる（押したボタンだけが変更になる）
+            (cadKaidan.Position == KaidanDrawType.Left ? RadioLeft : cadKaidan.Position == KaidanDrawType.Right ? RadioRight : RadioCenter).IsChecked = true;
             ViewModel.ComboBackground = cadKaidan.FillColor;
             ViewModel.Cut = cadKaidan.Cut;
             ViewModel.Ikken = cadKaidan.Ikken;
@@ -193,10 +196,9 @@ namespace IxbeZo.Views
             ViewModel.Dan = cadKaidan.DanArray[(int)cadKaidan.PartIndex];
             ViewModel.IsOffsetedWidth = cadKaidan.IsOffsetedWidth;
             ViewModel.IsOffsetedEdge = cadKaidan.IsOffsetedEdge;
-            SelectModeView(KaidanMode.Manual);
-            // SelectMode is set after SelectModeView, so the tab change raised there still reaches
-            // kaidanOpChanged.
+            // 選択モードにしてからタブを替えるので、タブの変更で入力の操作は始まらない
             ViewModel.SelectMode = true;
+            SelectModeView(KaidanMode.Manual);
 
             //CadView側からDeselect通知を受け取るイベント登録
             ViewModel.CadKaidan.deselectedCallback += CadView_DeselectCallback;
@@ -225,7 +227,7 @@ namespace IxbeZo.Views
             if (ViewModel.SelectManualMode)
             {
                 //値変更時は手書きビューにViewModel側の値を送信する
-                kaidanPropertyChanged?.Invoke(ViewModel);
+                kaidanPropertyChanged?.Invoke(ViewModel, e.PropertyName);
             }
         }
 
@@ -322,8 +324,8 @@ namespace IxbeZo.Views
             }
             var bv = KaidanViewList.ElementAt(KaidanListBox.SelectedIndex);
             ViewModel.SelectedViewModel = bv;
-            //選択値に初期位置を含める
-            if (ViewModel.SelectMode)
+            //選択値に初期位置を含める（手書きの階段を選んでいる時は部品が無い）
+            if (ViewModel.SelectMode && ViewModel.CadBihin != null)
             {
                 bv.InitAnchor = ViewModel.CadBihin.posType;
             }
