@@ -969,7 +969,15 @@ namespace IxbeZo
         private void setPanelSelectData()
         {
             var panel = LeftLayoutAnchorable.Content;
-            switch (selectedOne())
+            var one = selectedOne();
+            // 部屋の選択が外れたら、部屋の欄を入力中の部屋の種類に戻す
+            if (selectedHeyaRoom != null && !(one is CadRoom))
+            {
+                selectedHeyaRoom = null;
+                inputHeyaRoom = null;
+                setInputHeyaData(HeyaUserControl.Instance.ViewModel.Model);
+            }
+            switch (one)
             {
                 case CadTategu t when panel is TateguUserControl tu:
                     tu.SetSelectData(t);
@@ -998,15 +1006,6 @@ namespace IxbeZo
                     break;
                 case CadRoom r when panel is HeyaUserControl:
                     setSelectHeyaData(r);
-                    break;
-                default:
-                    // 部屋の選択が外れたら、部屋の欄を入力中の部屋の種類に戻す
-                    if (selectedHeyaRoom != null)
-                    {
-                        selectedHeyaRoom = null;
-                        inputHeyaRoom = null;
-                        setInputHeyaData(HeyaUserControl.Instance.ViewModel.Model);
-                    }
                     break;
             }
         }
