@@ -545,6 +545,7 @@ namespace IxbeZo.CadLib
             };
 
 			var svgs = new SvgGroup();
+            svgs.Transforms = new Svg.Transforms.SvgTransformCollection();
             svgs.Transforms.Add(new Svg.Transforms.SvgMatrix(t));
 
             //シンボルの場合はCLで切って同じスケールで描画

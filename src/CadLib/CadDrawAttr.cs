@@ -169,7 +169,7 @@ namespace IxbeZo.CadLib
         }
 
         //塗りのブラシを作る(床画像、グラデーション、単色の順).
-        //画像出力の床は床の表示で塗る(床画像はリアルだけ、カラーとモノクロはグラデーションなし、モノクロは白、グラデーションは白へのグラデーション)
+        //画像出力の床は床の表示で塗る(床画像はリアルで床の模様を出すときだけ、カラーとモノクロはグラデーションなし、モノクロは白、グラデーションは白へのグラデーション)
         private Brush makeFillBrush(CadDoc doc, CadFigure.Layer layer)
         {
             HeyaStyleType style = getFillStyle(doc, layer);
@@ -179,7 +179,7 @@ namespace IxbeZo.CadLib
             } else if (style == HeyaStyleType.Gradation && direction == GradationStyleType.Non) {
                 direction = GradationStyleType.Vertical;
             }
-            if (style == HeyaStyleType.Real && imageName != null && doc?.CadSetting?.PrintFloorPattern != false) {
+            if (style == HeyaStyleType.Real && imageName != null && (doc?.IsImageOutput != true || doc.CadSetting?.PrintFloorPattern != false)) {
                 ImageSource img = loadImage(imageName);
                 if (img != null) {
                     double module = doc?.CadSetting?.Module > 0 ? doc.CadSetting.Module : 910;
@@ -225,7 +225,7 @@ namespace IxbeZo.CadLib
             return img;
         }
 
-        //ハッチ・畳を図形の中に描く
+        //ハッチ・畳を図形の中に描く(画像出力の畳は出力の設定で描く)
         private void drawHatch(DrawingContext dc, double mag, CadFigure.Layer layer, CadDoc doc, CadGeometry geo, Geometry g)
         {
             switch (hatching.HatchStyle) {
@@ -234,7 +234,7 @@ namespace IxbeZo.CadLib
             case HatchingStyleType.Tatami:
             case HatchingStyleType.RyukyuTatami:
             case HatchingStyleType.MigiTomoe:
-                if (doc?.CadSetting?.PrintTatami != false && geo != null) {
+                if ((doc?.IsImageOutput != true || doc.CadSetting?.PrintTatami != false) && geo != null) {
                     drawTatami(dc, mag, layer, doc, geo);
                 }
                 return;

@@ -511,7 +511,7 @@ namespace IxbeZo.CadLib
             public override string Name { get { return opName; } }
 
             /// <summary>
-            /// 置く大きさ（左右反転中は幅が負）
+            /// 置く大きさ（左右反転中は幅、上下反転中は高さが負）
             /// </summary>
             public double Width { get { return setWidth; } }
             public double Height { get { return setHeight; } }
@@ -536,9 +536,9 @@ namespace IxbeZo.CadLib
 
             private void InputtingsizeChange(int width, int height)
             {
-                // 左右反転は幅の符号なので残す
+                // 左右反転は幅、上下反転は高さの符号なので残す
                 setWidth = setWidth < 0 ? -width : width;
-                setHeight = height;
+                setHeight = setHeight < 0 ? -height : height;
                 makeFigOnCanvas();
                 CanvasView();
             }
@@ -853,11 +853,11 @@ namespace IxbeZo.CadLib
                     // bounds are used.
                     double fWidth = setWidth < 1.0 ? rect.Width : setWidth;
                     double fHeight = setHeight < 1.0 ? rect.Height : setHeight;
-                    // With horizontal flip on, the width is stored negative, which mirrors the
-                    // preview and the placed item.
+                    // With horizontal flip on, the width is stored negative, and with vertical
+                    // flip the height, which mirrors the preview and the placed item.
                     if (control.mainVM.curBPCon != null) setWidth = control.mainVM.curBPCon.FlipHorizontal ? -fWidth : fWidth;
                     else setWidth = fWidth;
-                    setHeight = fHeight;
+                    setHeight = control.mainVM.curBPCon?.FlipVertical == true ? -fHeight : fHeight;
                     angle = 0;
                     makeFigOnCanvas();
                     CanvasView();

@@ -134,6 +134,7 @@ namespace IxbeZo.CadLib
         private SnapDivide divideSnap;
         private SnapRelative relativeSnap;
         private Snap guidSnap;
+        private SnapFree freeSnap;
         
         private Stack<BackupOp> backOp = new Stack<BackupOp>();
 
@@ -151,6 +152,7 @@ namespace IxbeZo.CadLib
             divideSnap = new SnapDivide(this, gridSnap);
             relativeSnap = new SnapRelative(this, gridSnap);
             guidSnap = new SnapGuid(this);
+            freeSnap = new SnapFree(this);
             paperSize = Size.Empty;
             showGrid(false);
             Module = 100;
@@ -228,8 +230,7 @@ namespace IxbeZo.CadLib
         /// <param name="type"></param>
         public void SetSnap(SnapType type)
         {
-            // The old snap is ended before the switch. A type not listed keeps the old snap
-            // object, but it has already been ended.
+            // The old snap is ended before the switch.
             curSnap?.term();
             switch (type)
             {              
@@ -245,6 +246,9 @@ namespace IxbeZo.CadLib
                 case SnapType.Guid:
                     curSnap = guidSnap;
                     break; 
+                case SnapType.Free:
+                    curSnap = freeSnap;
+                    break;
             }
         }
 
