@@ -19,12 +19,13 @@ namespace IxbeZo.Views.Dialog
         }
 
         /// <summary>
-        /// どちらかのリストで選んだ備品を、削除の対象にする
+        /// どちらかのリストで選んだ備品を、削除の対象にする（選ぶのは二つのリストで一つだけ）
         /// </summary>
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.AddedItems.Count > 0)
             {
+                (sender == ListBoxVisible ? ListBoxHidden : ListBoxVisible).UnselectAll();
                 ViewModel.SelectedItem = (BihinList)e.AddedItems[0];
             }
         }
