@@ -953,6 +953,7 @@ namespace IxbeZo.CadLib
                 } else {
                     control.CurOp.Mouse = mouse;
                 }
+                control.CurOp.LineMouse = control.CurOp.isMouseOnLine ? lineMouse : default(Point?);
             }
 
             public override void MouseDown(Object sender, MouseButtonEventArgs e) {
