@@ -893,6 +893,9 @@ namespace IxbeZo
             ReloadRibbonUI();
             // 敷地の編集は図面ごとなので、敷地入力ボタンを選んだ図面に合わせる
             ShikichiEditButton.IsChecked = cadView.groupOp is CadView.ShikichiControlOp;
+            // 部屋の欄は選んだ図面の選択と部屋の単位に合わせる
+            setPanelSelectData();
+            if (selectedHeyaRoom == null && HeyaUserControl.Instance != null) setInputHeyaData(HeyaUserControl.Instance.ViewModel.Model);
         }
 
         /// <summary>
@@ -975,6 +978,7 @@ namespace IxbeZo
             {
                 selectedHeyaRoom = null;
                 inputHeyaRoom = null;
+                InputHeyaFloorController.ViewModel.HeyaFloorGradStyle = inputHeyaGrad;
                 setInputHeyaData(HeyaUserControl.Instance.ViewModel.Model);
             }
             switch (one)
@@ -1016,10 +1020,16 @@ namespace IxbeZo
         private CadRoom selectedHeyaRoom;
 
         /// <summary>
+        /// 部屋を選ぶ前の入力のグラデーション（部屋の種類は持たないので、選択が外れたら戻す）
+        /// </summary>
+        private GradationStyleType inputHeyaGrad;
+
+        /// <summary>
         /// 選択中の部屋を部屋の欄（部屋名・床・テクスチャー・壁）に読み込み、欄の変更をその部屋に反映する
         /// </summary>
         private void setSelectHeyaData(CadRoom room)
         {
+            if (selectedHeyaRoom == null) inputHeyaGrad = InputHeyaFloorController.ViewModel.HeyaFloorGradStyle;
             selectedHeyaRoom = room;
             var yuka = room.getFloor().getLayerAttr(CadFigure.Layer.Floor)[0];
             InputTextEditController.SetTextData(InputFontController, room, null,

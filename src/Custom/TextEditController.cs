@@ -35,8 +35,10 @@ namespace IxbeZo.Custom
       this.fontCon = fontCon;
       if (cr != null)
       {
-        ViewModel.BaseName = cr.BaseName;
+        ViewModel.BaseName = cr.BaseName ?? "";
         CadText text = cr.getName();
+        // 部屋名の文字が無ければ、前に読み込んだ文字を残さない
+        richTextBox.Document = new FlowDocument();
         if (text.RichText != null)
         {
           try
