@@ -989,7 +989,7 @@ namespace IxbeZo
                 case CadDraws d when panel is KabeHasiraUserControl kh:
                     kh.SetSelectData(d);
                     break;
-                case CadKaidan k when panel is KaidanUserControl ku:
+                case CadKaidan k when panel is KaidanUserControl ku && k.PartIndex >= 0:
                     // 階段の選択解除で外れるので、選ぶたびに付け直す
                     ku.kaidanPropertyChanged -= KaidanUserControl_PropertyChanged;
                     ku.kaidanPropertyChanged += KaidanUserControl_PropertyChanged;

@@ -848,11 +848,6 @@ namespace IxbeZo.CadLib
                 CadKaidan kaidan = fig.SelectItems.FirstOrDefault() as CadKaidan;
                 int part = kaidan?.PartIndex ?? -1;
                 bool onSelected = !addMode && fig.SelectItems.Any(ce => ce.Select(orgmouse, tol));
-                // 選択中の階段の別の部分を指した時は、パネルをその部分にする
-                if (onSelected && kaidan != null && kaidan.PartIndex != part)
-                {
-                    control.changeStateCallback?.Invoke();
-                }
                 if (onSelected || control.select_cad(orgmouse, addMode))
                 {
                     state = STATE_MOVE;
@@ -862,6 +857,11 @@ namespace IxbeZo.CadLib
                 {
                     state = STATE_AREA;
                     start = orgmouse;
+                }
+                // 選択中のままの階段の別の部分を指した時は、パネルをその部分にする
+                if (kaidan != null && kaidan.isSelected && kaidan.PartIndex != part)
+                {
+                    control.changeStateCallback?.Invoke();
                 }
                 setHandles();
             }
