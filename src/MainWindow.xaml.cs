@@ -893,8 +893,8 @@ namespace IxbeZo
             ReloadRibbonUI();
             // 敷地の編集は図面ごとなので、敷地入力ボタンを選んだ図面に合わせる
             ShikichiEditButton.IsChecked = cadView.groupOp is CadView.ShikichiControlOp;
-            // 部屋の欄は選んだ図面の選択と部屋の単位に合わせる
-            setPanelSelectData();
+            // 部屋の欄は選んだ図面の選択と部屋の単位に合わせる（他のパネルは選択が無い時だけ入力に戻す）
+            if (selectedOne() == null || LeftLayoutAnchorable.Content is HeyaUserControl) setPanelSelectData();
             if (selectedHeyaRoom == null && HeyaUserControl.Instance != null) setInputHeyaData(HeyaUserControl.Instance.ViewModel.Model);
         }
 

@@ -858,7 +858,8 @@ namespace IxbeZo.CadLib
                     state = STATE_AREA;
                     start = orgmouse;
                 }
-                // 選択中のままの階段の別の部分を指した時は、パネルをその部分にする
+                // 選択中のままの階段の別の部分を指した時は、パネルをその部分にする（部分を外した時は元の部分のまま）
+                if (kaidan != null && kaidan.isSelected && kaidan.PartIndex < 0) kaidan.PartIndex = part;
                 if (kaidan != null && kaidan.isSelected && kaidan.PartIndex != part)
                 {
                     control.changeStateCallback?.Invoke();
