@@ -859,10 +859,10 @@ namespace IxbeZo.CadLib
                     start = orgmouse;
                 }
                 // 選択中のままの階段の別の部分を指した時は、パネルをその部分にする（部分を外した時は元の部分のまま）
-                if (kaidan != null && kaidan.isSelected && kaidan.PartIndex < 0) kaidan.PartIndex = part;
-                if (kaidan != null && kaidan.isSelected && kaidan.PartIndex != part)
+                if (kaidan != null && kaidan.isSelected)
                 {
-                    control.changeStateCallback?.Invoke();
+                    if (kaidan.PartIndex < 0) kaidan.PartIndex = part;
+                    else if (kaidan.PartIndex != part) control.changeStateCallback?.Invoke();
                 }
                 setHandles();
             }
