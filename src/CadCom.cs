@@ -974,7 +974,7 @@ public class CadCom
     public static double splitAngle(int pf, double o1x, double o1y, double o2x, double o2y, double px, double py)
     {
         Vector v1 = new Vector(o2x - o1x, o2y - o1y);
-        double rot = 360 / pf;
+        double rot = 360.0 / pf;
         Vector v0 = new Vector(v1.X, v1.Y);
         Vector v3 = v0;
         double dist1 = Math.Abs(distLinePoint(
@@ -1237,12 +1237,12 @@ public class CadCom
             hx = (e * dx + f * dy) / d + ac.X;
             hy = (e * dy - f * dx) / d + ac.Y;
             // Each candidate is kept only when it lies on the bulge side of both chords.
-            if ((l * hx + m * hy + n) * ah > 0 && (p * hx + q * hy + r) * bh > 0)
+            if (-(l * hx + m * hy + n) * ah > 0 && -(p * hx + q * hy + r) * bh > 0)
                 pl.Add(new Point(hx, hy));
 
             hx = (e * dx - f * dy) / d + ac.X;
             hy = (e * dy + f * dx) / d + ac.Y;
-            if ((l * hx + m * hy + n) * ah > 0 && (p * hx + q * hy + r) * bh > 0)
+            if (-(l * hx + m * hy + n) * ah > 0 && -(p * hx + q * hy + r) * bh > 0)
                 pl.Add(new Point(hx, hy));
         }
         return pl.ToArray();
