@@ -67,8 +67,7 @@ namespace IxbeZo.CadLib
             this.selectLayer = CadFigure.Layer.Dimension;
         }
         /// <summary>
-        /// Only dim and pos are copied; the text edit and label position fields keep their defaults
-        /// in the clone.
+        /// dim, pos, the items, the text edit and the label position fields are copied to the clone.
         /// </summary>
         public override CadElement clone()
         {
@@ -76,6 +75,12 @@ namespace IxbeZo.CadLib
             this.copyTo(rc);
             rc.dim = this.dim;
             rc.pos = (Point[])this.pos.Clone();
+            rc.EditedNumText = this.EditedNumText;
+            rc.IsDispText = this.IsDispText;
+            rc.IsModifiedTextPos = this.IsModifiedTextPos;
+            rc.StoredTextAngle = this.StoredTextAngle;
+            rc.StoredTextLocation = this.StoredTextLocation;
+            rc.Items = this.Items.Select(x => x.clone()).ToList();
             return rc;
         }
         public CadLine getLine()
@@ -253,14 +258,22 @@ namespace IxbeZo.CadLib
         }
 
         /// <summary>
-        /// The stored text position is not transformed. The label keeps its old place when
-        /// IsModifiedTextPos is set.
+        /// The stored text position and angle are transformed with pos when IsModifiedTextPos is
+        /// set (the angle turned round on a mirror, as CadText.transform does).
         /// </summary>
         public override void transform(Matrix mt)
         {
             for (int i = 0; i < pos.Count(); i++)
             {
                 pos[i] = mt.Transform(pos[i]);
+            }
+            if (this.IsModifiedTextPos)
+            {
+                this.StoredTextLocation = mt.Transform(this.StoredTextLocation);
+                Vector d = mt.Transform(new Vector(Math.Cos(this.StoredTextAngle), Math.Sin(this.StoredTextAngle)));
+                // 鏡映(反転)では向きを逆にして、文字が逆さまにならないようにする
+                if (mt.Determinant < 0) d = -d;
+                this.StoredTextAngle = Math.Atan2(d.Y, d.X);
             }
             this.makeCadElement();
         }
@@ -269,8 +282,8 @@ namespace IxbeZo.CadLib
         {
 
             CadText t = (CadText)this.Items.Find(x => x is CadText);
-            // The check is only against the literal text "Nan".
-            if (t != null && t.Text != "Nan") return true;//カクズケ法使用中かをトリガーにしたかったが一考の余地あり。カクズケ固で寸法打つルーチンが躓く だからNAN囲いが必要
+            // The check is only against the text that makeString gives for NaN.
+            if (t != null && t.Text != makeString(double.NaN)) return true;//カクズケ法使用中かをトリガーにしたかったが一考の余地あり。カクズケ固で寸法打つルーチンが躓く だからNAN囲いが必要
             return false;
         }
 
