@@ -109,7 +109,8 @@ namespace IxbeZo.CadLib
             // Each setting object gets its own font instances.
             StringFont = new CadFont();
             RoomFont = new CadFont();
-            PitchSize = (int)SettingsStorage.Instance?.UserSetting?.Room_pitch;
+            // Falls back to 200, the setting table's default pitch, when stored user settings are missing.
+            PitchSize = SettingsStorage.Instance?.UserSetting?.Room_pitch ?? 200;
             KabeColor = CommonUtils.GetColor(SettingsStorage.Instance?.UserSetting?.Room_kabe_color).ToString();
             KabeSize = 120;
             RecentColors = new List<string>();
