@@ -273,7 +273,7 @@ namespace IxbeZo.CadLib
                                 // Point 2 is seeded with the end pick so the corner rubber line
                                 // starts collapsed onto it.
                                 this.point[1] = this.point[2] = p;
-                                this.state = STATE_INPUT_CORNER;
+                                this.state = Tategu.isCornerWindow(seq) ? STATE_INPUT_CORNER : STATE_INPUT_SIGN;
                                 break;
                             }
                     }
