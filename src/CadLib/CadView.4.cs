@@ -684,9 +684,10 @@ namespace IxbeZo.CadLib
 				base.changeView(control);
 				Style style = new Style(typeof(Paragraph));
 				style.Setters.Add(new Setter(Block.MarginProperty, new Thickness(1.0)));
-				// Note that changeView runs on every view change, and a second Resources.Add with
-				// the same key throws.
-				this.richTextBox.Resources.Add(typeof(Paragraph), style);
+				// changeView may be called more than once (BaseOp.changeView allows it), so the style
+				// is set by key and the box is taken from any previous canvas before being added.
+				this.richTextBox.Resources[typeof(Paragraph)] = style;
+				(this.richTextBox.Parent as Panel)?.Children.Remove(this.richTextBox);
 				control.canvas.Children.Add(this.richTextBox);
 				// Handlers are removed before being added so that repeated changeView calls never
 				// attach them twice.
