@@ -179,6 +179,10 @@ namespace IxbeZo.CadLib
                     // Reject a click at the same spot as the previous point, otherwise the path
                     // would gain a zero-length segment.
                     bool flg = CadCom.almostEqu(points[state - 1], p);
+                    if (flg)
+                    {
+                        return;
+                    }
                     if (!flg)
                     {
                         Point p1 = points[state - 1];
@@ -220,6 +224,10 @@ namespace IxbeZo.CadLib
                             {
                                 control!.Cad!.Figure!.deselect();
                                 finish(CadView.OpStatus.OK);
+                            }
+                            else
+                            {
+                                points.RemoveAt(points.Count - 1);
                             }
                         }
                         else if (c.isInsidePoint(Mouse, 100.0))
@@ -650,8 +658,8 @@ namespace IxbeZo.CadLib
             }
 
             /// <summary>
-            /// Uses the division point nearest the mouse on the edge under it. If there is none,
-            /// the mouse is handed to the next snap in the chain.
+            /// Uses the division point nearest the given point on the edge under it. If there is
+            /// none, the point is handed to the next snap in the chain.
             /// </summary>
             public override Point snap(bool isFree, Point mouse)
             {
@@ -666,7 +674,10 @@ namespace IxbeZo.CadLib
                     SelectLine(mouse, out cg, out var i);
                     idx = i == -1 ? null : i;
                 }
+                var m = this.mouse;
+                this.mouse = mouse;
                 update();
+                this.mouse = m;
                 if (point.HasValue)
                 {
                     return point.Value;
@@ -706,11 +717,12 @@ namespace IxbeZo.CadLib
                 control!.CurOp.Mouse = point.HasValue ? point.Value : nextSnap!.snap(!control.mainVM.IsGridShow || pressShiftKey(), this.mouse);
             }
             /// <summary>
-            /// Does nothing in select mode. Otherwise it redraws a mark at each division of the
+            /// In select mode it only clears point. Otherwise it redraws a mark at each division of the
             /// current edge and highlights the one nearest the mouse, which becomes point.
             /// </summary>
             protected virtual void update() {
                 if (control!.mainVM.SelectMode) {
+                    point = null;
                     return;
                 }
                 clearMarks();
@@ -779,6 +791,7 @@ namespace IxbeZo.CadLib
             protected Point? nearSide;                   // スナップ対象となる近傍有効線
             protected Point? farSide;                    // スナップ対象となる遠方有効線
             protected int? oldIdx;                       // 直前のインデックス
+            protected CadGeometry? oldCg;                // 直前のCADGeometry
 
             public SnapRelative(CadView control, Snap nextSnap) : base(control, nextSnap)
             {
@@ -786,6 +799,7 @@ namespace IxbeZo.CadLib
 
             protected override void update() {
                 if (control!.mainVM.SelectMode) {
+                    point = null;
                     return;
                 }
 
@@ -798,7 +812,7 @@ namespace IxbeZo.CadLib
                 {
                     // The near and far ends are chosen again only when the edge changes or no side
                     // is known, so moving along one edge keeps the same base end.
-                    if (oldIdx == null || oldIdx != cn || !nearSide.HasValue)
+                    if (oldIdx == null || oldIdx != cn || oldCg != cg || !nearSide.HasValue)
                     {
                         var n = cn + 1;
                         // The wrap to index 0 happens only on a closed outline; on an open one,
@@ -840,6 +854,7 @@ namespace IxbeZo.CadLib
                         curP.Fill = Brushes.Magenta;
                     }
                     oldIdx = cn;
+                    oldCg = cg;
                 }
             }
             public override void MouseDown(Object sender, MouseButtonEventArgs e) {
