@@ -1210,15 +1210,15 @@ namespace IxbeZo.CadLib
                         break;
                     }
                     // If a pass adds no segment, the last segment is popped off the chain and the
-                    // search goes on from it. This steps back out of a dead end instead of looping
-                    // forever.
+                    // search goes on from the new chain tail. This steps back out of a dead end
+                    // instead of looping forever.
                     if (lastCount == outlines.Count)
                     {
                         if (chain.Count > 0)
                         {
                             CadSegment last = chain.Last();
                             chain.Remove(last);
-                            current = last;
+                            current = chain.Count > 0 ? chain.Last() : last;
                         }
                         else
                         {
