@@ -234,7 +234,11 @@ namespace IxbeZo.CadLib
                 {
                     if (this.points != null)
                     {
-                        points = new ShikichiUserControlViewModel.CoordinateCollection(this.points);
+                        points = new ShikichiUserControlViewModel.CoordinateCollection();
+                        foreach (ShikichiUserControlViewModel.Coordinate co in this.points)
+                        {
+                            points.Add(new ShikichiUserControlViewModel.Coordinate(co));
+                        }
                     }
                 }
                 public void load(ref ShikichiUserControlViewModel.LinkCollection links, ref ObservableCollection<CadArea> areas)
@@ -244,7 +248,11 @@ namespace IxbeZo.CadLib
                     if (this.links != null)
                     {
                         areas.Clear();
-                        links = new ShikichiUserControlViewModel.LinkCollection(this.links);
+                        links = new ShikichiUserControlViewModel.LinkCollection();
+                        foreach (CadLink cl in this.links)
+                        {
+                            links.Add(new CadLink(cl));
+                        }
                         foreach (int i in this.areas)
                         {
                             if (links[i].area != null)
