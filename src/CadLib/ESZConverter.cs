@@ -382,6 +382,7 @@ namespace IxbeZo.CadLib
                         ESZFile.ESCadBlock bl = gCad.clone();
                         bl.gRe = bl.gLayer[zaIdx].r;
                         retCad.figure = bihinCad(bl);
+                        if (retCad.figure == null) break;
                         retCad.posType = CadElement.PosType.left_top;
                         retCad.location = new System.Windows.Point(x1, y1);
                         retCad.angle = Math.Atan2(ny, nx);
