@@ -50,11 +50,11 @@ namespace IxbeZo.CadLib
 			// one XML attribute. The raw field is XmlIgnore'd.
 			get {
 				TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-				return tc.ConvertToString(refp);
+				return tc.ConvertToInvariantString(refp);
 			}
 			set {
         		TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-				refp = (Point)tc.ConvertFromString(value);
+				refp = (Point)tc.ConvertFromInvariantString(value);
 			}
 		}
 		
