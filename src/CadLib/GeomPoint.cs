@@ -91,11 +91,11 @@ namespace IxbeZo.CadLib
 			if(n > 1){
 				for(int i=1; i<n; i++){
 					int ni = n - i;
-					// Point i runs from the end point toward the start: with n=4, i=1 gives 1/4
-					// start + 3/4 end. So the middle points come out in reverse order between the
+					// Point i runs from the start point toward the end: with n=4, i=1 gives 3/4
+					// start + 1/4 end. So the middle points come out in order between the
 					// start and end points.
-					double x = (i * sp.X + ni * ep.X) / n;
-					double y = (i * sp.Y + ni * ep.Y) / n;
+					double x = (ni * sp.X + i * ep.X) / n;
+					double y = (ni * sp.Y + i * ep.Y) / n;
 					yield return new Point(x, y);
 				}
 			}
