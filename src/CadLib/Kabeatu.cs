@@ -104,6 +104,7 @@ namespace IxbeZo.CadLib
                             if (s < 0.001)
                             {
                                 kp.w[0] = Math.Max(kp.w[0], width);
+                                s = 0d;
                             }
                         }
                         else
