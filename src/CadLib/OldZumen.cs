@@ -930,6 +930,7 @@ namespace IxbeZo.CadLib
         {
             POINTAPI minp = new POINTAPI();
             POINTAPI maxp = new POINTAPI();
+            InitMinMax(minp, maxp);
             int dp = gDrawLinks[1].root;
             while (dp != -1)
             {
@@ -955,7 +956,7 @@ namespace IxbeZo.CadLib
                 }
                 dp = gDraws[dp].nextLink;
             }
-            if (maxp.x - minp.x == 0 || maxp.y - minp.y == 0)
+            if (minp.x >= maxp.x || minp.y >= maxp.y)
             {
                 return new System.Windows.Rect();
             }
