@@ -31,12 +31,12 @@ namespace IxbeZo.CadLib
             {
                 // Each space-separated entry must contain a comma. An entry without one throws
                 // when its second value is read.
-                string[] v = ((string)value).Split(' ');
+                string[] v = ((string)value).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 var p = new List<Point>();
                 foreach (string sl in v)
                 {
                     string[] vp = sl.Split(',');
-                    p.Add(new Point(double.Parse(vp[0]), double.Parse(vp[1])));
+                    p.Add(new Point(double.Parse(vp[0], CultureInfo.InvariantCulture), double.Parse(vp[1], CultureInfo.InvariantCulture)));
                 }
                 return p;
             }
@@ -54,7 +54,7 @@ namespace IxbeZo.CadLib
                 string svl = "";
                 foreach (Point p in (List<Point>)value)
                 {
-                    svl += (svl.Length > 0 ? " " : "") + p.X.ToString() + "," + p.Y.ToString(); ;
+                    svl += (svl.Length > 0 ? " " : "") + p.X.ToString(CultureInfo.InvariantCulture) + "," + p.Y.ToString(CultureInfo.InvariantCulture); ;
                 }
                 return svl;
             }
