@@ -38,8 +38,8 @@ namespace IxbeZo.CadLib {
 					minp = cp;
 				}
 			}
-			// Throws when no crossing lies within the radius.
-			return (Point)minp;
+			// Returns the given point when no crossing lies within the radius.
+			return minp ?? spo;
 		}
 
 	}
