@@ -146,7 +146,7 @@ namespace IxbeZo.Custom
 
             //入力されているか
             // コンボボックスに入力されているかチェックします。
-            if (double.TryParse(comboBox.Text, out double newValue))
+            if (double.TryParse(comboBox.Text, out double newValue) && newValue > 0)
             {
                 // 編集テキストが見つかった場合は、入力されているとして結果を登録します。
                 ViewModel.FontSize = newValue;
