@@ -98,9 +98,9 @@ namespace IxbeZo.Custom
             {
                 if (value == this.heyaColorOpacity) return;
                 this.heyaColorOpacity = value;
-                // Raised under the name "Opacity", so a binding to HeyaColorOpacity is not
+                // Raised under the property's own name so a binding to HeyaColorOpacity is
                 // refreshed by this notification.
-                this.RaisePropertyChanged("Opacity");
+                this.RaisePropertyChanged("HeyaColorOpacity");
                 changeFloorDelegate?.Invoke(this);
             }
         }
