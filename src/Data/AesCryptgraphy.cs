@@ -75,7 +75,7 @@ namespace IxbeZo.Data
             iv = Convert.ToBase64String(ivByte);
 
             var keyGen = new Rfc2898DeriveBytes(keyPassword, KeySize / OneByteBits);
-            var keyByte = keyGen.GetBytes(BlockSize / OneByteBits);
+            var keyByte = keyGen.GetBytes(KeySize / OneByteBits);
             key = Convert.ToBase64String(keyByte);
         }
 
