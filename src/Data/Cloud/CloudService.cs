@@ -281,7 +281,8 @@ namespace IxbeZo.Data.Cloud
                     // credentials are unusable, before any network request to the API.
                     this.GetCipheredByCMK(this.authID);
                     await this.AuthAPI();
-                    if (this.result)
+                    bool authenticated = this.result;
+                    if (authenticated)
                     {
                         await this._CheckStorage();
                         if (!App.almevikMode)
@@ -299,7 +300,7 @@ namespace IxbeZo.Data.Cloud
 
                     // Authenticated reflects the auth call only. A failed storage check still
                     // leaves this true.
-                    this.isAuthenticated = this.result;
+                    this.isAuthenticated = authenticated;
                 }
                 else
                 {
@@ -394,55 +395,67 @@ namespace IxbeZo.Data.Cloud
                 return;
             }
 
-            // ストレージ確認
-            await this._CheckStorage();
-            if (this.Storage == StatusStorage.deny)
+            try
             {
-                if (!App.almevikMode)
+                // ストレージ確認
+                await this._CheckStorage();
+                if (this.Storage == StatusStorage.deny)
                 {
-                    this.Notfiy(Path.GetFileName(filePath) + "：容量超過のためアップロードできません。");
-                }
-                cloudLogger?.Info("Err: storage is full");
-                return;
-            }
-
-            // アップロード確認
-            if (!this.isAutoUpdate && !App.almevikMode)
-            {
-                var res = MessageBox.Show("クラウドサービスへファイルをアップロードしますか？", "クラウドサービス", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
-                if (res != MessageBoxResult.OK)
-                {
+                    if (!App.almevikMode)
+                    {
+                        this.Notfiy(Path.GetFileName(filePath) + "：容量超過のためアップロードできません。");
+                    }
+                    cloudLogger?.Info("Err: storage is full");
                     return;
                 }
-            }
 
-            // アップロード URL 取得
-            await this._GetUploadURL(filePath);
-            if (!this.result)
-            {
-                if (!App.almevikMode)
+                // アップロード確認
+                if (!this.isAutoUpdate && !App.almevikMode)
                 {
-                    this.Notfiy(Path.GetFileName(filePath) + "：アップロード URL の取得に失敗しました。");
+                    var res = MessageBox.Show("クラウドサービスへファイルをアップロードしますか？", "クラウドサービス", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
+                    if (res != MessageBoxResult.OK)
+                    {
+                        return;
+                    }
                 }
-                cloudLogger?.Info("Err: Failed to get uploadUrl");
-                return;
-            }
 
-            // アップロード
-            await this.UploadFile(filePath);
-
-            // 結果
-            if (this.result)
-            {
-                if (!App.almevikMode)
+                // アップロード URL 取得
+                await this._GetUploadURL(filePath);
+                if (!this.result)
                 {
-                    this.Notfiy(String.Format("{0}をクラウド({1})へアップロードしました。", Path.GetFileName(filePath), this.userName));
+                    if (!App.almevikMode)
+                    {
+                        this.Notfiy(Path.GetFileName(filePath) + "：アップロード URL の取得に失敗しました。");
+                    }
+                    cloudLogger?.Info("Err: Failed to get uploadUrl");
+                    return;
                 }
-                // Refreshes UseRate and Storage so the UI shows the quota after this upload.
-                await this._CheckStorage();
+
+                // アップロード
+                await this.UploadFile(filePath);
+
+                // 結果
+                if (this.result)
+                {
+                    if (!App.almevikMode)
+                    {
+                        this.Notfiy(String.Format("{0}をクラウド({1})へアップロードしました。", Path.GetFileName(filePath), this.userName));
+                    }
+                    // Refreshes UseRate and Storage so the UI shows the quota after this upload.
+                    await this._CheckStorage();
+                }
+                else
+                {
+                    if (!App.almevikMode)
+                    {
+                        this.Notfiy("ファイルのアップロードに失敗しました。");
+                    }
+                }
             }
-            else
+            catch (Exception ex)
             {
+                this.result = false;
+                cloudLogger?.Warn("Err. Upload to cloud: " + ex);
                 if (!App.almevikMode)
                 {
                     this.Notfiy("ファイルのアップロードに失敗しました。");
