@@ -201,6 +201,10 @@ namespace IxbeZo.Utils
             if (control != null)
             {
                 var source = PresentationSource.FromVisual(control);
+                if (source == null)
+                {
+                    return defaultPoint;
+                }
                 // These hold 96 times the device scale, i.e. dots per inch. At 150% this is 144,
                 // so screen pixel 300 becomes 300 * 96 / 144 = 200 device-independent units.
                 double pixelsPerDip = 96.0 * source.CompositionTarget.TransformToDevice.M11;
