@@ -77,11 +77,13 @@ namespace IxbeZo.Utils {
                 return;
             }
 
-            // This runs before the typed character is inserted, so it checks the text already in
-            // the box. Text that matches (including empty or a lone "-") is left unchanged.
-            if (numberRegex.IsMatch(tb.Text)) {
+            // This runs before the typed text is inserted, so it checks the typed text itself.
+            // Typed text that matches (including empty or a lone "-") is let through.
+            if (numberRegex.IsMatch(e.Text)) {
                 return;
             }
+
+            e.Handled = true;
 
             string inputValue = "";
             foreach (char inputChar in tb.Text) {
