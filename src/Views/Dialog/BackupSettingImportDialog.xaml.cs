@@ -115,9 +115,9 @@ namespace IxbeZo.Views.Dialog
 
             foreach (string path in selectFiles)
             {
-                // The match is case-sensitive and anchored at the end. A file ending in ".FIG" is
-                // therefore treated as a settings table and reported as unrecognised.
-                Regex regex = new Regex(@"(\.esp|\.fig)$");
+                // The match ignores case and is anchored at the end, so a file ending in ".FIG" is
+                // also treated as a furniture file.
+                Regex regex = new Regex(@"(\.esp|\.fig)$", RegexOptions.IgnoreCase);
                 if (!regex.IsMatch(path))
                 {
                     string fileNameNoExt = Path.GetFileNameWithoutExtension(path);
@@ -348,7 +348,7 @@ namespace IxbeZo.Views.Dialog
             {
                 string filename = Path.GetFileName(file);
                 // 拡張子が不正な時は検知対象外とする
-                Regex regex = new Regex(@"(\.esp|\.fig)$");
+                Regex regex = new Regex(@"(\.esp|\.fig)$", RegexOptions.IgnoreCase);
                 if (!regex.IsMatch(file))
                 {
                     ViewModel.MessageList.Add(new ImportListModel { Text = filename + "：不明なファイルです。", Color = Colors.Black });
