@@ -32,7 +32,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
             VModel.FirstOffset = 0;
             VModel.SecondOffset = 1;
             VModel.GrdStyle = GradationStyleType.Diagonal;
-            VModel.GrdOpacity = 0;
+            VModel.GrdOpacity = 1;
             ComboBoxOpacity.SelectedIndex = 0;
 
             Initialize();
@@ -46,6 +46,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
             VModel.FirstOffset = first.Offset;
             VModel.SecondColor = second.Color;
             VModel.SecondOffset = second.Offset;
+            VModel.GrdStyle = type;
 
             switch (type)
             {
