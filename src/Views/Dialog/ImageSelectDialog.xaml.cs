@@ -174,7 +174,7 @@ namespace IxbeZo.Views.Dialog
                 if (item.IsDirectory && selectedPath.Contains(item.FullPath))
                 {
                     item.IsExpanded = true;
-                    this.SetExpanded(item, item.FullPath);
+                    this.SetExpanded(item, selectedPath);
                 }
             }
         }
@@ -228,8 +228,7 @@ namespace IxbeZo.Views.Dialog
                 ViewModel.FullPath = null;
                 return;
             }
-            // Any load failure is swallowed; PreviewImage and FullPath then keep their previous
-            // values.
+            // Any load failure is swallowed; PreviewImage and FullPath are then cleared.
             try
             {
                 // プレビューに表示するイメージを作る.
@@ -240,6 +239,8 @@ namespace IxbeZo.Views.Dialog
             }
             catch (Exception)
             {
+                ViewModel.PreviewImage = null;
+                ViewModel.FullPath = null;
             }
         }
 
