@@ -222,6 +222,7 @@ namespace IxbeZo.Views
             {
                 // A tag that GetHasiraInputType does not recognise leaves the panel as it was, and
                 // nothing more is loaded.
+                this.InvokeDataChanged = true;
                 return;
             }
 
@@ -233,6 +234,7 @@ namespace IxbeZo.Views
             }
             else
             {
+                this.InvokeDataChanged = true;
                 return;
             }
 
