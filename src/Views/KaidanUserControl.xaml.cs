@@ -257,8 +257,11 @@ namespace IxbeZo.Views
                 }
             }
             // This runs even when no list entry matches the part name, and then SelectedViewModel
-            // keeps its earlier value.
-            bihinView.showWithAnchorPoint(ViewModel.SelectedViewModel.Path, cadBihinKaidan.posType);
+            // keeps its earlier value, which may be null.
+            if (ViewModel.SelectedViewModel != null)
+            {
+                bihinView.showWithAnchorPoint(ViewModel.SelectedViewModel.Path, cadBihinKaidan.posType);
+            }
         }
 
         /// <summary>
