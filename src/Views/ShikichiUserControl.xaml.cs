@@ -108,9 +108,8 @@ namespace IxbeZo.Views
                         if (isSim && line.Length > 1)
                         {
                             // A survey row is used only when its first field is "A01" and fields 3
-                            // and 4 are numbers. A row with fewer than 5 fields throws
-                            // IndexOutOfRangeException, which this catch does not handle.
-                            if ("A01" == line[0] && double.TryParse(line[3], out double pos1_x) && double.TryParse(line[4], out double pos1_y))
+                            // and 4 are numbers. A row with fewer than 5 fields is skipped.
+                            if ("A01" == line[0] && line.Length >= 5 && double.TryParse(line[3], out double pos1_x) && double.TryParse(line[4], out double pos1_y))
                             {
                                 // The second coordinate field becomes X and the first becomes Y.
                                 // For example, the fields "100,200" give the point (200,100).
