@@ -325,7 +325,7 @@ namespace IxbeZo.Views
             if (!SelectMode)
             {
                 // Outside select mode, the previous selection is kept if it is still in the list.
-                // Otherwise the first entry is used. An empty list makes ElementAt throw.
+                // Otherwise the first entry is used. An empty list leaves nothing selected.
                 int seletedIndex = -1;
                 if (ViewModel.SelectedTateguList != null)
                 {
@@ -339,9 +339,9 @@ namespace IxbeZo.Views
                         }
                     }
                 }
-                seletedIndex = seletedIndex < 0 ? 0 : seletedIndex;
+                seletedIndex = seletedIndex < 0 && ViewModel.TateguLists.Count > 0 ? 0 : seletedIndex;
                 TateguListBox.SelectedIndex = seletedIndex;
-                ViewModel.SelectedTateguList = ViewModel.TateguLists.ElementAt(seletedIndex);
+                ViewModel.SelectedTateguList = ViewModel.TateguLists.ElementAtOrDefault(seletedIndex);
             }
             preview();
         }
