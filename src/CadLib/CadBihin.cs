@@ -31,12 +31,12 @@ namespace IxbeZo.CadLib
             get
             {
                 TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-                return tc.ConvertToString(this.location);
+                return tc.ConvertToInvariantString(this.location);
             }
             set
             {
                 TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-                this.location = (Point)tc.ConvertFromString(value);
+                this.location = (Point)tc.ConvertFromInvariantString(value);
             }
         }
         [System.Xml.Serialization.XmlAttribute("Angle")] public double angle { get; set; }

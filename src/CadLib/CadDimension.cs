@@ -49,12 +49,12 @@ namespace IxbeZo.CadLib
             get
             {
                 TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-                return tc.ConvertToString(this.StoredTextLocation);
+                return tc.ConvertToInvariantString(this.StoredTextLocation);
             }
             set
             {
                 TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-                this.StoredTextLocation = (Point)tc.ConvertFromString(value);
+                this.StoredTextLocation = (Point)tc.ConvertFromInvariantString(value);
             }
         }
 

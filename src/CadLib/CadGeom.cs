@@ -23,11 +23,11 @@ namespace IxbeZo.CadLib
 		public string xml_Point {
 			get {
 				TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-				return tc.ConvertToString(Point);
+				return tc.ConvertToInvariantString(Point);
 			}
 			set {
 				TypeConverter tc = TypeDescriptor.GetConverter(typeof(Point));
-				Point = (Point)tc.ConvertFromString(value);
+				Point = (Point)tc.ConvertFromInvariantString(value);
 			}
 		}
 
