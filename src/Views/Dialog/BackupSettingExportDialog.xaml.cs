@@ -353,7 +353,7 @@ namespace IxbeZo.Views.Dialog
                 foreach (string fileName in backupBihinFileNameList)
                 {
                     // esp、figファイルというファイル名の規則を手がかりに、バックアップ用備品ファイルであると判断する
-                    if (new System.Text.RegularExpressions.Regex(@"(\.esp|\.fig)$").IsMatch(fileName))
+                    if (new System.Text.RegularExpressions.Regex(@"(\.esp|\.fig)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase).IsMatch(fileName))
                     {
                         // A failed copy is logged and reported, and then the remaining files are
                         // still tried. File.Copy does not overwrite, so a name already in the
