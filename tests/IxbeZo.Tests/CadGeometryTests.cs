@@ -240,5 +240,28 @@ namespace IxbeZo.Tests
             Assert.True(arcs[0].repPoint().X < 5 && arcs[1].repPoint().X > 5);
             Assert.All(arcs, a => Assert.True(a.repPoint().Y > 0));
         }
+
+        // The drawing XML keeps points as text. An empty site outline (the 敷地 tool adds one) and a
+        // drawing saved under a comma-decimal culture both read back.
+        [Fact]
+        public void PointTextReadsBackWhenEmptyAndUnderACommaDecimalCulture()
+        {
+            var converter = new PointListConverter();
+            Assert.Empty((List<Point>)converter.ConvertFromString(converter.ConvertToString(new List<Point>())));
+
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var points = new List<Point> { new Point(1.5, 2), new Point(-3, 4.25) };
+                Assert.Equal(points, (List<Point>)converter.ConvertFromString(converter.ConvertToString(points)));
+                var vertex = new GeomPoint { xml_Point = new GeomPoint { Point = new Point(1.5, -2.25) }.xml_Point };
+                Assert.Equal(new Point(1.5, -2.25), vertex.Point);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
