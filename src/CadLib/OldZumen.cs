@@ -510,10 +510,10 @@ namespace IxbeZo.CadLib
                 }
                 else if (ty == 61)
                 {
-                    FileTempRec xts = new FileTempRec();
-                    getUserStruct(xts);
-                    RelMarkRec[] xRLm = new RelMarkRec[xts.iMax + 1];
-                    if (xts.iMax != 0) { getUserStructArray(xRLm); }
+                    FileTempRec relMarkDim = new FileTempRec();
+                    getUserStruct(relMarkDim);
+                    RelMarkRec[] relMarks = new RelMarkRec[relMarkDim.iMax + 1];
+                    if (relMarkDim.iMax != 0) { getUserStructArray(relMarks); }
                 }
                 else if (ty == 34)
                 {
@@ -1379,8 +1379,8 @@ namespace IxbeZo.CadLib
             switch (gDraws[dp].drawType & 0x5f)
             {
                 case 1:     // 部屋データの外枠
-                    int mojisuu_i = ((gDraws[dp].drawSub & 0x80) != 0) ? 10 : gKabeW;
-                    System.Windows.Media.Pen pen2 = new Pen(System.Windows.Media.Brushes.Black, mojisuu_i);
+                    int outlineWidth = ((gDraws[dp].drawSub & 0x80) != 0) ? 10 : gKabeW;
+                    System.Windows.Media.Pen pen2 = new Pen(System.Windows.Media.Brushes.Black, outlineWidth);
                     int d = gRoomRec[gDraws[dp].infoIndex].col;
                     byte r1 = (byte)(d / 65536);
                     byte g1 = (byte)(d / 256);
@@ -1388,8 +1388,8 @@ namespace IxbeZo.CadLib
                     DrawLines(dc, dp, bs, pen2);
                     break;
                 case 4:     // 屋根線
-                    System.Windows.Media.Pen mqj = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Black, 20);
-                    DrawLines(dc, dp, null, mqj);
+                    System.Windows.Media.Pen roofPen = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Black, 20);
+                    DrawLines(dc, dp, null, roofPen);
                     break;
                 case 5:     // 備品
                     {
@@ -1505,14 +1505,14 @@ namespace IxbeZo.CadLib
                         break;
                     }
                 case 20:     // 3D部品(計画部・全景図用)
-                    Bihin3DRec rkj = gBihin3DRec[gDraws[dp].infoIndex];
-                    if (rkj.patNo != -2)
+                    Bihin3DRec p3d = gBihin3DRec[gDraws[dp].infoIndex];
+                    if (p3d.patNo != -2)
                     {
-                        string fname = rkj.FileName.Substring(0, rkj.FileName.Length - 3) + "esp";
+                        string fname = p3d.FileName.Substring(0, p3d.FileName.Length - 3) + "esp";
                         short n = FindLayer(":x" + fname);
                         if (n < 0)
                         {
-                            rkj.patNo = -2;
+                            p3d.patNo = -2;
                         }
                         else
                         {
@@ -1523,14 +1523,14 @@ namespace IxbeZo.CadLib
                             double x3 = Math.Sqrt(x2 * x2 + y2 * y2);
                             if (x3 >= 0.001)
                             {
-                                int wi = rkj.wh.x > 0 ? rkj.wh.x : rkj.maxp.x - rkj.minp.x;
-                                int he = rkj.wh.y > 0 ? rkj.wh.y : rkj.maxp.y - rkj.minp.y;
+                                int wi = p3d.wh.x > 0 ? p3d.wh.x : p3d.maxp.x - p3d.minp.x;
+                                int he = p3d.wh.y > 0 ? p3d.wh.y : p3d.maxp.y - p3d.minp.y;
                                 double co = x2 / x3;
                                 double si = y2 / x3;
                                 ESCadBlock dm = new ESCadBlock();
                                 dm = gCad.clone();
                                 dm.gRe = dm.gLayer[n].r;
-                                dc.PushTransform(new System.Windows.Media.MatrixTransform(MulMatRot2DPattern(0, 0, 0, 0, wi / (double)(rkj.maxp.x - rkj.minp.x), he / (double)(rkj.maxp.y - rkj.minp.y), co, si, x1, y1)));
+                                dc.PushTransform(new System.Windows.Media.MatrixTransform(MulMatRot2DPattern(0, 0, 0, 0, wi / (double)(p3d.maxp.x - p3d.minp.x), he / (double)(p3d.maxp.y - p3d.minp.y), co, si, x1, y1)));
                                 this.DrawCadData(dc, dm);
                                 dc.Pop();
                             }
