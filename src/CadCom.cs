@@ -1072,16 +1072,16 @@ public class CadCom
         IEnumerator<Point> first = enumPoint.GetEnumerator();
         // The sequence is walked twice, so it must be repeatable. The first point is paired with
         // itself and adds 0, and an empty sequence gives 0.
-        Point? hoge = first.MoveNext() ? first.Current : new Point();
-        Point? s1 = hoge;
-        Point? s2 = hoge;
+        Point? firstPoint = first.MoveNext() ? first.Current : new Point();
+        Point? s1 = firstPoint;
+        Point? s2 = firstPoint;
         foreach (Point point in enumPoint)
         {
             s2 = point;
             total += s1.Value.X * s2.Value.Y - s2.Value.X * s1.Value.Y;
             s1 = s2;
         }
-        total += (s2.Value.X * hoge.Value.Y) - (hoge.Value.X * s2.Value.Y);
+        total += (s2.Value.X * firstPoint.Value.Y) - (firstPoint.Value.X * s2.Value.Y);
         return total;
     }
 

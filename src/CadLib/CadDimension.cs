@@ -124,11 +124,11 @@ namespace IxbeZo.CadLib
             Vector v = new Vector(pos[1].X - pos[0].X, pos[1].Y - pos[0].Y);
             double farDistance = v.Length;
             v.Normalize();
-            double fardeg = CadCom.distLinePoint(pos[0], pos[1], pos[2]);
+            double offsetDistance = CadCom.distLinePoint(pos[0], pos[1], pos[2]);
             Matrix m = Matrix.Identity;
             m.Rotate(-90);
             Vector outer = m.Transform(v);
-            pos[2] = new Point(pos[1].X + outer.X * fardeg, pos[1].Y + outer.Y * fardeg);
+            pos[2] = new Point(pos[1].X + outer.X * offsetDistance, pos[1].Y + outer.Y * offsetDistance);
             // This is the signed distance of pos[2] from the measured line; its sign tells which
             // side the dimension lies on.
             double line_far = ((pos[2].X - pos[0].X) * -v.Y + (pos[2].Y - pos[0].Y) * v.X);

@@ -499,15 +499,15 @@ namespace IxbeZo.CadLib
                     if (ix != -1 && (cg.loop || cg.Points.Count - 1 != ix)) {
                         CadGeom gp = cg.Points[ix];
                         CadGeom np = cg.Points[cg.nextIndex(ix)];
-                        double occd = cg.Points[ix].dist(gp.Point.X, gp.Point.Y, np.Point.X, np.Point.Y, po.X, po.Y);
-                        if (CadCom.almostZero(occd - minDist)) {
+                        double edgeDist = cg.Points[ix].dist(gp.Point.X, gp.Point.Y, np.Point.X, np.Point.Y, po.X, po.Y);
+                        if (CadCom.almostZero(edgeDist - minDist)) {
                             if (cg.containPoint(po, false)) {
-                                minDist = occd;
+                                minDist = edgeDist;
                                 rcg = cg;
                                 rindex = ix;
                             }
-                        } else if (occd < minDist) {
-                            minDist = occd;
+                        } else if (edgeDist < minDist) {
+                            minDist = edgeDist;
                             rcg = cg;
                             rindex = ix;
                         }

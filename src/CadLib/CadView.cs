@@ -765,21 +765,21 @@ namespace IxbeZo.CadLib
 
         public void drawGrid(DrawingContext dc)
         {
-            string strblack = SettingsStorage.Instance?.UserSetting?.Grid_background_color ?? System.Windows.Media.Color.FromRgb(100, 100, 100).ToString();
+            string strBackground = SettingsStorage.Instance?.UserSetting?.Grid_background_color ?? System.Windows.Media.Color.FromRgb(100, 100, 100).ToString();
             // When a paper size is set, the background is always this fixed gray instead of the
             // user colour.
             if (!PaperSize.IsEmpty)
             {
                 //Gray
                 Color color_gray = System.Windows.Media.Color.FromRgb(150, 150, 150);
-                strblack = color_gray.ToString();
+                strBackground = color_gray.ToString();
             }
           
             string strLtGray = SettingsStorage.Instance?.UserSetting?.Grid_line_color ?? Colors.LightGray.ToString();
             string strGray = SettingsStorage.Instance?.UserSetting?.Grid_parting_line_color ?? Colors.Gray.ToString();
             string strRed = SettingsStorage.Instance?.UserSetting?.Grid_center_color ?? Colors.Red.ToString();
 
-            dc.DrawRectangle(IxbeZo.Utils.CommonUtils.GetBrush(strblack), null, new Rect(0.0, 0.0, size.Width, size.Height));
+            dc.DrawRectangle(IxbeZo.Utils.CommonUtils.GetBrush(strBackground), null, new Rect(0.0, 0.0, size.Width, size.Height));
 
             System.Windows.Point sp, ep;
             sp = new System.Windows.Point();
@@ -791,7 +791,7 @@ namespace IxbeZo.CadLib
             // The origin, one grid step and one module are mapped to screen. Lines for a level are
             // drawn only when its step is more than one pixel apart on both axes, which keeps
             // zoomed-out views from filling with lines.
-            System.Windows.Point[] odpoll = new System.Windows.Point[] {
+            System.Windows.Point[] screenSteps = new System.Windows.Point[] {
                     this.tf.Transform(new System.Windows.Point(0, 0)),
                     this.tf.Transform(new System.Windows.Point(grid,grid)),
                     this.tf.Transform(new System.Windows.Point(module,module))
@@ -808,7 +808,7 @@ namespace IxbeZo.CadLib
                 Point po2 = this.imt.Transform(new System.Windows.Point(this.size.Width, this.size.Height));
 
 
-                if (Math.Abs(odpoll[0].X - odpoll[1].X) > 1 && Math.Abs(odpoll[0].Y - odpoll[1].Y) > 1)
+                if (Math.Abs(screenSteps[0].X - screenSteps[1].X) > 1 && Math.Abs(screenSteps[0].Y - screenSteps[1].Y) > 1)
                 {
 
                     for (double x = snapGrid(po1.X); x < po2.X; x += grid)
@@ -828,7 +828,7 @@ namespace IxbeZo.CadLib
                         dc.DrawLine(pen, this.tf.Transform(sp), this.tf.Transform(ep));
                     }
                 }
-                if (Math.Abs(odpoll[0].X - odpoll[2].X) > 1 && Math.Abs(odpoll[0].Y - odpoll[2].Y) > 1)
+                if (Math.Abs(screenSteps[0].X - screenSteps[2].X) > 1 && Math.Abs(screenSteps[0].Y - screenSteps[2].Y) > 1)
                 {
 
                     pen = new Pen(IxbeZo.Utils.CommonUtils.GetBrush(strGray), 1);

@@ -207,8 +207,8 @@ namespace IxbeZo.Views
                 firstRadio = new RadioButton();
                 // Filler is numbered by the current count, e.g. with 5 real buttons it adds "ダミー5"
                 // to "ダミー7".
-                TextBlock txt03 = new TextBlock() { Text = "ダミー" + etcGroupPanel.Children.Count.ToString() };
-                firstRadio.Content = txt03;
+                TextBlock dummyLabel = new TextBlock() { Text = "ダミー" + etcGroupPanel.Children.Count.ToString() };
+                firstRadio.Content = dummyLabel;
                 firstRadio.GroupName = "etcGroup";
                 firstRadio.Style = (Style)this.GridBihinUserControl.FindResource("ToggleStyle");
                 firstRadio.FontSize = 11;
