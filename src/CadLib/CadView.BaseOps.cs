@@ -50,7 +50,7 @@ namespace IxbeZo.CadLib
             public bool isFreeGrid;
 
             // 右クリックを操作で使ったのでコンテキストメニューを出さない
-            public bool contextMenuHandled1;
+            public bool contextMenuHandled;
 
             // マウス位置のマーカー
             private HandlePoint marker = new HandlePoint()

@@ -70,7 +70,7 @@ namespace IxbeZo.CadLib
                 finish(CadView.OpStatus.Cancel);
                 // Marks the right click as used, so the canvas does not also open a context menu
                 // for it.
-                control.CurOp!.contextMenuHandled1 = true;
+                control.CurOp!.contextMenuHandled = true;
             }
 
             public override void scaleChanged()
@@ -396,7 +396,7 @@ namespace IxbeZo.CadLib
             public abstract Point snap(bool isFree, Point mouse);
             public abstract void init();
             public abstract void term();
-            public abstract void schageChange();
+            public abstract void scaleChanged();
             public abstract SnapType getSnapType();
             public Snap(CadView control)
             {
@@ -608,7 +608,7 @@ namespace IxbeZo.CadLib
                 return SnapType.Grid;
             }
 
-            public override void schageChange()
+            public override void scaleChanged()
             {
             }
         }
@@ -779,7 +779,7 @@ namespace IxbeZo.CadLib
                 return SnapType.Divide;
             }
 
-            public override void schageChange()
+            public override void scaleChanged()
             {
                 update();
             }
@@ -993,7 +993,7 @@ namespace IxbeZo.CadLib
                 return SnapType.Free;
             }
 
-            public override void schageChange()
+            public override void scaleChanged()
             {
             }
         }
@@ -1078,7 +1078,7 @@ namespace IxbeZo.CadLib
                 return SnapType.Guid;
             }
 
-            public override void schageChange()
+            public override void scaleChanged()
             {
             }
         }

@@ -435,7 +435,7 @@ namespace IxbeZo.CadLib
                 finish(OpStatus.Cancel);
                 // The right click that cancels the operation must not also open the canvas context
                 // menu.
-                control.CurOp.contextMenuHandled1 = true;   // CadViewから呼ばれたルートならここでメニューを非表示にする
+                control.CurOp.contextMenuHandled = true;   // CadViewから呼ばれたルートならここでメニューを非表示にする
             }
 
             public void updateRubbers()

@@ -150,7 +150,7 @@ namespace IxbeZo.CadLib
             imt = tf.Value;
             imt.Invert();
             CurOp?.scaleChanged();
-            curSnap?.schageChange();
+            curSnap?.scaleChanged();
             redraw();
         }
 
@@ -237,9 +237,9 @@ namespace IxbeZo.CadLib
         /// </summary>
         private void canvasMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (CurOp.contextMenuHandled1)
+            if (CurOp.contextMenuHandled)
             {
-                CurOp.contextMenuHandled1 = false;
+                CurOp.contextMenuHandled = false;
                 return;
             }
             if (CurOp is IContextMenu cm && cm.isMenuVisible())

@@ -683,28 +683,28 @@ namespace IxbeZo.CadLib
             // they drew in screen coordinates is placed again.
             this.setView(docViewRect, viewMergin);
             CurOp?.scaleChanged();
-            curSnap?.schageChange();
+            curSnap?.scaleChanged();
         }
         private void moveDown()
         {
             docViewRect.Y += size.Height / 20 / tf.Value.M22;
             this.setView(docViewRect, viewMergin);
             CurOp?.scaleChanged();
-            curSnap?.schageChange();
+            curSnap?.scaleChanged();
         }
         private void moveLeft()
         {
             docViewRect.X -= size.Width / 20 / tf.Value.M11;
             this.setView(docViewRect, viewMergin);
             CurOp?.scaleChanged();
-            curSnap?.schageChange();
+            curSnap?.scaleChanged();
         }
         private void moveRight()
         {
             docViewRect.X += size.Width / 20 / tf.Value.M11;
             this.setView(docViewRect, viewMergin);
             CurOp?.scaleChanged();
-            curSnap?.schageChange();
+            curSnap?.scaleChanged();
         }
 
 

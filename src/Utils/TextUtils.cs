@@ -72,7 +72,7 @@ namespace IxbeZo.Utils
             richTextBox.Document.Blocks.Add(paragraph);
         }
 
-        public static void SetText2(RichTextBox richTextBox, string text)
+        public static void SetTextKeepingFormat(RichTextBox richTextBox, string text)
         {
             var paragraph = (Paragraph)richTextBox.Document.Blocks.ElementAt(0);
             var run = (Run)paragraph.Inlines.ElementAt(0);

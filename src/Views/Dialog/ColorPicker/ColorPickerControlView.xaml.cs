@@ -121,7 +121,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
             };
             dialog.DialogResultEvent += (s, args) =>
             {
-                DialogEventArgs1 result = (DialogEventArgs1)args;
+                GradationDialogEventArgs result = (GradationDialogEventArgs)args;
                 if (result.DialogResult == DialogResult.OK)
                 {
                     ViewModel.GrdStyle = result.GrdStyle;

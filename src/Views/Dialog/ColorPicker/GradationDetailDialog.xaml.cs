@@ -8,7 +8,7 @@ using IxbeZo.Views.Info;
 
 namespace IxbeZo.Views.Dialog.ColorPicker
 {
-    public class DialogEventArgs1 : EventArgs
+    public class GradationDialogEventArgs : EventArgs
     {
         public DialogResult DialogResult { get; set; }
         public GradationStyleType GrdStyle { get; set; }
@@ -139,7 +139,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
 
         public event EventHandler DialogResultEvent;
 
-        private void OnDialogResultEvent(DialogEventArgs1 e)
+        private void OnDialogResultEvent(GradationDialogEventArgs e)
         {
             if (DialogResultEvent != null)
                 DialogResultEvent(this, e);
@@ -147,7 +147,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            DialogEventArgs1 dailogEventArg = new DialogEventArgs1();
+            GradationDialogEventArgs dailogEventArg = new GradationDialogEventArgs();
 
             dailogEventArg.DialogResult = IxbeZo.Views.Dialog.ColorPicker.DialogResult.OK;
             dailogEventArg.FirstGrdStop = VModel.FirstGrdStop;
@@ -159,7 +159,7 @@ namespace IxbeZo.Views.Dialog.ColorPicker
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            DialogEventArgs1 dailogEventArg = new DialogEventArgs1();
+            GradationDialogEventArgs dailogEventArg = new GradationDialogEventArgs();
             dailogEventArg.DialogResult = IxbeZo.Views.Dialog.ColorPicker.DialogResult.Cancel;
             OnDialogResultEvent(dailogEventArg);
         }
