@@ -18,7 +18,8 @@ namespace IxbeZo.Tests
 {
     /// <summary>
     /// The cloud calls CloudService makes, in its order and form, through ConnectCloud against the
-    /// stand-in (stubs/CloudStandIn). CloudService itself waits for App and MainWindow (issue 8).
+    /// stand-in (stubs/CloudStandIn). CloudService itself uses App, MainWindow and MessageBox,
+    /// which don't load under Mono.
     /// </summary>
     public class CloudTests : IDisposable
     {
