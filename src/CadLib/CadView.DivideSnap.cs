@@ -179,10 +179,6 @@ namespace IxbeZo.CadLib
                     // Reject a click at the same spot as the previous point, otherwise the path
                     // would gain a zero-length segment.
                     bool flg = CadCom.almostEqu(points[state - 1], p);
-                    if (flg)
-                    {
-                        return;
-                    }
                     if (!flg)
                     {
                         Point p1 = points[state - 1];
@@ -207,6 +203,10 @@ namespace IxbeZo.CadLib
                                 }
                             }
                         }
+                    }
+                    else
+                    {
+                        return;
                     }
                     // A click back on the start point is ignored, so the path cannot close on
                     // itself.
