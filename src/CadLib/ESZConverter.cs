@@ -122,7 +122,6 @@ namespace IxbeZo.CadLib
                     case 2:
                         {
                             CadText newCad = (CadText)newText(param.gTx[idx], param.gFName);
-                            newCad.LabelColor = convColor(param.gPl[idx].fcol);
                             if (loc != null) newCad.Location = loc.Value;
                             cad.Add(newCad);
                             return null;
