@@ -377,6 +377,9 @@ namespace IxbeZo.Views.Dialog
             //表示用スタイルも更新
             RoomListNames = SettingsStorage.Instance.UserRoomListName;
 
+            // Any deleted style changes the store, so the owner is told when the dialog closes.
+            this.ChangeDB = true;
+
             // 表示された部屋スタイルを削除した場合
             if (SettingsStorage.Instance.UserSetting.Room_list_seq == deleteSeqNo)
             {
@@ -398,10 +401,6 @@ namespace IxbeZo.Views.Dialog
                 {
                     SettingsStorage.Instance.UserSetting = rtnSetting;
                 }
-
-                // ChangeDB is set only when the deleted style was the one in use; deleting another
-                // style does not notify the owner.
-                this.ChangeDB = true;
             }
         }
 
