@@ -1444,7 +1444,7 @@ namespace IxbeZo.CadLib
 
                             short kijyun = gBihinBlockRec[maxp].kijyun;
 
-                            if (tmpIndex != -1 && minp.x <= maxp2.x && minp.y <= maxp2.y)
+                            if (parm.gRe != null && minp.x <= maxp2.x && minp.y <= maxp2.y)
                             {
                                 // 正規化向きベクトル取得
                                 double x = x1 - x0;
