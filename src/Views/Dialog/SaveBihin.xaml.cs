@@ -271,24 +271,36 @@ namespace IxbeZo.Views.Dialog
         {
             string path = this.getFolderPath();
 
-            //変更前ファイルを削除
             string beforeFullPath = Path.Combine(path, this.ViewModel.BihinList.Bihin_name) + ".fig";
-            // The old file is removed before the new one is written, so renaming leaves no stale
-            // .fig file behind.
-            if (File.Exists(beforeFullPath))
-            {
-                File.Delete(beforeFullPath);
-            }
 
             // A blank name box keeps the current name instead of rejecting the update.
             string fileName = (string.IsNullOrWhiteSpace(this.TB_BihinName.Text) ? this.ViewModel.BihinList.Bihin_name : this.TB_BihinName.Text) + ".fig";
 
             string fileFullPath = Path.Combine(path, fileName);
+            bool isRename = !string.Equals(beforeFullPath, fileFullPath, StringComparison.OrdinalIgnoreCase);
+
+            // A new name must not be another added item's, as in SaveButton_Click.
+            if (isRename && File.Exists(fileFullPath))
+            {
+                MessageBox.Show("同名の備品が追加備品内に存在するため、登録できません。", "Information");
+                return;
+            }
 
             this.SetVMProperties(fileName, true);
 
             //ファイルに書き込み + 更新
-            this.SaveBihinFileAndDB(fileFullPath, true);
+            if (!this.SaveBihinFileAndDB(fileFullPath, true))
+            {
+                return;
+            }
+
+            //変更前ファイルを削除
+            // The old file is removed only after the record points to the new one, so renaming
+            // leaves no stale .fig file behind and a failed update loses no file.
+            if (isRename && File.Exists(beforeFullPath))
+            {
+                File.Delete(beforeFullPath);
+            }
 
             this.UpdateLeftControllerList();
 
